@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class DailyRewardItem
+{
+	public int Amount;
+
+	public int Chance;
+}

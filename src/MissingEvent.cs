@@ -1,0 +1,8 @@
+using UnityEngine;
+using DriftwoodIsland.Data;
+
+public class MissingEvent
+    : UnityEngine.Events.UnityEvent<MissingInfo>
+{
+
+}

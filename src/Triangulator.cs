@@ -1,0 +1,143 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// Ear-clipping triangulation of a simple polygon. Only x and y are used; z is ignored.
+/// </summary>
+public class Triangulator
+{
+    private List<Vector3> m_points;
+ 
+    public Triangulator(List<Vector3> points)
+    {
+        m_points = points;
+    }
+ 
+    public List<int> Triangulate()
+    {
+        List<int> indices = new List<int>();
+ 
+        int n = m_points.Count;
+        // Fewer than three points give an empty list.
+        if (n < 3)
+            return indices;
+ 
+        int[] V = new int[n];
+        // V visits the vertices counter-clockwise, reversing the input when the signed area is not
+        // positive.
+        if (Area() > 0)
+        {           
+            for (int v = 0; v < n; v++)
+                V[v] = v;
+        }
+        else
+        {
+            for (int v = 0; v < n; v++)
+                V[v] = (n - 1) - v;
+        }
+ 
+        int nv = n;
+        // If 2 * nv steps pass without clipping an ear, for example on self-intersecting input,
+        // the triangles found so far are returned.
+        int count = 2 * nv;
+ 
+        int triangles = 0;     
+        for (int v = nv - 1; nv > 2; )
+        {
+            if ((count--) <= 0)
+                return indices;
+ 
+            int u = v;
+            if (nv <= u)
+                u = 0;
+            v = u + 1;
+            if (nv <= v)
+                v = 0;
+            int w = v + 1;
+            if (nv <= w)
+                w = 0;
+ 
+            if (Snip(u, v, w, nv, V))
+            {              
+                int a = V[u];
+                int b = V[v];
+                int c = V[w];
+                indices.Add(a);
+                indices.Add(b);
+                indices.Add(c);
+                triangles++;                
+                // Drops the ear tip from V.
+                for (int s = v, t = v + 1; t < nv; s++, t++)                
+                    V[s] = V[t];
+                nv--;
+                count = 2 * nv;
+            }
+        }
+ 
+
+        // Reverses the triangle order and also flips the winding of each triangle.
+        indices.Reverse();
+        return indices;
+    }
+ 
+    /// <summary>
+    /// Shoelace formula. The result is positive for counter-clockwise input; the unit square
+    /// (0,0),(1,0),(1,1),(0,1) gives 1.
+    /// </summary>
+    private float Area()
+    {
+        int n = m_points.Count;
+        float A = 0.0f;
+        for (int p = n - 1, q = 0; q < n; p = q++)
+        {
+            Vector2 pval = m_points[p];
+            Vector2 qval = m_points[q];
+            A += pval.x * qval.y - qval.x * pval.y;
+        }
+        return (A * 0.5f);       
+    }
+ 
+    private bool Snip(int u, int v, int w, int n, int[] V)
+    {
+        int p;        
+        Vector2 A = m_points[V[u]];
+        Vector2 B = m_points[V[v]];
+        Vector2 C = m_points[V[w]];
+        // A cross product below Mathf.Epsilon means a reflex or collinear corner, which cannot be
+        // an ear.
+        if (Mathf.Epsilon > (((B.x - A.x) * (C.y - A.y)) - ((B.y - A.y) * (C.x - A.x))))
+            return false;
+        for (p = 0; p < n; p++)
+        {
+            if ((p == u) || (p == v) || (p == w))
+                continue;
+            Vector2 P = m_points[V[p]];
+            if (InsideTriangle(A, B, C, P))
+                return false;
+        }
+        return true;
+    }
+ 
+    /// <summary>
+    /// P counts as inside when it lies inside or on an edge of counter-clockwise triangle ABC, that
+    /// is, when all three cross products are non-negative.
+    /// </summary>
+    private bool InsideTriangle(Vector2 A, Vector2 B, Vector2 C, Vector2 P)
+    {
+        float ax, ay, bx, by, cx, cy, apx, apy, bpx, bpy, cpx, cpy;
+        float cCROSSap, bCROSScp, aCROSSbp;
+ 
+        ax = C.x - B.x; ay = C.y - B.y;
+        bx = A.x - C.x; by = A.y - C.y;
+        cx = B.x - A.x; cy = B.y - A.y;
+        apx = P.x - A.x; apy = P.y - A.y;
+        bpx = P.x - B.x; bpy = P.y - B.y;
+        cpx = P.x - C.x; cpy = P.y - C.y;
+ 
+        aCROSSbp = ax * bpy - ay * bpx;
+        cCROSSap = cx * apy - cy * apx;
+        bCROSScp = bx * cpy - by * cpx;
+ 
+        return ((aCROSSbp >= 0.0f) && (bCROSScp >= 0.0f) && (cCROSSap >= 0.0f));
+    }
+}
