@@ -106,7 +106,7 @@ public class AchievementItem : UIBehaviour
 	public void OnClaimReward()
     {
 		// Gems are granted before the achievement is marked claimed.
-		OblaVan.Logic.ItemExtension.Change(OblaVan.Data.Collection.GetObject<OblaVan.Data.Resource>("resource_gem"), new OblaVan.Data.Change() { current = achievement.reward }, OblaVan.Logic.ResourceChangeType.Gain, null, null);
+		DriftwoodIsland.Logic.ItemExtension.Change(DriftwoodIsland.Data.Collection.GetObject<DriftwoodIsland.Data.Resource>("resource_gem"), new DriftwoodIsland.Data.Change() { current = achievement.reward }, DriftwoodIsland.Logic.ResourceChangeType.Gain, null, null);
 		achievement.ClaimReward();
 		AudioController.Play("reward_collect");
 	}

@@ -8,7 +8,7 @@ using System.Runtime.Serialization;
 using System.IO;
 using UnityEngine.Events;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Data.Collection;
+using static DriftwoodIsland.Data.Collection;
 
 public class AchievementManager : MonoBehaviour
 {
@@ -139,7 +139,7 @@ public class AchievementManager : MonoBehaviour
 		
 		// Saved progress is applied only after every tier exists, because Load looks tiers up by
 		// id.
-		Load(GameData.Achievements);
+		Load(Collection.GameData.Achievements);
 	}
 	
 	public void SubmitAchievements()
@@ -255,7 +255,7 @@ public class AchievementManager : MonoBehaviour
 								Counter = ach.counter,
 								RewardClaimed = ach.rewardClaimed
 							};
-							GameData.Achievements.Add(info);
+							Collection.GameData.Achievements.Add(info);
 						}
 					}
 				}

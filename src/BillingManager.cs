@@ -55,7 +55,7 @@ public class BillingManager : MonoBehaviour, IStoreListener {
 			return;
 		}
 		
-		List<ShopItem> shopItems = Collection.GetShopItems().FindAll(SI => SI.Type == ShopItemType.StoreProduct);
+		List<ShopItem> shopItems = Collection.GetShopItems().FindAll(SI => SI.Type == ShopItemType.Gem);
 		
 		var builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
 

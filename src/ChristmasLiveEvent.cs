@@ -30,16 +30,16 @@ using DriftwoodIsland.Logic;
 			// other state.
 			switch (liveEvent.State)
 			{
-				case LiveEventState.None:
+				case LiveEventState.NONE:
 	                Blacklist(locations, true);
 	                break;
-	            case LiveEventState.Intro: // before start
+	            case LiveEventState.WAITING: // before start
 	                Blacklist(locations, true);
 	                break;
-	            case LiveEventState.Running:
+	            case LiveEventState.ACTIVE:
 	                Blacklist(locations, false);
 	                break;
-	            case LiveEventState.Ended: // after end
+	            case LiveEventState.ENDED: // after end
 	                Blacklist(locations, true);
 	                break;
 			}

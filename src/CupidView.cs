@@ -7,7 +7,7 @@ using DriftwoodIsland;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
 using DriftwoodIsland.Server;
-using DriftwoodIsland.Game;
+using static DriftwoodIsland.Game;
 
 
 

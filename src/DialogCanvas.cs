@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using DriftwoodIsland;
 using DG.Tweening;
 using UnityEngine.Events;
+using OblaVan;
 
 [RequireComponent (typeof (Canvas))]
 public class DialogCanvas : UIBehaviour {

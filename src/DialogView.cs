@@ -53,7 +53,7 @@ public abstract class DialogView : UIBehaviour
 	protected virtual void OnShadeClick()
 	{
 		// Clicks during the opening or closing tween are ignored.
-		if (state == DialogState.OPEN)
+		if (state == DialogState.OPENED)
 		{
 			DriftwoodIsland.Game.Navigation.Back(gameObject);
 		}
@@ -122,7 +122,7 @@ public abstract class DialogView : UIBehaviour
 
 	protected virtual void OnShowEnd()
 	{
-		state = DialogState.OPEN;
+		state = DialogState.OPENED;
 
 		if (useDialogCamera)
 		{

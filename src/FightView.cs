@@ -504,7 +504,7 @@ public class FightView : DialogView
 				{
 					return;
 				}
-				System.Collections.Generic.List<ShopManager.PriceTag> prices = ShopManager.instance.GetPriceTags(potion.Cost.ConvertAll(input => input.GetCostModifier()));
+				System.Collections.Generic.List<ShopManager.PriceTag> prices = ShopManager.instance.GetPriceTags(potion.Cost.ConvertAll<Modifier>(input => input.GetCostModifier()));
 				healText.text = string.Format(Localization.Get(654), DisplayUtil.ToString(prices[0], true, true, false));
 				healIcon.overrideSprite = noHeal;
 			}

@@ -4,7 +4,6 @@ using DriftwoodIsland;
 using PathologicalGames;
 using DG.Tweening;
 using UI;
-using UnityEngine.Rendering;
 using UnityEngine.UI;
 using DOTween = DG.Tweening.DOTween;
 

@@ -72,7 +72,7 @@ public class HalloweenTimer : UIBehaviour {
                 // Before the start, the bar stays full and the text counts down to the start.
                 bar.rectTransform.anchorMax = new Vector2(1, bar.rectTransform.anchorMax.y);
 
-                textTime.text = DisplayUtil.ToString(difference, includeSeconds: false, useCondensed: true);
+                textTime.text = DisplayUtil.ToString(difference, useDays: true);
             }
             else if (eventActive && now > eventStart && now < eventEnd)
             {
@@ -84,7 +84,7 @@ public class HalloweenTimer : UIBehaviour {
                 // outside 0..1.
                 bar.rectTransform.anchorMax = new Vector2(Mathf.Clamp01((float)(difference.TotalSeconds / totalTime.TotalSeconds)), bar.rectTransform.anchorMax.y);
 
-                textTime.text = DisplayUtil.ToString(difference, includeSeconds: false, useCondensed: true);
+                textTime.text = DisplayUtil.ToString(difference, useDays: true);
             }
             else
             {

@@ -947,7 +947,7 @@ public class HuntManager : MonoBehaviour {
 
 	private int CalculateLevelFromVanilla()
 	{
-		float miningNow = DriftwoodIsland.Data.Collection.PeopleHelper.SkillAvgCurrent(DriftwoodIsland.Data.SkillType.MINING) * DriftwoodIsland.Data.Collection.PeopleHelper.VanillaPeople().Count;
+		float miningNow = DriftwoodIsland.Data.Collection.PeopleHelper.SkillAvgCurrent(DriftwoodIsland.Data.SkillType.FIGHT) * DriftwoodIsland.Data.Collection.PeopleHelper.VanillaPeople().Count;
 		
 		if(miningNow < 200f)
 		{

@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 using System.Collections.Generic;
 using DriftwoodIsland;
+using OblaVan;
 
 /// <summary>
 /// Tier bar for hunts that fills backgrounds by tier and slides in when a tier is set.

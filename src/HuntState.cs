@@ -2,14 +2,6 @@ using System;
 using UnityEngine.Events;
 using DriftwoodIsland.Data;
 
-public class HuntStateEvent : UnityEvent<HuntState>
-{
-}
-
-public class HuntDataEvent : UnityEvent<HuntData>
-{
-}
-
 public struct HuntState
 {
     public HuntStateType Type;

@@ -5,7 +5,7 @@ using TMPro;
 using DG.Tweening;
 using PathologicalGames;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
+using static DriftwoodIsland.Game;
 
 /// <summary>
 /// Language picker that fills its list from the pool on every open and empties it on close.

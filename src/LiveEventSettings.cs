@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
+using static DriftwoodIsland.Game;
 using DriftwoodIsland.Logic;
 
 [Serializable]

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
+using static DriftwoodIsland.Game;
 using DriftwoodIsland.Logic;
 using UnityEngine;
 using Object = DriftwoodIsland.Data.Base;

@@ -38,6 +38,6 @@ public class PeopleButton : UIBehaviour
 
 	public void OnClick()
 	{
-		DriftwoodIsland.Game.ShopView.Open(ShopItemType.PEOPLE);
+		DriftwoodIsland.Game.ShopView.Open(ShopItemType.Person);
 	}
 }

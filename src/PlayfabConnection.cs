@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using PlayFab;
 using PlayFab.ClientModels;
 
-using PlayFab.DataModels;
 using UnityEngine.Events;
 
 using DriftwoodIsland;

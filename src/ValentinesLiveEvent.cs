@@ -29,16 +29,16 @@ using DriftwoodIsland.Logic;
 			// The event locations are shown only while the event is running.
 			switch (liveEvent.State)
 			{
-				case LiveEventState.None:
+				case LiveEventState.NONE:
 	                Blacklist(locations, true);
 	                break;
-	            case LiveEventState.Intro: // before start
+	            case LiveEventState.WAITING: // before start
 	                Blacklist(locations, true);
 	                break;
-	            case LiveEventState.Running:
+	            case LiveEventState.ACTIVE:
 	                Blacklist(locations, false);
 	                break;
-	            case LiveEventState.Ended: // after end
+	            case LiveEventState.ENDED: // after end
 	                Blacklist(locations, true);
 	                break;
 			}

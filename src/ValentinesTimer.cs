@@ -99,7 +99,7 @@ public class ValentinesTimer : UIBehaviour
 
                 bar.rectTransform.anchorMax = new Vector2(1, bar.rectTransform.anchorMax.y);
 
-                textTime.text = DisplayUtil.ToString(difference, includeSeconds: false, useCondensed: true);
+                textTime.text = DisplayUtil.ToString(difference, useDays: true);
             }
             else if (eventActive && now > eventStart && now < eventEnd)
             {
@@ -109,7 +109,7 @@ public class ValentinesTimer : UIBehaviour
                 bar.rectTransform.anchorMax = new Vector2(Mathf.Clamp01((float)(difference.TotalSeconds / totalTime.TotalSeconds)), bar.rectTransform.anchorMax.y);
 
                 // Unlike the pre-start countdown, the text for a running event includes seconds.
-                textTime.text = DisplayUtil.ToString(difference, includeSeconds: true, useCondensed: true);
+                textTime.text = DisplayUtil.ToString(difference, useDays: true);
             }
             else if (!eventUnavailable)
             {

@@ -1,8 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using OblaVan;
-using OblaVan.Data;
-using OblaVan.Logic;
+using DriftwoodIsland.Data;
+using DriftwoodIsland.Logic;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;

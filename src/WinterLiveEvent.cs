@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
+using static DriftwoodIsland.Game;
 using DriftwoodIsland.Logic;
 using UnityEngine;
 using Object = DriftwoodIsland.Data.Base;
@@ -129,7 +129,7 @@ public class WinterLiveEvent : LiveEventTrigger
         if (conditionLocation == null)
             conditionLocation = Collection.GetObject<Explore>("explore_jungle");
         
-        return string.Format(Localization.Get("require_condition_christmas_little_tunnel"), conditionLocation.DescriptionInfo.Title);
+        return string.Format(Localization.Get(644), conditionLocation.DescriptionInfo.Title);
     }
 
     public bool HaveYeti()

@@ -101,7 +101,7 @@ public class WinterTimer : UIBehaviour {
 
                 bar.rectTransform.anchorMax = new Vector2(1, bar.rectTransform.anchorMax.y);
 
-                textTime.text = DisplayUtil.ToString(difference, includeSeconds: false, useCondensed: true);
+                textTime.text = DisplayUtil.ToString(difference, useDays: true);
             }
             else if (eventActive && now > eventStart && now < eventEnd)
             {
@@ -110,7 +110,7 @@ public class WinterTimer : UIBehaviour {
 
                 bar.rectTransform.anchorMax = new Vector2(Mathf.Clamp01((float)(difference.TotalSeconds / totalTime.TotalSeconds)), bar.rectTransform.anchorMax.y);
 
-                textTime.text = DisplayUtil.ToString(difference, includeSeconds: true, useCondensed: true);
+                textTime.text = DisplayUtil.ToString(difference, useDays: true);
             }
             else if (!eventUnavailable)
             {

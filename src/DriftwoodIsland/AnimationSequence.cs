@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using DriftwoodIsland.Data;
 using PathologicalGames;
 using DG.Tweening;
-using LocalizationUtils;
 using UnityEngine;
+using OblaVan;
 using Object = UnityEngine.Object;
 
 namespace DriftwoodIsland

@@ -7,6 +7,7 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
+using OblaVan;
 
 namespace DriftwoodIsland {
     public class BasicGroupView<T, U> : BasicView where T : DriftwoodIsland.Data.Base where U : ContainerView<T> {

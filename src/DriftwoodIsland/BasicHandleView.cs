@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 using DG.Tweening;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
+using OblaVan;
 
 namespace DriftwoodIsland {
     public class BasicHandleView<T> : ContainerView<T>, IPointerDownHandler where T : DriftwoodIsland.Data.Location {
@@ -128,13 +129,13 @@ namespace DriftwoodIsland {
             // Without a version override, the full rush cost is used.
             if (Collection.CookBook.VersionOverride != null) {
                 switch (Collection.CookBook.VersionOverride.RushType) {
-                    case RushType.ONE_TO_ONE:
+                    case RushType.Full:
                         return ShopManager.instance.CalculateRushCost(model);
 
-                    case RushType.HALF_RESOURCE:
+                    case RushType.Promotional:
                         return ShopManager.instance.CalculateRushCost(model);
 
-                    case RushType.ON_TO_ONE_AVAILABLE:
+                    case RushType.Half:
                         return ShopManager.instance.CalculateHalfCost(model);
                 }
             }

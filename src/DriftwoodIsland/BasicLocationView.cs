@@ -2,6 +2,7 @@ using DriftwoodIsland;
 using DriftwoodIsland.Logic;
 using UnityEngine;
 using UnityEngine.UI;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

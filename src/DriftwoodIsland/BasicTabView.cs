@@ -1,6 +1,7 @@
 using UnityEngine.UI;
 using DG.Tweening;
 using UnityEngine;
+using OblaVan;
 
 namespace DriftwoodIsland {
     public class BasicTabView : BasicView {

@@ -7,15 +7,13 @@ using UnityEngine.UI;
 
 using TMPro;
 
-using I2.Loc;
 
 using DG.Tweening;
 
-using DriftwoodIslandSerializer;
 
 using DriftwoodIsland.Logic;
 using DriftwoodIsland.Data;
-using FullSerializer;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using OblaVan;
 
 namespace DriftwoodIsland {
     public class BuildCategoryView : BasicView {

@@ -3,6 +3,7 @@ using DriftwoodIsland;
 using DriftwoodIsland.Data;
 using UnityEngine;
 using UnityEngine.UI;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

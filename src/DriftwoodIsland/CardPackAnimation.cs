@@ -2,6 +2,7 @@ using DriftwoodIsland.Data;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using OblaVan;
 
 namespace DriftwoodIsland {
 
@@ -52,16 +53,16 @@ namespace DriftwoodIsland {
 				switch (cardInfo.cardType) {
 					case CardType.Bird:
 						switch (cardInfo.birdType) {
-							case SkillType.Pigeon:
+							case SkillType.FIGHT:
 								image.overrideSprite = spritePigeon;
 								break;
-							case SkillType.Kiwi:
+							case SkillType.FORAGE:
 								image.overrideSprite = spriteKiwi;
 								break;
-							case SkillType.Woodpecker:
+							case SkillType.EXPLORE:
 								image.overrideSprite = spriteWoodpecker;
 								break;
-							case SkillType.Rooster:
+							case SkillType.BUILD:
 								image.overrideSprite = spriteRooster;
 								break;
 						}
@@ -72,13 +73,13 @@ namespace DriftwoodIsland {
 						break;
 				}
 				switch (cardInfo.rarityType) {
-					case RarityType.Common:
+					case RarityType.RARITY_COMMON:
 						corner.overrideSprite = spriteCommon;
 						break;
-					case RarityType.Rare:
+					case RarityType.RARITY_RARE:
 						corner.overrideSprite = spriteRare;
 						break;
-					case RarityType.Epic:
+					case RarityType.RARITY_EPIC:
 						corner.overrideSprite = spriteEpic;
 						break;
 				}

@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 
 using DriftwoodIsland.Data;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

@@ -2,11 +2,9 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using TMPro;
+using OblaVan;
 
-using Spine;
-using Spine.Unity;
 
-using I2.Loc;
 
 namespace DriftwoodIsland
 {

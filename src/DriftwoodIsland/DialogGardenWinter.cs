@@ -10,9 +10,8 @@ namespace DriftwoodIsland {
   using System.Collections.Generic;
   using Data;
   using Logic;
-  using Game;
+  using static Game;
   using PathologicalGames;
-  using ModestTree;
   using DriftwoodIsland;
 
   using TinkerIsland.Game.GardenWinter;

@@ -6,12 +6,12 @@ using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
 
 namespace DriftwoodIsland {
-	public class DisplayUtil {
+	public static class DisplayUtil {
 
 		/// <summary>
 		/// Sizes the image to the sprite's pixel rect. A null sprite leaves the size unchanged.
 		/// </summary>
-		public static void SetNativeSizeFromSprite(UnityEngine.UI.Image image, Sprite sprite = null)
+		public static void SetNativeSizeFromSprite(this UnityEngine.UI.Image image, Sprite sprite = null)
 		{
 			if(sprite != null) {
 				float width = sprite.rect.width, height = sprite.rect.height;
@@ -137,7 +137,7 @@ namespace DriftwoodIsland {
 			return ret;
 		}
 
-		public static string ReplaceWithIcons(string input) {
+		public static string ReplaceWithIcons(this string input) {
 			if(string.IsNullOrEmpty(input)) return input;
 			string result = string.Empty;
 

@@ -4,6 +4,7 @@ using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
 using PathologicalGames;
 using TMPro;
+using OblaVan;
 
 namespace DriftwoodIsland {
 	/// <summary>

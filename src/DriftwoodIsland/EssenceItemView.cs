@@ -1,17 +1,15 @@
-using I2.Loc;
 
 using UnityEngine;
 using UnityEngine.UI;
 
 using TMPro;
 
-using Spine.Unity;
-using Spine;
 
 using DG.Tweening;
 
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
+using OblaVan;
 
 namespace DriftwoodIsland
 {
@@ -66,19 +64,19 @@ namespace DriftwoodIsland
     /// </summary>
     public void RefreshCorners() {
       switch(Rarity) {
-      case RarityType.Common:
+      case RarityType.RARITY_COMMON:
         cornerTR.overrideSprite = cornerCommonBig;
         cornerBR.overrideSprite = cornerCommonSmall;
         cornerBL.overrideSprite = cornerCommonSmall;
         cornerTL.overrideSprite = cornerCommonSmall;
         break;
-      case RarityType.Rare:
+      case RarityType.RARITY_RARE:
         cornerTR.overrideSprite = cornerRareBig;
         cornerBR.overrideSprite = cornerRareSmall;
         cornerBL.overrideSprite = cornerRareSmall;
         cornerTL.overrideSprite = cornerRareSmall;
         break;
-      case RarityType.Epic:
+      case RarityType.RARITY_EPIC:
         cornerTR.overrideSprite = cornerEpicBig;
         cornerBR.overrideSprite = cornerEpicSmall;
         cornerBL.overrideSprite = cornerEpicSmall;

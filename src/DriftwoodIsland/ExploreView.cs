@@ -4,6 +4,7 @@ using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
 using UnityEngine.EventSystems;
 using DG.Tweening;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using PathologicalGames;
 using DriftwoodIsland.Data;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

@@ -9,7 +9,6 @@ using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
 using DG.Tweening;
 using System.Linq;
-using GameDataEditor;
 using UnityEngine.Purchasing;
 
 namespace DriftwoodIsland

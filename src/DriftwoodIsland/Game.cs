@@ -16,6 +16,7 @@ using System.IO;
 using DriftwoodIsland.Data.Meta;
 using Fabric.Crashlytics;
 using DG.Tweening;
+using OblaVan;
 
 namespace DriftwoodIsland
 {
@@ -814,11 +815,11 @@ namespace DriftwoodIsland
 			// while any other refusal just bounces back.
 			if (!PersonExtension.CanLabor (peopleView.CurrentModel, laborView.CurrentModel)) {
 				Person pe = PeopleView.CurrentModel;
-				if (pe is DriftwoodIsland.Data.Bird && label.Type != LaborType.fish) {
+				if (pe is DriftwoodIsland.Data.Bird && label.Type != LaborType.BirdCage) {
 					BubbleView.AddBubble (Localization.Get (575), PeopleView.CurrentView.transform);
-				} else if (!(pe is DriftwoodIsland.Data.Bird) && label.Type == LaborType.fish) {
+				} else if (!(pe is DriftwoodIsland.Data.Bird) && label.Type == LaborType.BirdCage) {
 					BubbleView.AddBubble (Localization.Get (576), PeopleView.CurrentView.transform);
-				} else if (pe is DriftwoodIsland.Data.Mech && label.Type == LaborType.flex) {
+				} else if (pe is DriftwoodIsland.Data.Mech && label.Type == LaborType.Mechanism) {
 				}
 				LaborView.HandleView.BounceBack ();
 				return false;

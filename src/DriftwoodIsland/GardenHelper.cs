@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Data.Collection;
+using static DriftwoodIsland.Data.Collection;
 using DriftwoodIsland.Logic;
 
 namespace DriftwoodIsland
@@ -54,7 +54,7 @@ namespace DriftwoodIsland
         {           
             var hpAvgMax = PeopleHelper.HpAvgMax();
             // Every bird's skill cap scales from the Crafting average, whatever its type.
-            var skillAvgMax = PeopleHelper.SkillAvgMax(SkillType.Crafting);
+            var skillAvgMax = PeopleHelper.SkillAvgMax(SkillType.BUILD);
 
             if (type == SkillType.None) { return null; }
             if (type == SkillType.Physique) { return null; }
@@ -98,32 +98,32 @@ namespace DriftwoodIsland
                 Vanilla = false,
                 Skills = new List<Skill>()
                 {
-                    new Skill() { Type = SkillType.Diplomacy },
-                    new Skill() { Type = SkillType.Diggy },
-                    new Skill() { Type = SkillType.Knowledge },
-                    new Skill() { Type = SkillType.Crafting }
+                    new Skill() { Type = SkillType.FIGHT },
+                    new Skill() { Type = SkillType.FORAGE },
+                    new Skill() { Type = SkillType.EXPLORE },
+                    new Skill() { Type = SkillType.BUILD }
                 }
             };
             // Unlock runs after the Lock object is assigned in the initializer.
             bird.Unlock();
 
             switch(type) {
-                case SkillType.Diplomacy:
+                case SkillType.FIGHT:
                     bird.DescriptionInfo.TitleId = 389;
                     bird.IconInfo.IconId = "bird_pigeon";
                     bird.IconInfo.GroupIconId = "bird_pigeon";
                     break;
-                case SkillType.Knowledge:
+                case SkillType.EXPLORE:
                     bird.DescriptionInfo.TitleId = 392;
                     bird.IconInfo.IconId = "bird_woodp";
                     bird.IconInfo.GroupIconId = "bird_woodp";       
                     break;
-                case SkillType.Diggy:
+                case SkillType.FORAGE:
                     bird.DescriptionInfo.TitleId = 390;                 
                     bird.IconInfo.IconId = "bird_kiwi";
                     bird.IconInfo.GroupIconId = "bird_kiwi";                    
                     break;    
-                case SkillType.Crafting:  
+                case SkillType.BUILD:  
                     bird.DescriptionInfo.TitleId = 391;                       
                     bird.IconInfo.IconId = "bird_cock";
                     bird.IconInfo.GroupIconId = "bird_cock";
@@ -354,7 +354,7 @@ namespace DriftwoodIsland
                     break;
                 case CardType.Bird:
                     switch(boosterCard.birdType) {
-                        case SkillType.Diplomacy:
+                        case SkillType.FIGHT:
                             switch(boosterCard.rarityType) {
                                 case RarityType.RARITY_COMMON:
                                     msg = Localization.Get(472);
@@ -367,7 +367,7 @@ namespace DriftwoodIsland
                                     break;
                             }
                             break;
-                        case SkillType.Diggy:
+                        case SkillType.FORAGE:
                             switch(boosterCard.rarityType) {
                                 case RarityType.RARITY_COMMON:
                                     msg = Localization.Get(482);
@@ -380,7 +380,7 @@ namespace DriftwoodIsland
                                     break;
                             }
                             break;
-                        case SkillType.Knowledge:
+                        case SkillType.EXPLORE:
                             switch(boosterCard.rarityType) {
                                 case RarityType.RARITY_COMMON:
                                     msg = Localization.Get(476);
@@ -393,7 +393,7 @@ namespace DriftwoodIsland
                                     break;
                             }
                             break;
-                        case SkillType.Crafting:
+                        case SkillType.BUILD:
                             switch(boosterCard.rarityType) {
                                 case RarityType.RARITY_COMMON:
                                     msg = Localization.Get(479);
@@ -472,10 +472,10 @@ namespace DriftwoodIsland
         {
             var skillTypes = new List<SkillType>() 
             {
-                SkillType.Diplomacy,
-                SkillType.Knowledge,
-                SkillType.Diggy,
-                SkillType.Crafting
+                SkillType.FIGHT,
+                SkillType.EXPLORE,
+                SkillType.FORAGE,
+                SkillType.BUILD
             };
             // The integer overload of Random.Range excludes its upper bound, so all four types are
             // possible.
@@ -516,19 +516,19 @@ namespace DriftwoodIsland
                     break;
                 case TinkerIsland.Game.Garden.GardenRewardType.KIWI:
                     cardType = CardType.Bird;
-                    birdType = SkillType.Diggy;
+                    birdType = SkillType.FORAGE;
                     break;
                 case TinkerIsland.Game.Garden.GardenRewardType.PIGEON:
                     cardType = CardType.Bird;
-                    birdType = SkillType.Diplomacy;
+                    birdType = SkillType.FIGHT;
                     break;
                 case TinkerIsland.Game.Garden.GardenRewardType.ROOSTER:
                     cardType = CardType.Bird;
-                    birdType = SkillType.Crafting;
+                    birdType = SkillType.BUILD;
                     break;
                 case TinkerIsland.Game.Garden.GardenRewardType.WOODPECKER:
                     cardType = CardType.Bird;
-                    birdType = SkillType.Knowledge;
+                    birdType = SkillType.EXPLORE;
                     break;
             }
 
@@ -567,19 +567,19 @@ namespace DriftwoodIsland
                     break;
                 case TinkerIsland.Game.GardenWinter.GardenRewardType.KIWI:
                     cardType = CardType.Bird;
-                    birdType = SkillType.Diggy;
+                    birdType = SkillType.FORAGE;
                     break;
                 case TinkerIsland.Game.GardenWinter.GardenRewardType.PIGEON:
                     cardType = CardType.Bird;
-                    birdType = SkillType.Diplomacy;
+                    birdType = SkillType.FIGHT;
                     break;
                 case TinkerIsland.Game.GardenWinter.GardenRewardType.ROOSTER:
                     cardType = CardType.Bird;
-                    birdType = SkillType.Crafting;
+                    birdType = SkillType.BUILD;
                     break;
                 case TinkerIsland.Game.GardenWinter.GardenRewardType.WOODPECKER:
                     cardType = CardType.Bird;
-                    birdType = SkillType.Knowledge;
+                    birdType = SkillType.EXPLORE;
                     break;
             }
 

@@ -1,4 +1,4 @@
-using Game;
+using static DriftwoodIsland.Game;
 using PathologicalGames;
 using System;
 using System.Collections.Generic;
@@ -8,10 +8,9 @@ using DriftwoodIsland.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Gamelogic.Extensions;
-using DynamicScrollView = RadicalLibrary.DynamicScrollView;
 using DG.Tweening;
 using DriftwoodIsland.Logic;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

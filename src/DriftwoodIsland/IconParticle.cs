@@ -1,6 +1,7 @@
 using PathologicalGames;
 using UnityEngine;
 using UnityEngine.UI;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

@@ -1,5 +1,5 @@
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Data.Collection;
+using static DriftwoodIsland.Data.Collection;
 using DriftwoodIsland.Logic;
 using UnityEngine;
 using UnityEngine.Events;

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
+using static DriftwoodIsland.Game;
 using DriftwoodIsland.Logic;
 
 namespace DriftwoodIsland
@@ -135,7 +135,7 @@ namespace DriftwoodIsland
 
         private bool CheckStart()
         {
-            return global::Game.Instance != null && global::Game.IsReady && !global::Game.IsSaving && Loader.Instance != null &&
+            return Game.Instance != null && Game.IsReady && !Game.IsSaving && Loader.Instance != null &&
                    Collection.IsGameDataLoaded && !Collection.DoUpgrade && Hourglass.IsChecked;
         }
 

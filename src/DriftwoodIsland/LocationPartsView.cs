@@ -6,12 +6,11 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Spine;
-using Spine.Unity;
 
 using TMPro;
 
 using DriftwoodIsland.Data;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

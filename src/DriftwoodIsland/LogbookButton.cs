@@ -45,14 +45,14 @@ namespace DriftwoodIsland {
 
         // Type is a flag set, so order matters: End wins over Fight, then Escape, then an
         // unaffordable Cost.
-        if ((data.type & ChoiceType.End) != ChoiceType.Undefined) {
+        if ((data.type & ChoiceType.End) != ChoiceType.None) {
           buttonImage.overrideSprite = spriteClose;
           data2 = "<i><b><sprite name=icons_exit_log></b></i><space=5>" + data2;
-        } else if ((data.type & ChoiceType.Fight) != ChoiceType.Undefined) {
+        } else if ((data.type & ChoiceType.Fight) != ChoiceType.None) {
           buttonImage.overrideSprite = spriteFight;
-        } else if ((data.type & ChoiceType.Escape) != ChoiceType.Undefined) {
+        } else if ((data.type & ChoiceType.Escape) != ChoiceType.None) {
           buttonImage.overrideSprite = spriteEscape;
-        } else if ((data.type & ChoiceType.Cost) != ChoiceType.Undefined && ShopManager.instance.CanPay(data.costGain) == false) {
+        } else if ((data.type & ChoiceType.Cost) != ChoiceType.None && ShopManager.instance.CanPay(data.costGain) == false) {
           buttonImage.overrideSprite = spriteDisabled;
         } else {
           buttonImage.overrideSprite = spriteDefault;

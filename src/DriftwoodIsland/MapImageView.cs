@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DriftwoodIsland.Data;
+using OblaVan;
 
 // Namespace
 namespace DriftwoodIsland

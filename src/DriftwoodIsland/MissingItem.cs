@@ -6,6 +6,7 @@ namespace DriftwoodIsland
   using TMPro;
 
   using DriftwoodIsland.Data;
+  using OblaVan;
 
   /// <summary>
   /// One row of the missing-resources dialog, showing the icon and the amount of a single price.

@@ -1,5 +1,3 @@
-using Spine;
-using Spine.Unity;
 
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,6 +5,7 @@ using UnityEngine.UI;
 using TMPro;
 
 using DriftwoodIsland.Data;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 using UnityEngine.Events;
 using TMPro;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

@@ -1,6 +1,7 @@
 using DriftwoodIsland.Data;
 using TMPro;
 using UnityEngine;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

@@ -19,17 +19,17 @@ namespace DriftwoodIsland{
 			var bird = model as Bird;
 
 			switch (bird.Rarity) {
-			case RarityType.Common: 
+			case RarityType.RARITY_COMMON: 
 				cornerTR.overrideSprite = cornerCommonBig;
 				cornerBR.overrideSprite = cornerCommonSmall;
 				cornerBL.overrideSprite = cornerCommonSmall;
 				break;
-			case RarityType.Rare: 
+			case RarityType.RARITY_RARE: 
 				cornerTR.overrideSprite = cornerRareBig;
 				cornerBR.overrideSprite = cornerRareSmall;
 				cornerBL.overrideSprite = cornerRareSmall;
 				break;
-			case RarityType.Epic: 
+			case RarityType.RARITY_EPIC: 
 				cornerTR.overrideSprite = cornerEpicBig;
 				cornerBR.overrideSprite = cornerEpicSmall;
 				cornerBL.overrideSprite = cornerEpicSmall;

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Data.Collection;
+using static DriftwoodIsland.Data.Collection;
 using DriftwoodIsland.Logic;
 
 namespace DriftwoodIsland
@@ -45,10 +45,10 @@ namespace DriftwoodIsland
 
             person.Skills = new System.Collections.Generic.List<Skill>() 
             {
-                new Skill() { Type = SkillType.Diplomacy },
-                new Skill() { Type = SkillType.Diggy },
-                new Skill() { Type = SkillType.Knowledge },
-                new Skill() { Type = SkillType.Crafting }
+                new Skill() { Type = SkillType.FIGHT },
+                new Skill() { Type = SkillType.FORAGE },
+                new Skill() { Type = SkillType.EXPLORE },
+                new Skill() { Type = SkillType.BUILD }
             };
 
             // Unlike generated birds, every skill starts full at the cap.

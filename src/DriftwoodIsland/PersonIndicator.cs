@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
+using OblaVan;
 
 namespace DriftwoodIsland{
 	public class PersonIndicator : ContainerView<Person> {

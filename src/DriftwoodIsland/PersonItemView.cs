@@ -1,10 +1,10 @@
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
-using LocalizationUtils;
 using PathologicalGames;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

@@ -61,7 +61,7 @@ namespace DriftwoodIsland
 			foreach (ShopManager.PriceTag priceTag in ShopManager.instance.GetPriceTags(CostGain))
 			{
 				// Only the last price tag is kept; earlier ones are overwritten.
-				text = DisplayUtil.ToString(priceTag, debug: true, sanitize: true);
+				text = DisplayUtil.ToString(priceTag);
 			}
 			Person person = Collection.GetObject<Person>(costGain.gainId);
 			characterView.Person = person;

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using OblaVan;
 
 namespace DriftwoodIsland
 {
@@ -135,7 +136,7 @@ namespace DriftwoodIsland
 			
 			if(_potentialDropLocation == null)
 			{
-				skillListView.HighliteSkill(SkillType.NONE);
+				skillListView.HighliteSkill(SkillType.None);
 			}
 			else if(LOCATION is Explore)
 			{
@@ -144,7 +145,7 @@ namespace DriftwoodIsland
 				var enemy = (LOCATION as Explore).GetEnemy();
 				if(enemy != null && enemy.person != null)
 				{
-					skillListView.HighliteSkill(SkillType.PERSON);					
+					skillListView.HighliteSkill(SkillType.FIGHT);					
 				}
 				else
 				{
@@ -165,7 +166,7 @@ namespace DriftwoodIsland
 			}
 			else
 			{
-				skillListView.HighliteSkill(SkillType.NONE);
+				skillListView.HighliteSkill(SkillType.None);
 			}
 		}
 

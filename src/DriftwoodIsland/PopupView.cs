@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

@@ -124,7 +124,7 @@ namespace DriftwoodIsland
 			List<Rehab> visibleModels = modelGroup.VisibleModels;
 			foreach (Rehab item in visibleModels)
 			{
-				if (item != null && item.Assignment != null && item.Assignment.State == AssignmentState.INPROGRESS)
+				if (item != null && item.Assignment != null && item.Assignment.State == AssignmentState.Active)
 				{
 					// Start and End both move back, so the duration stays the same and only the
 					// remaining time drops.
@@ -276,13 +276,13 @@ namespace DriftwoodIsland
 				{
 					switch (Collection.CookBook.VersionOverride.RushType)
 					{
-					case RushType.FULL:
+					case RushType.Full:
 						itemModifier2 = ShopManager.instance.CalculateRushCost(item);
 						break;
-					case RushType.QUICK:
+					case RushType.Promotional:
 						itemModifier2 = ShopManager.instance.CalculateRushCost(item);
 						break;
-					case RushType.HALF:
+					case RushType.Half:
 						itemModifier2 = ShopManager.instance.CalculateHalfCost(item);
 						break;
 					}

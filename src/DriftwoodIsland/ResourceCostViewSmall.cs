@@ -3,7 +3,6 @@ using UnityEngine.UI;
 
 using TMPro;
 
-using I2.Loc;
 
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;

@@ -2,18 +2,16 @@ using System;
 
 using DG.Tweening;
 
-using I2.Loc;
 
 using TMPro;
 
 using UnityEngine;
 using UnityEngine.UI;
 
-using Spine;
-using Spine.Unity;
 
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

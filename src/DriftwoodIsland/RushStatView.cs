@@ -183,18 +183,18 @@ namespace DriftwoodIsland {
 
             if(Collection.CookBook.VersionOverride != null) {
                 switch(Collection.CookBook.VersionOverride.RushType) {
-                    // DIAMONDS and BOTH show the icon. Only PRICE switches to the full image.
-                    case RushType.DIAMONDS: {
+                    // Full and Promotional show the icon. Only Half switches to the full image.
+                    case RushType.Full: {
                         iconImage.gameObject.SetActive(true);
                         fullImage.gameObject.SetActive(false);
                     }
                     break;
-                    case RushType.BOTH: {
+                    case RushType.Promotional: {
                         iconImage.gameObject.SetActive(true);
                         fullImage.gameObject.SetActive(false);
                     }
                     break;
-                    case RushType.PRICE: {
+                    case RushType.Half: {
                         iconImage.gameObject.SetActive(false);
                         fullImage.gameObject.SetActive(true);
                     }

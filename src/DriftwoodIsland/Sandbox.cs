@@ -1,5 +1,5 @@
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
+using static DriftwoodIsland.Game;
 using DriftwoodIsland.Logic;
 using DriftwoodIsland;
 using System;
@@ -137,7 +137,7 @@ namespace DriftwoodIsland {
         #endregion
 
         #region Bird2
-        public SkillType birdType = SkillType.Build;
+        public SkillType birdType = SkillType.BUILD;
         #endregion
 
         #region Functions

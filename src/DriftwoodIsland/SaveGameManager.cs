@@ -6,6 +6,7 @@ using TMPro;
 using PathologicalGames;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
+using OblaVan;
 
 namespace DriftwoodIsland {
     /// <summary>

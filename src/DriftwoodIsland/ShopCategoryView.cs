@@ -1,5 +1,6 @@
 using DriftwoodIsland.Data;
 using UnityEngine;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

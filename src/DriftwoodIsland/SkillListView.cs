@@ -7,6 +7,7 @@ using PathologicalGames;
 using DG.Tweening;
 
 using System;
+using OblaVan;
 
 namespace DriftwoodIsland
 {
@@ -42,7 +43,7 @@ namespace DriftwoodIsland
 			{
 				// With NONE every bar returns to full alpha. Otherwise only the matching type
 				// stays at 1 and the rest fade to 0.3.
-				float value = (TYPE != SkillType.NONE && skillView.type != TYPE ? 0.3f : 1f);	
+				float value = (TYPE != SkillType.None && skillView.type != TYPE ? 0.3f : 1f);	
 				skillView.view.canvasGroup.DOFade(value, 0.3f);			
 			}
 		}

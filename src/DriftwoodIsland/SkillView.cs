@@ -153,7 +153,7 @@ namespace DriftwoodIsland
 					textColor.style_id = "bar_orange";
 					textColorFull.style_id = "bar_orange";
 					break;
-				case SkillType.PERSON:
+				case SkillType.FIGHT:
 					if(fightIcon == null)
 					{
 						fightIcon = Collection.GetIcon<string>("fiT");

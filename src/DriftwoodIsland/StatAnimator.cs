@@ -4,6 +4,7 @@ using DG.Tweening;
 using UnityEngine;
 using DriftwoodIsland.Data;
 using PathologicalGames;
+using OblaVan;
 
 namespace DriftwoodIsland {
 

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using DriftwoodIsland.Data;
+using OblaVan;
 
 namespace DriftwoodIsland {
 	/// <summary>

@@ -8,6 +8,7 @@ namespace DriftwoodIsland {
   using UnityEngine;
   using UnityEngine.Events;
   using UnityEngine.UI;
+  using OblaVan;
 
   /// <summary>
   /// Turns queued stories into game events: it opens the next one when idle and routes the reader's

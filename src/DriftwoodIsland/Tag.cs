@@ -6,8 +6,7 @@ using DG.Tweening;
 
 using UnityEngine;
 using TMPro;
-using Spine;
-using Spine.Unity;
+using OblaVan;
 
 namespace DriftwoodIsland
 {

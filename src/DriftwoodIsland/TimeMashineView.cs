@@ -1,12 +1,13 @@
 using DG.Tweening;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Data.Collection;
 using DriftwoodIsland.Logic;
 using System;
 using UnityEngine;
+using OblaVan;
 
 namespace DriftwoodIsland
 {
+	using static DriftwoodIsland.Data.Collection;
 	/// <summary>
 	/// Drives the timed boost machine display: a looping bubble while it can be started, and a
 	/// countdown while it runs or cools down.

@@ -2,18 +2,12 @@ using System.Collections;
 
 using PathologicalGames;
 
-using Spine;
-using Spine.Unity;
 
 using UnityEngine;
 using UnityEngine.UI;
 
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Core.PathCore;
-using DG.Tweening.Core.Enums;
 
-using DriftwoodIslandSerializer;
 
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;

@@ -10,6 +10,7 @@ using DG.Tweening;
 using PathologicalGames;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
+using OblaVan;
 
 namespace DriftwoodIsland {
 	public class PeopleView : SelectableGroupView<Person, PersonView> {
@@ -760,7 +761,7 @@ namespace DriftwoodIsland {
 			base.Refresh(view);
 		}
 		public void OnClick() {
-			Game.ShopView.Open(ShopItemType.resource);
+			Game.ShopView.Open(ShopItemType.Resource);
 		}
 	}
 }

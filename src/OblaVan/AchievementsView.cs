@@ -1,9 +1,10 @@
 using DG.Tweening;
-using OblaVan.Logic;
+using DriftwoodIsland.Logic;
 using PathologicalGames;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using DriftwoodIsland;
 
 namespace OblaVan
 {

@@ -1,9 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
-using OblaVan.Data;
+using DriftwoodIsland.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using DriftwoodIsland;
 
 namespace OblaVan
 {

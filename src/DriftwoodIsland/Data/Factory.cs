@@ -1294,9 +1294,9 @@ namespace DriftwoodIsland.Data
 						if (refObject != null) {
 							labor.Type = refObject.Type;
 							labor.Level = refObject.Level;
-							// Any typed labor has its item modifier dropped; only LaborType.None
-							// keeps one.
-							if (labor.Type != LaborType.None) {
+							// Only a production labor (LaborType.Forest) keeps its item modifier;
+							// the other kinds drop theirs.
+							if (labor.Type != LaborType.Forest) {
 								labor.ItemModifier = null;
 							}
 						}
@@ -1609,10 +1609,10 @@ namespace DriftwoodIsland.Data
 
 			// Willy must exist in the collection; this block has no null check.
 			Person willy = Collection.GetObject<Person> ("person_willy");
-			Skill cookSkill = willy.FindSkill (SkillType.Cook);
+			Skill cookSkill = willy.FindSkill (SkillType.FORAGE);
 			float maxSkill = cookSkill.Max;
 
-			Skill buildSkill = willy.FindSkill (SkillType.Build);
+			Skill buildSkill = willy.FindSkill (SkillType.BUILD);
 			// A build, craft or scout skill at or above 19000 is pulled back down: its max is set
 			// to the cook max and a fixed amount is subtracted from it.
 			if (buildSkill.Current >= 19000f) {
@@ -1620,13 +1620,13 @@ namespace DriftwoodIsland.Data
 				buildSkill.RawCurrent -= 19994f;
 			}
 
-			Skill craftSkill = willy.FindSkill (SkillType.Craft);
+			Skill craftSkill = willy.FindSkill (SkillType.FIGHT);
 			if (craftSkill.Current >= 19000f) {
 				craftSkill.Max = maxSkill;
 				craftSkill.RawCurrent -= 19997f;
 			}
 
-			Skill scoutSkill = willy.FindSkill (SkillType.Scout);
+			Skill scoutSkill = willy.FindSkill (SkillType.EXPLORE);
 			if (scoutSkill.Current >= 19000f) {
 				scoutSkill.Max = maxSkill;
 				scoutSkill.RawCurrent -= 19997f;
@@ -2089,10 +2089,10 @@ namespace DriftwoodIsland.Data
 			// A mech starts with all four skills at zero, so FixPeople locks it unless its
 			// calculated skill comes out above zero.
 			mech.Skills = new List<Skill>();
-			mech.Skills.Add(new Skill(){ Type = SkillType.Cook, Max = 0, RawCurrent = 0 });
-			mech.Skills.Add(new Skill(){ Type = SkillType.Build, Max = 0, RawCurrent = 0 });
-			mech.Skills.Add(new Skill(){ Type = SkillType.Craft, Max = 0, RawCurrent = 0 });
-			mech.Skills.Add(new Skill(){ Type = SkillType.Scout, Max = 0, RawCurrent = 0 });
+			mech.Skills.Add(new Skill(){ Type = SkillType.FORAGE, Max = 0, RawCurrent = 0 });
+			mech.Skills.Add(new Skill(){ Type = SkillType.BUILD, Max = 0, RawCurrent = 0 });
+			mech.Skills.Add(new Skill(){ Type = SkillType.FIGHT, Max = 0, RawCurrent = 0 });
+			mech.Skills.Add(new Skill(){ Type = SkillType.EXPLORE, Max = 0, RawCurrent = 0 });
 
 
 			mech.Crew = new List<Person> ();
@@ -2830,7 +2830,7 @@ namespace DriftwoodIsland.Data
 		{
 			reader.Read(); //Move to first child
 			Labor labor = new Labor ();
-			labor.Type = LaborType.None;
+			labor.Type = LaborType.Forest;
 
 			string type = reader.GetAttribute("type");
 			if (!string.IsNullOrEmpty (type)) {

@@ -112,7 +112,7 @@ namespace DriftwoodIsland.Logic
             float amount = Mathf.Ceil(SkillCap() * SKILL_CAP_MULTIPLIER);
 
             int seconds = 3;
-            List<SkillType> skillTypes = new List<SkillType>() { SkillType.Gathering, SkillType.Hunting, SkillType.Mining, SkillType.Fishing };
+            List<SkillType> skillTypes = new List<SkillType>() { SkillType.BUILD, SkillType.EXPLORE, SkillType.FIGHT, SkillType.FORAGE };
             SkillType randomType = skillTypes[UnityEngine.Random.Range(0, skillTypes.Count)];
 
             Buff pearlBuff = CreatePearlModel(level, randomType, skillGain);
@@ -186,16 +186,16 @@ namespace DriftwoodIsland.Logic
             // A SkillType outside these four leaves the icon id empty.
             switch (skillModifier.Type)
             {
-                case SkillType.Gathering:
+                case SkillType.BUILD:
                     pearlIconId = "consumables_buffbeadyellow";
                     break;
-                case SkillType.Fishing:
+                case SkillType.FORAGE:
                     pearlIconId = "consumables_buffbeadgreen";
                     break;
-                case SkillType.Hunting:
+                case SkillType.EXPLORE:
                     pearlIconId = "consumables_buffbead_white";
                     break;
-                case SkillType.Mining:
+                case SkillType.FIGHT:
                     pearlIconId = "consumables_buffbeadorange";
                     break;
             }
@@ -213,19 +213,19 @@ namespace DriftwoodIsland.Logic
             // Fishing.
             switch (skillModifier.Type)
             {
-                case SkillType.Gathering:
+                case SkillType.BUILD:
                     titleId = 142;
                     descriptionId = 147;
                     break;
-                case SkillType.Hunting:
+                case SkillType.EXPLORE:
                     titleId = 143;
                     descriptionId = 148;
                     break;
-                case SkillType.Mining:
+                case SkillType.FIGHT:
                     titleId = 144;
                     descriptionId = 149;
                     break;
-                case SkillType.Fishing:
+                case SkillType.FORAGE:
                     titleId = 145;
                     descriptionId = 150;
                     break;
@@ -385,7 +385,7 @@ namespace DriftwoodIsland.Logic
                 }
                 // randomize the skill gain
                 int skillGain = UnityEngine.Random.Range(MIN_SKILL_GAIN, MAX_SKILL_GAIN);
-                List<SkillType> skillTypes = new List<SkillType>() { SkillType.Gathering, SkillType.Hunting, SkillType.Mining, SkillType.Fishing };
+                List<SkillType> skillTypes = new List<SkillType>() { SkillType.BUILD, SkillType.EXPLORE, SkillType.FIGHT, SkillType.FORAGE };
                 SkillType randomType = skillTypes[UnityEngine.Random.Range(0, skillTypes.Count)];
                 // The first argument is CreatePearlModel's level parameter. The model only uses it
                 // for the id, which ignores it.
@@ -824,7 +824,7 @@ namespace DriftwoodIsland.Logic
 
             foreach (Person person in persons)
             {
-                maxSkill = Mathf.Max(person.MaxSkill(SkillType.Gathering), maxSkill);
+                maxSkill = Mathf.Max(person.MaxSkill(SkillType.BUILD), maxSkill);
             }
 
             return maxSkill;

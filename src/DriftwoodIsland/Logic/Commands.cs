@@ -282,7 +282,7 @@ namespace DriftwoodIsland.Logic
         {
             for(int i = 0; i < people.Count; i++)
             {
-                location.Amount.Change(people[i].FindSkill(SkillType.SEARCH).Work());
+                location.Amount.Change(people[i].FindSkill(SkillType.EXPLORE).Work());
             }
             AfterWork(location, people);
             if(location.IsSearch())
@@ -323,7 +323,7 @@ namespace DriftwoodIsland.Logic
         {
             for(int i = 0; i < people.Count; i++)
             {
-                Change change = people[i].FindSkill(SkillType.COLLECT).Work();
+                Change change = people[i].FindSkill(SkillType.FORAGE).Work();
                 location.Amount.Change(change);
             }
             // Consumables take priority over collecting, and collecting only happens once the
@@ -458,7 +458,7 @@ namespace DriftwoodIsland.Logic
                 {
                     AchievementManager.TriggerEvent(EventTrigger.COMPLETE_BUILD, location.Group);
                 }
-                if(location.Tier.Category == BuildCategory.TOOL)
+                if(location.Tier.Category == BuildCategory.Tool)
                 {
                     AchievementManager.TriggerEvent(EventTrigger.BUILD_TOOL, null);
                 }

@@ -74,7 +74,7 @@ namespace DriftwoodIsland.Logic {
 		public static TimeSpan ProjectedCountdown(this Location location) {
 			// While exploring, the live remaining time is shown rather than a fresh projected
 			// duration.
-			if (location.IsOccupied() && location.Assignment.State == AssignmentState.EXPLORING) {
+			if (location.IsOccupied() && location.Assignment.State == AssignmentState.Active) {
 				return location.Countdown();
 			}
 			return location.ProjectedDuration();

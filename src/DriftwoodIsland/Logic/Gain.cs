@@ -1,15 +1,16 @@
 namespace DriftwoodIsland.Logic
 {
 	using DriftwoodIsland.Data;
-	using Factory = DriftwoodIsland.Data.Collection.Factory;
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
 	using System.Xml;
 	using UnityEngine;
+	using OblaVan;
 
 	public static class Gain 
 	{
+		private static Factory Factory { get { return Collection.Factory; } }
 		/// <summary>
 		/// When false, unlocks are not marked new and no refresh or animation is queued.
 		/// </summary>
@@ -380,7 +381,7 @@ namespace DriftwoodIsland.Logic
 
 		private static void GainInviteFriends(string xml)
 		{
-			Connection c = SocialManager.GetConnection<FacebookConnection>();
+			BaseConnection c = SocialManager.GetConnection<FacebookConnection>();
 			FacebookConnection fb = c as FacebookConnection;
 			fb.InviteFriends();
 		}

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Data.Collection;
 using UnityEngine;
 
 namespace DriftwoodIsland.Logic {
+	using static DriftwoodIsland.Data.Collection;
 
 	public static class LocationExtension {
 
@@ -143,15 +143,15 @@ namespace DriftwoodIsland.Logic {
 		}
 
 		public static bool IsBusyWorking(this Location location) {
-			return location.IsOccupied() && location.Assignment.State == AssignmentState.Start;
+			return location.IsOccupied() && location.Assignment.State == AssignmentState.Active;
 		}
 
 		public static bool IsReadyForWork(this Location location) {
-			return location.IsOccupied() && location.Assignment.State == AssignmentState.Filling;
+			return location.IsOccupied() && location.Assignment.State == AssignmentState.InactiveNotEnoughMeterial;
 		}
 
 		public static bool IsDoneWorking(this Location location) {
-			return location.IsOccupied() && location.Assignment.State == AssignmentState.End;
+			return location.IsOccupied() && location.Assignment.State == AssignmentState.InactiveNotEnoughPeople;
 		}
 
 		#endregion
@@ -260,7 +260,7 @@ namespace DriftwoodIsland.Logic {
 		#region Labor
 
 		public static bool HasProduction(this Labor location) {
-			return location.Type == LaborType.Production;
+			return location.Type == LaborType.Forest;
 		}
 
 		/// <summary>
@@ -281,7 +281,7 @@ namespace DriftwoodIsland.Logic {
 				int num = 0;
 				for (int i = 0; i < location.Assignment.People.Count; i++) {
 					if (Work.IsProducing(location.Assignment.People[i], time)) {
-						location.ItemModifier.Current += location.Assignment.People[i].FindSkill(SkillType.Workmanship).Current * location.SkillFactor;
+						location.ItemModifier.Current += location.Assignment.People[i].FindSkill(SkillType.FORAGE).Current * location.SkillFactor;
 						++num;
 					}
 				}

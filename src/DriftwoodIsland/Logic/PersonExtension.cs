@@ -275,7 +275,7 @@ namespace DriftwoodIsland.Logic
 
         public static bool CanExplore(this Person person)
         {
-            Skill exploreSkill = person.FindSkill(SkillType.Explore);
+            Skill exploreSkill = person.FindSkill(SkillType.EXPLORE);
 
             bool hasExploreSkill = (exploreSkill != null && !Mathf.Approximately(exploreSkill.Max, 0f)) ? true : false;
 
@@ -284,7 +284,7 @@ namespace DriftwoodIsland.Logic
 
         public static bool CanForage(this Person person)
         {
-            Skill gatherSkill = person.FindSkill(SkillType.Gather);
+            Skill gatherSkill = person.FindSkill(SkillType.FORAGE);
 
             bool hasGatherSkill = (gatherSkill != null && !Mathf.Approximately(gatherSkill.Max, 0f)) ? true : false;
 
@@ -293,22 +293,22 @@ namespace DriftwoodIsland.Logic
 
         public static bool CanLabor(this Person person, Labor labor)
         {
-            Skill gatherSkill = person.FindSkill(SkillType.Gather);
+            Skill gatherSkill = person.FindSkill(SkillType.FORAGE);
 
             bool hasGatherSkill = (gatherSkill != null && !Mathf.Approximately(gatherSkill.Max, 0f)) ? true : false;
 
             if (!hasGatherSkill)
                 return false;
 
-            // Needs a nonzero gather skill first; fly is birds only, mech excludes mechs and
-            // birds, dig excludes birds, other labor is refused.
+            // Needs a nonzero gather skill first; the bird cage is birds only, the mechanism
+            // excludes mechs and birds, the forest excludes birds.
             switch (labor.Type)
             {
-                case LaborType.Fly:
+                case LaborType.BirdCage:
                     return person is Bird ? true : false;
-                case LaborType.Mech:
+                case LaborType.Mechanism:
                     return (person is Mech || person is Bird) ? false : true;
-                case LaborType.Dig:
+                case LaborType.Forest:
                     return (!(person is Bird)) ? true : false;
                 default:
                     return false;
@@ -317,7 +317,7 @@ namespace DriftwoodIsland.Logic
 
         public static bool CanBuild(this Person person)
         {
-            Skill craftSkill = person.FindSkill(SkillType.Craft);
+            Skill craftSkill = person.FindSkill(SkillType.BUILD);
 
             bool hasCraftSkill = (craftSkill != null && !Mathf.Approximately(craftSkill.Max, 0f)) ? true : false;
 

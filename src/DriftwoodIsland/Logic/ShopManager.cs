@@ -416,16 +416,16 @@ namespace DriftwoodIsland.Logic
 				if (skillModifier != null)
 				{
 					switch (skillModifier.Type){
-					case SkillType.EXPLORATION:
+					case SkillType.EXPLORE:
 						tag.icon = Collection.GetIcon<string>("exT");;
 						break;
-					case SkillType.FISHING:
+					case SkillType.FORAGE:
 						tag.icon = Collection.GetIcon<string>("frT");;
 						break;
-					case SkillType.BUILDING:
+					case SkillType.BUILD:
 						tag.icon = Collection.GetIcon<string>("buT");;
 						break;
-					case SkillType.FIGHTING:
+					case SkillType.FIGHT:
 						tag.icon = Collection.GetIcon<string>("fiT");;
 						break;
 					}

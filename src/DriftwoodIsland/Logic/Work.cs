@@ -73,7 +73,7 @@ namespace DriftwoodIsland.Logic
 			case AssignmentType.Permanent:
 				assignment.End = Hourglass.ProjectedNow;
 				var labor = assignment.Location as Labor;
-				if (labor != null && labor.Type == LaborType.Basket &&
+				if (labor != null && labor.Type == LaborType.Forest &&
 				    assignment.People != null && assignment.People.Count > 0) {
 					for (var i = assignment.People.Count - 1; i >= 0; i--) {
 						var person = assignment.People[i];
@@ -194,7 +194,7 @@ namespace DriftwoodIsland.Logic
 		private static void ResetTimer(Assignment assignment, bool force = false)
 		{
 			var labor = assignment.Location as Labor;
-			if (labor != null && labor.Type == LaborType.Basket &&
+			if (labor != null && labor.Type == LaborType.Forest &&
 			    assignment.People != null && assignment.People.Count > 0) {
 				for (var i = assignment.People.Count - 1; i >= 0; i--) {
 					var person = assignment.People[i];
@@ -336,13 +336,13 @@ namespace DriftwoodIsland.Logic
 			if (assignment != null) {
 				if (Collection.CookBook.VersionOverride != null) {
 					switch (Collection.CookBook.VersionOverride.RushType) {
-						case RushType.RUSH_30_30:
+						case RushType.Full:
 							Rush(assignment);
 							break;
-						case RushType.BUY:
+						case RushType.Promotional:
 							Rush(assignment);
 							break;
-						case RushType.RUSH_100_50:
+						case RushType.Half:
 							if (DurationExtension.Countdown(assignment).TotalSeconds <= GlobalSettings.GetValue(GlobalSettings.Category.RUSH_RANGE_1))
 								Rush(assignment);
 							else

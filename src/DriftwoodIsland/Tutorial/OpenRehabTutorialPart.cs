@@ -50,7 +50,7 @@ namespace DriftwoodIsland.Tutorial
                 mode = 0;
                 handTransform.position = Game.RehabView.AnimationTarget.position + new Vector3(16, -16, 0);
             }
-            else if (Game.ShopView.IsOpen(ShopItemType.Upgrade))
+            else if (Game.ShopView.IsOpen(ShopItemType.Person))
             {
                 rehabOpened = true;
                 handTransform.position = Game.ShopView.closeButton.transform.position;

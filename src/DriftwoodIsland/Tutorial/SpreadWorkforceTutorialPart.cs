@@ -29,8 +29,8 @@ namespace DriftwoodIsland.Tutorial {
 		public override bool CanDeploy(Location location, Person person) {
 			// A null location is always allowed.
 			if(location == null) return true;
-			Skill strength = Game.PeopleView.CurrentModel.FindSkill(SkillType.Strength);
-			Skill intellect = Game.PeopleView.CurrentModel.FindSkill(SkillType.Intellect);
+			Skill strength = Game.PeopleView.CurrentModel.FindSkill(SkillType.FORAGE);
+			Skill intellect = Game.PeopleView.CurrentModel.FindSkill(SkillType.EXPLORE);
 			// People whose strength is above their intellect may only go to forage, and only while
 			// a forage is selected; everyone else may only go to explore.
 			if(strength.Current > intellect.Current && Game.ForageView.CurrentModel != null) {
@@ -80,8 +80,8 @@ namespace DriftwoodIsland.Tutorial {
 			RectTransform target = null;
 			// Nobody selected means there is no drag path to place.
 			if(Game.PeopleView.CurrentModel == null) return;
-			Skill strength = Game.PeopleView.CurrentModel.FindSkill(SkillType.Strength);
-			Skill intellect = Game.PeopleView.CurrentModel.FindSkill(SkillType.Intellect);
+			Skill strength = Game.PeopleView.CurrentModel.FindSkill(SkillType.FORAGE);
+			Skill intellect = Game.PeopleView.CurrentModel.FindSkill(SkillType.EXPLORE);
 			if(strength.Current > intellect.Current && Game.ForageView.CurrentModel != null) {
 				target = Game.ForageView.HandleView.AnimationTarget;
 			} else if(Game.ExploreView.CurrentModel != null) {

@@ -1,0 +1,11 @@
+namespace DriftwoodIsland
+{
+	/// <summary>
+	/// The kind of a garden reward card: a bird or essence.
+	/// </summary>
+	public enum CardType
+	{
+		Bird,
+		Essence
+	}
+}

@@ -1,0 +1,10 @@
+namespace TinkerIsland.Game.GardenWinter {
+    /// <summary>
+    /// Rarity of a garden reward, in the order of GardenSettings.rarityChances.
+    /// </summary>
+    public enum GardenRewardRarity {
+        COMMON,
+        RARE,
+        EPIC
+    }
+}

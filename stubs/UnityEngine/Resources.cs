@@ -1,0 +1,168 @@
+// Stand-in for UnityEngine (engine core): Resources - text files from a Resources folder, prefabs from the prefab table, blank art.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine
+{
+	public class TextAsset : Object
+	{
+		byte[] m_Bytes = new byte[0];
+		public TextAsset() { }
+		public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
+		internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
+		public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
+		public byte[] bytes { get { return m_Bytes; } }
+		public override string ToString() { return text; }
+	}
+
+	public sealed class ResourceRequest : AsyncOperation
+	{
+		internal Object m_Asset;
+		public Object asset { get { return m_Asset; } }
+	}
+
+	public static class Resources
+	{
+		static readonly Dictionary<string, GameObject> s_Prefabs = new Dictionary<string, GameObject>();
+		static Dictionary<string, string> s_Table;
+
+		internal static void ClearCache()
+		{
+			foreach (GameObject go in s_Prefabs.Values) Engine.DestroyNow(go);
+			s_Prefabs.Clear();
+			s_Table = null;
+		}
+
+		public static Object Load(string path) { return Load(path, typeof(Object)); }
+		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+		public static Object Load(string path, Type type)
+		{
+			if (type == typeof(GameObject)) return LoadPrefab(path);
+			if (type == typeof(Object))
+			{
+				Object o = LoadText(path);
+				return o != null ? o : LoadPrefab(path);
+			}
+			if (typeof(TextAsset).IsAssignableFrom(type)) return LoadText(path);
+			if (typeof(Component).IsAssignableFrom(type))
+			{
+				GameObject go = LoadPrefab(path);
+				return go == null ? null : go.GetComponent(type);
+			}
+			if (type.IsAbstract) return null;
+			Object blank = (Object)Activator.CreateInstance(type, true);
+			blank.name = Path.GetFileName(path);
+			return blank;
+		}
+
+		public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
+
+		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
+		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
+		public static ResourceRequest LoadAsync(string path, Type type)
+		{
+			ResourceRequest r = new ResourceRequest();
+			r.m_Asset = Load(path, type);
+			r.m_Progress = 1f;
+			r.m_Done = true;
+			return r;
+		}
+
+		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { m_Progress = 1f, m_Done = true }; }
+		public static void UnloadAsset(Object assetToUnload) { }
+
+		static TextAsset LoadText(string path)
+		{
+			string full = Path.Combine(Engine.ResourcesPath, path.Replace('/', Path.DirectorySeparatorChar));
+			string dir = Path.GetDirectoryName(full);
+			if (!Directory.Exists(dir)) return null;
+			string file = null;
+			if (File.Exists(full)) file = full;
+			else
+				foreach (string f in Directory.GetFiles(dir, Path.GetFileName(full) + ".*"))
+					if (Path.GetFileNameWithoutExtension(f) == Path.GetFileName(full) && !f.EndsWith(".meta")) { file = f; break; }
+			if (file == null) return null;
+			TextAsset t = new TextAsset(File.ReadAllBytes(file));
+			t.name = Path.GetFileNameWithoutExtension(file);
+			return t;
+		}
+
+		/// <summary>The prefab asset of that name from prefabs.txt ("Name: Full.Type, Other.Type" a line), built once.
+		/// It is a template: its components never run; Instantiate makes live copies.</summary>
+		internal static GameObject LoadPrefab(string path)
+		{
+			GameObject go;
+			if (s_Prefabs.TryGetValue(path, out go) && Object.Alive(go)) return go;
+			if (s_Table == null) s_Table = ReadTable();
+			string types;
+			if (!s_Table.TryGetValue(path, out types)) return null;
+			Engine.s_MakingAssets++;
+			try
+			{
+				go = new GameObject(Path.GetFileName(path));
+				go.m_Asset = true;
+				foreach (string tn in types.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+				{
+					Type t = Engine.FindType(tn.Trim());
+					if (t == null) Debug.LogError("Prefab '" + path + "': no type " + tn.Trim());
+					else go.AddComponent(t);
+				}
+				Engine.FillTree(go, new List<GameObject>());
+			}
+			finally { Engine.s_MakingAssets--; }
+			s_Prefabs[path] = go;
+			return go;
+		}
+
+		static Dictionary<string, string> ReadTable()
+		{
+			Dictionary<string, string> table = new Dictionary<string, string>();
+			string file = Path.Combine(Engine.ResourcesPath, "prefabs.txt");
+			if (!File.Exists(file)) return table;
+			foreach (string raw in File.ReadAllLines(file))
+			{
+				string line = raw.Trim();
+				int i = line.IndexOf(':');
+				if (line.Length == 0 || line.StartsWith("#") || i < 0) continue;
+				table[line.Substring(0, i).Trim()] = line.Substring(i + 1);
+			}
+			return table;
+		}
+	}
+
+	public static partial class Engine
+	{
+		static string s_ResourcesPath;
+
+		/// <summary>The Resources folder (default: "Resources" next to the running assembly).</summary>
+		public static string ResourcesPath
+		{
+			get { return s_ResourcesPath ?? Path.Combine(AppContext.BaseDirectory, "Resources"); }
+			set { s_ResourcesPath = value; Resources.ClearCache(); }
+		}
+
+		/// <summary>A live copy of the prefab of that name from the prefab table (null if the table has none).</summary>
+		public static GameObject CreatePrefab(string name, Transform parent = null)
+		{
+			GameObject asset = Resources.LoadPrefab(name);
+			return asset == null ? null : (GameObject)Clone(asset, parent, false);
+		}
+
+		static readonly Dictionary<string, Type> s_Types = new Dictionary<string, Type>();
+		/// <summary>A type by full name in any loaded assembly.</summary>
+		public static Type FindType(string fullName)
+		{
+			Type t;
+			if (s_Types.TryGetValue(fullName, out t)) return t;
+			foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				t = a.GetType(fullName);
+				if (t != null) break;
+			}
+			if (t != null) s_Types[fullName] = t;
+			return t;
+		}
+	}
+}
