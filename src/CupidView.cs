@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
-using DriftwoodIsland.Server;
 using static DriftwoodIsland.Game;
 
 

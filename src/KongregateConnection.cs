@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine.Purchasing;
+using DriftwoodIsland.Logic;
 
 /// <summary>
 /// Wraps the Kongregate SDK for analytics, purchase reporting, receipt verification, web windows
@@ -293,7 +294,7 @@ public class KongregateConnection : BaseConnection {
 
             // Messages from all commands are gathered into one toast, shown only if there is text.
             if(sb.Length > 0)
-                DriftwoodIsland.ToastView.AddToastMessage(sb.ToString(), duration:2.5f);
+                DriftwoodIsland.ToastView.AddToastMessage(sb.ToString(), 2.5f);
         }
         catch(Exception e) {
             Debug.LogWarning("Error handling swrve action: " + action + "\n" + e.StackTrace);

@@ -6,6 +6,7 @@ using DG.Tweening;
 using PathologicalGames;
 using DriftwoodIsland.Data;
 using static DriftwoodIsland.Game;
+using DriftwoodIsland;
 
 /// <summary>
 /// Language picker that fills its list from the pool on every open and empties it on close.

@@ -7,6 +7,7 @@ using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using DriftwoodIsland;
 
 public class ValuePackButton : MonoBehaviour
 {

@@ -37,7 +37,7 @@ namespace DriftwoodIsland
         /// <summary>
         /// Queued, so the icons fly only after every animation added earlier has finished.
         /// </summary>
-        public static void AnimateIcon(object obj, RectTransform from, RectTransform to, int amount, float duration = 1f, float delay = 0f, bool isResource = true)
+        public static void AnimateIcon(object obj, RectTransform from, RectTransform to, int amount = 1, float duration = 1f, float delay = 0f, bool isResource = true)
         {
             Add(AnimateIcons(obj, from, to, amount, duration, delay, isResource));
         }

@@ -262,16 +262,16 @@ namespace DriftwoodIsland {
     void OnCageUnlock() {
       Labor cage = Collection.GetObject<Labor>("bird_cage");
       cage.Unlock();
-      LaborView.Refresh();
-      LaborView.Select(cage);
-      LaborView.Focus(cage);
+      Game.LaborView.Refresh();
+      Game.LaborView.Select(cage);
+      Game.LaborView.Focus(cage);
 
       showBirdCagePopup = true;
     }
 
     void OnEssenceUnlock() {
       Collection.GameData.World.UseEssence = true;
-      ShopView.Refresh();
+      Game.ShopView.Refresh();
     }
 
     void OnSendEvent(string ID, Dictionary<string, object> DATA) {
@@ -385,7 +385,7 @@ namespace DriftwoodIsland {
 
       rewards.Clear();
 
-      PeopleView.AnimateBirds(birds, 1f);
+      Game.PeopleView.AnimateBirds(birds, 1f);
 
       if (essence == true) {
         Resource resource = Collection.GetObject<Resource>("resource_essence");

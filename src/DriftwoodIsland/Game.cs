@@ -13,7 +13,6 @@ using DriftwoodIsland.Tutorial;
 using DriftwoodIsland.Data;
 using ProtoBuf.Meta;
 using System.IO;
-using DriftwoodIsland.Data.Meta;
 using Fabric.Crashlytics;
 using DG.Tweening;
 using OblaVan;

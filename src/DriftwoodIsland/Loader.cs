@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 using TMPro;
-using DriftwoodIsland.UI;
 using System;
 using DriftwoodIsland.Data;
 

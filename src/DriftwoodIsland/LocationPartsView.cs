@@ -128,6 +128,32 @@ namespace DriftwoodIsland
       hasParts = true;
     }
 
+    void RefreshParts() {
+      // Slot mode: one slot for each part, the bar hidden. A held part shows shownSprite, a
+      // missing one unknownSprite (when canShowUnknown) or hiddenSprite; spare slots noSprite.
+      if (barContainer.gameObject.activeSelf) {
+        barContainer.gameObject.SetActive(false);
+      }
+      if (!partContainer.gameObject.activeSelf) {
+        partContainer.gameObject.SetActive(true);
+      }
+
+      int count = parts == null ? 0 : parts.Count;
+      for (int i = 0; i < slotImages.Count; i++) {
+        Sprite sprite = noSprite;
+        if (i < count) {
+          bool held = parts[i].Item.Amount.Current >= parts[i].Max;
+          sprite = held ? shownSprite : (canShowUnknown ? unknownSprite : hiddenSprite);
+        }
+        slotImages[i].sprite = sprite;
+        if (i < slotButtons.Count) {
+          slotButtons[i].interactable = canShowPopups && i < count;
+        }
+      }
+
+      hasParts = count > 0;
+    }
+
     /// <summary>
     /// Refresh this instance.
     /// </summary>

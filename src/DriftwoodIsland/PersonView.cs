@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using OblaVan;
+using DriftwoodIsland.Logic;
 
 namespace DriftwoodIsland
 {

@@ -369,7 +369,7 @@ namespace DriftwoodIsland
 				characterView.Clear();
 				characterView = null;
 			}
-			timeStatView.SetTime(currentModel.ProjectedCountdown(), currentModel.ProjectedDuration(), skipTraits: false);
+			timeStatView.SetTime(currentModel.ProjectedCountdown(), currentModel.ProjectedDuration(), false);
 		}
 
 		public override void Clear()

@@ -109,8 +109,8 @@ namespace DriftwoodIsland {
         public void GenerateBird(SkillType birdType, RarityType rarityType) {
             var bird = GardenHelper.GenerateBird(birdType, rarityType);
             Collection.AddObject(bird);
-            PeopleView.Refresh();
-            PeopleView.Group.Select(bird);
+            Game.PeopleView.Refresh();
+            Game.PeopleView.Group.Select(bird);
         }
         #endregion
 

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using DriftwoodIsland.Data;
 using TMPro;
+using DriftwoodIsland.Logic;
 
 // Namespace
 namespace DriftwoodIsland

@@ -8,6 +8,7 @@ using DG.Tweening;
 
 using System;
 using OblaVan;
+using DriftwoodIsland.Logic;
 
 namespace DriftwoodIsland
 {

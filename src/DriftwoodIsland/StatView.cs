@@ -10,7 +10,7 @@ namespace DriftwoodIsland {
 	/// </summary>
 	public class StatView : BasicView {
         /// <summary> Sprite for the full image  </summary>
-        public Sprite FullSprite { set { if(fullSprite != value) { fullSprite = value; fullImage.sprite = fullSprite; } } }
+        public Sprite FullSprite { get { return fullSprite; } set { if(fullSprite != value) { fullSprite = value; fullImage.sprite = fullSprite; } } }
         /// <summary>
         /// Native size is reapplied on every set, even when the sprite is unchanged.
         /// </summary>

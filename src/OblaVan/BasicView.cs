@@ -22,7 +22,7 @@ namespace OblaVan
         /// Waits preDelay, refreshes, then waits postDelay so a caller yielding on it also waits
         /// out the tail.
         /// </summary>
-        public virtual IEnumerator RefreshDelay(float preDelay, float postDelay)
+        public virtual IEnumerator RefreshDelay(float preDelay = 0f, float postDelay = 0f)
         {
             yield return new WaitForSeconds(preDelay);
 

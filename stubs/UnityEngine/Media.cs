@@ -33,6 +33,7 @@ namespace UnityEngine
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; }
 		public static RenderTexture active { get; set; }
 		public bool autoGenerateMips { get; set; }
+		public bool Create() { return true; }
 		public void DiscardContents() { }
 		public void Release() { }
 	}

@@ -275,7 +275,7 @@ namespace DriftwoodIsland.Logic
 				Collection.AddObject(generatedBirddGuy);
 				// The new bird is added to game data before workers are told, so the people
 				// handlers can find it.
-				Work.OnPeopleAdd(new List<Person>{generatedBirddGuy});
+				Work.OnPeopleAdd.Invoke(new List<Person>{generatedBirddGuy});
 			}
 		}
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Events;
 
 using DriftwoodIsland.Data;
-using DriftwoodIsland.PersonModule;
 
 namespace DriftwoodIsland.Logic{
 	/// <summary>
