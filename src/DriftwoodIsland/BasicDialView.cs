@@ -134,6 +134,10 @@ namespace DriftwoodIsland
 		{
 			base.Init();
 
+			if (bgo != null) {
+				bgo.Init();
+			}
+
 			isDialOpen = false;
 			isDialClosed = true;
 			isHandleOpen = false;

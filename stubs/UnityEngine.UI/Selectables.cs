@@ -47,6 +47,8 @@ namespace UnityEngine.UI
 		}
 	}
 
+	// A button comes with its Image, as the editor's UI menu creates it (button.image is its target graphic).
+	[RequireComponent(typeof(Image))]
 	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
 	{
 		[Serializable]

@@ -89,7 +89,7 @@ namespace UnityEngine
 			return t;
 		}
 
-		/// <summary>The prefab asset of that name from prefabs.txt ("Name: Full.Type, Other.Type" a line), built once.
+		/// <summary>The prefab asset of that name from prefabs.txt ("Name: Full.Type, Other.Type[; child: Type, ...]" a line), built once.
 		/// It is a template: its components never run; Instantiate makes live copies.</summary>
 		internal static GameObject LoadPrefab(string path)
 		{
@@ -103,17 +103,31 @@ namespace UnityEngine
 			{
 				go = new GameObject(Path.GetFileName(path));
 				go.m_Asset = true;
-				foreach (string tn in types.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+				string[] parts = types.Split(';');
+				AddComponents(go, parts[0], path);
+				// "; child: Type, Type" gives a child of that name (the object of the root's field of that name).
+				for (int i = 1; i < parts.Length; i++)
 				{
-					Type t = Engine.FindType(tn.Trim());
-					if (t == null) Debug.LogError("Prefab '" + path + "': no type " + tn.Trim());
-					else go.AddComponent(t);
+					int c = parts[i].IndexOf(':');
+					GameObject child = new GameObject(parts[i].Substring(0, c).Trim());
+					child.transform.SetParent(go.transform, false);
+					AddComponents(child, parts[i].Substring(c + 1), path);
 				}
 				Engine.FillTree(go, new List<GameObject>());
 			}
 			finally { Engine.s_MakingAssets--; }
 			s_Prefabs[path] = go;
 			return go;
+		}
+
+		static void AddComponents(GameObject go, string types, string path)
+		{
+			foreach (string tn in types.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				Type t = Engine.FindType(tn.Trim());
+				if (t == null) Debug.LogError("Prefab '" + path + "': no type " + tn.Trim());
+				else go.AddComponent(t);
+			}
 		}
 
 		static Dictionary<string, string> ReadTable()
@@ -156,11 +170,19 @@ namespace UnityEngine
 		{
 			Type t;
 			if (s_Types.TryGetValue(fullName, out t)) return t;
-			foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+			// The assemblies loaded beside the engine first (a test may load the game more than once, each in its own context).
+			var here = System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(Engine).Assembly);
+			foreach (System.Reflection.Assembly a in here.Assemblies)
 			{
 				t = a.GetType(fullName);
 				if (t != null) break;
 			}
+			if (t == null)
+				foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+				{
+					t = a.GetType(fullName);
+					if (t != null) break;
+				}
 			if (t != null) s_Types[fullName] = t;
 			return t;
 		}

@@ -192,9 +192,16 @@ namespace UnityEngine
 				if (!IsSerialized(f)) continue;
 				Type ft = f.FieldType;
 				object v = f.GetValue(target);
-				if (v != null) continue;
+				if (v != null)
+				{
+					// A plain serializable object that the scene declaration gave: its own null fields are filled too.
+					if (IsPlainSerializable(ft) && depth < 4) FillObject(v, go, path, depth + 1);
+					continue;
+				}
+				GameObject named = NamedChild(go, f.Name);
 				if (ft == typeof(GameObject))
 				{
+					if (named != null) { f.SetValue(target, named); continue; }
 					GameObject child = NewChild(go, f.Name);
 					f.SetValue(target, child);
 					FillTree(child, path);
@@ -202,6 +209,12 @@ namespace UnityEngine
 				else if (typeof(Component).IsAssignableFrom(ft))
 				{
 					if (ft.IsAbstract || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour) || ft.IsGenericTypeDefinition) continue;
+					if (named != null)
+					{
+						// A child that the declaration gave under the field's name is the field's object.
+						f.SetValue(target, typeof(Transform).IsAssignableFrom(ft) ? named.m_Transform : (named.GetComponent(ft) ?? named.AddComponent(ft)));
+						continue;
+					}
 					Component found = null;
 					if (!typeof(Transform).IsAssignableFrom(ft))
 						for (int i = path.Count - 1; i >= 0 && found == null; i--) found = path[i].GetComponent(ft);
@@ -225,14 +238,26 @@ namespace UnityEngine
 				else if (ft == typeof(string)) f.SetValue(target, "");
 				else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
 				else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
-				else if (ft.IsClass && !ft.IsAbstract && ft.IsDefined(typeof(SerializableAttribute), false) && !ft.IsGenericTypeDefinition && ft.Assembly != typeof(object).Assembly
-					&& ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null && depth < 4)
+				else if (IsPlainSerializable(ft) && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null && depth < 4)
 				{
 					object n = CreateObject(ft);
 					f.SetValue(target, n);
 					FillObject(n, go, path, depth + 1);
 				}
 			}
+		}
+
+		static bool IsPlainSerializable(Type ft)
+		{
+			return ft.IsClass && !ft.IsAbstract && ft.IsDefined(typeof(SerializableAttribute), false) && !ft.IsGenericTypeDefinition && ft.Assembly != typeof(object).Assembly
+				&& !typeof(Object).IsAssignableFrom(ft);
+		}
+
+		static GameObject NamedChild(GameObject parent, string name)
+		{
+			foreach (Transform t in parent.m_Transform.m_Children)
+				if (t.gameObject.name == name) return t.gameObject;
+			return null;
 		}
 
 		static GameObject NewChild(GameObject parent, string name)
