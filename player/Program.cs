@@ -20,21 +20,25 @@ public static class Program
 		Scenes.Start(args.Length > 0 ? args[0] : Path.Combine(Environment.CurrentDirectory, "data"));
 		string line;
 		while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
-		{
-			string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			if (words.Length == 0)
-				continue;
-			try
-			{
-				Command(words);
-			}
-			catch (Exception e)
-			{
-				Console.WriteLine("error: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e).Message);
-			}
-		}
+			Execute(line);
 		if (!Engine.QuitRequested)
 			Engine.Quit();
+	}
+
+	/// <summary>Runs one typed command line; its answer and the log go to standard output.</summary>
+	public static void Execute(string line)
+	{
+		string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0)
+			return;
+		try
+		{
+			Command(words);
+		}
+		catch (Exception e)
+		{
+			Console.WriteLine("error: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e).Message);
+		}
 	}
 
 	static void Command(string[] w)
