@@ -62,6 +62,10 @@ namespace UnityEngine.UI
 		{
 			if (!IsActive() || !IsInteractable())
 				return;
+			// A button with an Animator has the animation transition: the press plays its Pressed state.
+			Animator animator = GetComponent<Animator>();
+			if (animator != null)
+				animator.SetTrigger("Pressed");
 			m_OnClick.Invoke();
 		}
 

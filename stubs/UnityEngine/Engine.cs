@@ -79,6 +79,13 @@ namespace UnityEngine
 		/// <summary>Declares a scene: a callback that builds its root objects (their serialized fields are filled after it).</summary>
 		public static void RegisterScene(string name, Action build) { s_Scenes[name] = build; }
 
+		/// <summary>Puts a behaviour on the state of that name in the animator's controller, as the animation asset does.</summary>
+		public static void AddStateBehaviour(Animator animator, string state, StateMachineBehaviour behaviour)
+		{
+			animator.m_StateNames.Add(state);
+			animator.m_StateBehaviours.Add(behaviour);
+		}
+
 		/// <summary>Loads a registered scene at once (replacing the current one unless additive).</summary>
 		public static void LoadScene(string name, bool additive = false) { BuildScene(name, additive); }
 

@@ -203,7 +203,19 @@ namespace UnityEngine
 		}
 		public void SetBool(int id, bool value) { m_Bools[id] = value; }
 		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
-		public void SetTrigger(string name) { }
+		// The controller's states and their behaviours (the animation asset's part, declared by the scene): a trigger
+		// plays the state of its name, which enters and ends at once.
+		internal List<string> m_StateNames = new List<string>();
+		internal List<StateMachineBehaviour> m_StateBehaviours = new List<StateMachineBehaviour>();
+		public void SetTrigger(string name)
+		{
+			for (int i = 0; i < m_StateNames.Count; i++)
+				if (m_StateNames[i] == name)
+				{
+					m_StateBehaviours[i].OnStateEnter(this, new AnimatorStateInfo(), 0);
+					m_StateBehaviours[i].OnStateExit(this, new AnimatorStateInfo(), 0);
+				}
+		}
 		public void Play(int stateNameHash, int layer, float normalizedTime) { }
 		public void Stop() { }
 	}
