@@ -208,13 +208,13 @@ namespace UnityEngine
 				}
 				else if (typeof(Component).IsAssignableFrom(ft))
 				{
-					if (ft.IsAbstract || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour) || ft.IsGenericTypeDefinition) continue;
-					if (named != null)
+					if (named != null && (named.GetComponent(ft) != null || !ft.IsAbstract))
 					{
 						// A child that the declaration gave under the field's name is the field's object.
 						f.SetValue(target, typeof(Transform).IsAssignableFrom(ft) ? named.m_Transform : (named.GetComponent(ft) ?? named.AddComponent(ft)));
 						continue;
 					}
+					if (ft.IsAbstract || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour) || ft.IsGenericTypeDefinition) continue;
 					Component found = null;
 					if (!typeof(Transform).IsAssignableFrom(ft))
 						for (int i = path.Count - 1; i >= 0 && found == null; i--) found = path[i].GetComponent(ft);

@@ -9,8 +9,9 @@ namespace TinkerIsland.Game.Garden {
     /// each move waters one plot (Water) until every plant is grown. A watering may let another
     /// half-grown plant wilt a step, so moves can run out: BuyMoves pays gems for more through
     /// OnSpendGems, Retry starts the level again. A grown level rolls a reward, whose card view the
-    /// dialog hands back into the popup; ClosePopup gives the view back. The state lives here, and
-    /// SaveLocal copies it into the save that GetSaveGame returns.
+    /// dialog hands back into the popup; ClosePopup gives the view back, and no plot is watered while
+    /// the popup shows it. The state lives here, and SaveLocal copies it into the save that
+    /// GetSaveGame returns.
     /// </summary>
     public abstract class GardenBase : GameBase {
         public Camera cameraFront;
@@ -80,7 +81,7 @@ namespace TinkerIsland.Game.Garden {
         }
 
         public void Water(int plot) {
-            if (won || moves <= 0 || plot < 0 || plot >= plots.Count || plots[plot] >= settings.growth) {
+            if (won || popup.HasContent || moves <= 0 || plot < 0 || plot >= plots.Count || plots[plot] >= settings.growth) {
                 Debug.Log("Garden: plot " + plot + " cannot be watered now");
                 return;
             }
