@@ -208,9 +208,9 @@ namespace UnityEngine
 				}
 				else if (typeof(Component).IsAssignableFrom(ft))
 				{
-					if (named != null && (named.GetComponent(ft) != null || !ft.IsAbstract))
+					if (named != null && (typeof(Transform).IsAssignableFrom(ft) || named.GetComponent(ft) != null || !ft.IsAbstract))
 					{
-						// A child that the declaration gave under the field's name is the field's object.
+						// A child that the declaration gave under the field's name is the field's object (also of an abstract type).
 						f.SetValue(target, typeof(Transform).IsAssignableFrom(ft) ? named.m_Transform : (named.GetComponent(ft) ?? named.AddComponent(ft)));
 						continue;
 					}
