@@ -1,9 +1,9 @@
 /// <summary>
-/// The social networks a connection can belong to.
+/// The social networks a connection can belong to, by the codes that SocialManager sends to the friends server.
 /// </summary>
 public enum ConnectionType
 {
-	FACEBOOK,
-	GOOGLEPLAY,
-	KONGREGATE
+	FACEBOOK = 1,
+	GOOGLEPLAY = 3,
+	KONGREGATE = 4
 }

@@ -1,0 +1,287 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+// Settings, language and social sign-ins (J44-J49): the settings dialog, its sign-in buttons and the language dialog
+// that the game scene holds, driven by the player's commands.
+public class SettingsTests : IDisposable
+{
+	const string Settings = "SettingsButton/settingsView";
+	const string Languages = "LanguageView/scrollRect/m_Content/";
+	const string Gems = "Game/resourcesView/containerTransform/GemResourceView001/statText";
+
+	readonly string data = Path.Combine(Path.GetTempPath(), "driftwood-settings-" + Guid.NewGuid().ToString("N"));
+
+	public void Dispose()
+	{
+		Directory.Delete(data, true);
+	}
+
+	/// <summary>A public static method of the game's or the stand-ins' types, picked by its argument types.</summary>
+	static object Static(GameProcess p, string assembly, string type, string method, params object[] args)
+	{
+		Type t = p.LoadFromAssemblyName(new AssemblyName(assembly)).GetType(type, true);
+		return t.GetMethod(method, Array.ConvertAll(args, a => a.GetType())).Invoke(null, args);
+	}
+
+	static string Language(GameProcess p)
+	{
+		return (string)p.Get("DriftwoodIsland", "Localization", "currentCode");
+	}
+
+	/// <summary>Runs frames until the condition holds, giving a background request real time to answer.</summary>
+	static void WaitFor(GameProcess p, Func<bool> done)
+	{
+		for (int i = 0; i < 300 && !done(); i++)
+		{
+			Thread.Sleep(10);
+			p.Run("wait 0.1");
+		}
+	}
+
+	[Fact]
+	public void SettingsOpenTogglesSoundAndShowsTheIds()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "click " + Settings + "/soundToggle");
+			Assert.True(p.Find(Settings).activeInHierarchy);
+			Assert.Equal(0f, (float)p.Get("Stubs", "UnityEngine.AudioListener", "volume"));
+			Assert.Equal(0, Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetInt", "sound_toggle", 1));
+			string info = p.Run("call " + Settings + " SettingsView.ShowInfo", "tree " + Settings + "/textInfo");
+			Assert.Contains("local_player", info);
+			Assert.Contains((string)Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetString", "playfabId"), info);
+		}
+		// The next start applies the stored setting.
+		using (GameProcess p = GameProcess.Boot(data))
+			Assert.Equal(0f, (float)p.Get("Stubs", "UnityEngine.AudioListener", "volume"));
+	}
+
+	[Fact]
+	public void LanguageChosenFromTheListIsLoadedAndKept()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			string list = p.Run("call LanguageView LanguageView.ShowDelayed 0", "wait 1", "tree " + Languages + "LanguageItem004");
+			Assert.Contains("Français", list);
+			p.Run("call " + Languages + "LanguageItem004 LanguageItem.OnClick", "wait 1");
+			Assert.Equal("fr", Language(p));
+			Assert.Equal("fr", Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetString", "language"));
+			Assert.False(p.Find("LanguageView").activeInHierarchy);
+		}
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			Assert.Equal("fr", Language(p));
+			string list = p.Run("call LanguageView LanguageView.ShowDelayed 0", "wait 1", "tree LanguageView");
+			Assert.Contains("English", list);
+			Assert.DoesNotContain("Français", list);
+		}
+	}
+
+	[Fact]
+	public void UnknownOrDeviceLanguageFallsBackToTheDefault()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			p.Run("call LanguageView LanguageView.SetLanguage fr", "call LanguageView LanguageView.SetLanguage ja");
+			Assert.Equal("en", Language(p));
+			p.Run("call LanguageView LanguageView.SetLanguage fr", "call LanguageView LanguageView.ShowDelayed 0", "wait 1",
+				"call " + Languages + "LanguageItem001 LanguageItem.OnClick");
+			Assert.Equal("en", Language(p));
+			Assert.Equal("en", Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetString", "language"));
+		}
+	}
+
+	/// <summary>A downloaded language file: protobuf LocalizationData (the English name 197 as given, the version) in CLZF2.</summary>
+	static byte[] LanguageFile(GameProcess p, string english)
+	{
+		byte[] name = Encoding.UTF8.GetBytes(english);
+		string version = (string)p.Get("DriftwoodIsland", "Localization", "currentVersion");
+		MemoryStream ms = new MemoryStream();
+		ms.Write(new byte[] { 0x0A, (byte)(name.Length + 5), 0x08, 197, 1, 0x12, (byte)name.Length }, 0, 7);
+		ms.Write(name, 0, name.Length);
+		if (version != null)
+		{
+			ms.Write(new byte[] { 0x12, (byte)version.Length }, 0, 2);
+			ms.Write(Encoding.UTF8.GetBytes(version), 0, version.Length);
+		}
+		return (byte[])Static(p, "Stubs", "CLZF2", "Compress", ms.ToArray());
+	}
+
+	[Fact]
+	public void DownloadedLanguageFileComesBeforeTheBundledOne()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			string cache = (string)p.Get("Stubs", "UnityEngine.Application", "temporaryCachePath");
+			File.WriteAllBytes(Path.Combine(cache, "lang_fr.bytes"), LanguageFile(p, "Downloaded"));
+			File.WriteAllBytes(Path.Combine(cache, "lang_de.bytes"), new byte[] { 1, 2, 3 });
+
+			p.Run("call LanguageView LanguageView.SetLanguage fr");
+			Assert.Equal("Downloaded", Static(p, "DriftwoodIsland", "Localization", "Get", 197));
+
+			// A broken download is deleted and the bundled file is loaded.
+			p.Run("call LanguageView LanguageView.SetLanguage de");
+			Assert.Equal("de", Language(p));
+			Assert.Equal("English", Static(p, "DriftwoodIsland", "Localization", "Get", 197));
+			Assert.False(File.Exists(Path.Combine(cache, "lang_de.bytes")));
+		}
+	}
+
+	[Fact]
+	public void TranslationUpdateCheckFailsCleanlyOffline()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			dynamic manager = p.Find("LocalizationManager").GetComponent(p.LoadFromAssemblyName(new AssemblyName("DriftwoodIsland")).GetType("LocalizationManager"));
+			FieldInfo updating = ((object)manager).GetType().GetField("isUpdating", BindingFlags.Instance | BindingFlags.NonPublic);
+			p.Run("wait 11");
+			WaitFor(p, () => !(bool)updating.GetValue(manager));
+			Assert.False((bool)updating.GetValue(manager));
+			Assert.NotEqual(0, Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetInt", "last_language_update_check_en", 0));
+			Assert.Equal("en", Language(p));
+			Assert.False(File.Exists(Path.Combine((string)p.Get("Stubs", "UnityEngine.Application", "temporaryCachePath"), "lang_en.bytes")));
+		}
+	}
+
+	[Fact]
+	public void HelpTermsPrivacyAndReportOpenTheirLinks()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			string output = p.Run("call SettingsButton SettingsButton.OnClick", "wait 1",
+				"call " + Settings + " SettingsView.OnHelp", "call " + Settings + " SettingsView.OnTermsOfService",
+				"call " + Settings + " SettingsView.OnPrivacyPolicy", "call " + Settings + " SettingsView.OnReportIssue");
+			Assert.Contains("[Kongregate] window support", output);
+			Assert.Contains("[Kongregate] window privacy", output);
+			dynamic urls = p.Get("Stubs", "UnityEngine.Engine", "OpenedUrls");
+			Assert.Equal(2, (int)urls.Count);
+			Assert.Contains("terms-of-use", (string)urls[0]);
+			Assert.StartsWith("mailto:", (string)urls[1]);
+			Assert.Contains("PlayerId:%20local_player", (string)urls[1]);
+		}
+	}
+
+	[Fact]
+	public void FacebookConnectInviteAndDisconnect()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			dynamic game = p.Get("DriftwoodIsland", "DriftwoodIsland.Game", "Instance");
+			dynamic social = p.Get("DriftwoodIsland", "SocialManager", "instance");
+			string playfabId = game.PlayfabId;
+			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "click " + Settings + "/FacebookButton/button", "wait 1");
+			Assert.True(p.Find(Settings + "/FacebookButton/ButtonDisconnect").activeInHierarchy);
+			Assert.Equal("local_player", (string)social.me.facebookId);
+			Assert.Equal(playfabId + "_fb", (string)game.PlayfabId);
+
+			Assert.Contains("FB invite friends", p.Run("click " + Settings + "/FacebookButton/button"));
+
+			p.Run("click " + Settings + "/FacebookButton/ButtonDisconnect", "wait 1");
+			Assert.False(p.Find(Settings + "/FacebookButton/ButtonDisconnect").activeInHierarchy);
+			Assert.Equal(playfabId, (string)game.PlayfabId);
+		}
+	}
+
+	[Fact]
+	public void GooglePlayGameCenterAndKongregateButtons()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			Assert.Contains("\"50\"", p.Run("tree " + Gems));
+			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1");
+			Assert.Contains("\"75\"", p.Run("tree " + Gems));
+
+			Assert.True(p.Find(Settings + "/GoogleplayButton/buttonUI").activeInHierarchy);
+			p.Run("click " + Settings + "/GoogleplayButton/button");
+			Assert.False(p.Find(Settings + "/GoogleplayButton/buttonUI").activeInHierarchy);
+			Assert.Contains("GoogleplayConnection.OnLogin True", p.Run("click " + Settings + "/GoogleplayButton/button"));
+			Assert.Contains("achievements UI", p.Run("click " + Settings + "/GoogleplayButton/buttonUI"));
+
+			Assert.False(p.Find(Settings + "/GamecenterButton").activeInHierarchy);
+			Assert.Contains("[Kongregate] window home", p.Run("click " + Settings + "/KongregateButton/button"));
+		}
+	}
+
+	[Fact]
+	public void KongregateRewardIsGrantedOnce()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "call LanguageView LanguageView.SetLanguage de", "wait 1");
+			Assert.Contains("\"75\"", p.Run("tree " + Gems));
+		}
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1");
+			Assert.Contains("\"75\"", p.Run("tree " + Gems));
+		}
+	}
+
+	/// <summary>A friends server on a free local port that answers every request with the reply; its url.</summary>
+	static HttpListener FriendsServer(string reply, out string url)
+	{
+		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		url = "http://localhost:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+		free.Stop();
+		HttpListener listener = new HttpListener();
+		listener.Prefixes.Add(url);
+		listener.Start();
+		Task.Run(() =>
+		{
+			while (listener.IsListening)
+			{
+				HttpListenerContext c;
+				try { c = listener.GetContext(); } catch (Exception) { return; }
+				byte[] bytes = Encoding.UTF8.GetBytes(reply);
+				c.Response.OutputStream.Write(bytes, 0, bytes.Length);
+				c.Response.Close();
+			}
+		});
+		return listener;
+	}
+
+	[Fact]
+	public void FriendsIslandAppearsForAFriendAndIsExplored()
+	{
+		const string Spots = "Game/exploreView/containerTransform";
+		string url;
+		using (HttpListener server = FriendsServer("{\"error\":0,\"players\":[{\"connection\":1,\"connectionId\":\"friend_1\",\"locations\":[\"explore_ridge\"]}]}", out url))
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			dynamic social = p.Get("DriftwoodIsland", "SocialManager", "instance");
+			Assembly game = p.LoadFromAssemblyName(new AssemblyName("DriftwoodIsland"));
+			game.GetType("SocialManager").GetField("apiUrl", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(social, url);
+
+			// The sign-in stand-ins give no friends: no island.
+			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "click " + Settings + "/FacebookButton/button", "wait 1");
+			social.LoadProgress();
+			Assert.DoesNotContain("FriendItemView", p.Run("wait 1", "tree " + Spots));
+
+			dynamic friend = Activator.CreateInstance(game.GetType("FriendConnection"));
+			friend.connection = (dynamic)Enum.Parse(game.GetType("ConnectionType"), "FACEBOOK");
+			friend.connectionId = "friend_1";
+			social.AddFriend(friend);
+			social.LoadProgress();
+			WaitFor(p, () => friend.locations != null);
+			Assert.Equal("explore_ridge", (string)friend.locations[0]);
+			Assert.Contains("FriendItemView001", p.Run("wait 1", "tree " + Spots));
+
+			// Explored as any spot: selected, a survivor dragged up.
+			string handle = p.Run("click " + Spots + "/FriendItemView001/button", "wait 1", "tree Game/exploreView/handleView");
+			Assert.Contains("\"0/300\"", handle);
+			p.Run("drag Game/peopleView/containerTransform/PersonView002 0 300", "wait 1");
+			Assert.Contains("\"@x1\"", p.Run("tree " + Spots + "/FriendItemView001"));
+		}
+		// The island is kept in the save.
+		using (GameProcess p = GameProcess.Boot(data))
+			Assert.Contains("FriendItemView001", p.Run("tree " + Spots));
+	}
+}
