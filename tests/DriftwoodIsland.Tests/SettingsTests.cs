@@ -23,6 +23,19 @@ public class SettingsTests : IDisposable
 		Directory.Delete(data, true);
 	}
 
+	/// <summary>
+	/// Boots to ready. A new game's tutorial (where the scene has one) keeps settings closed and sends survivors only
+	/// where it points, so its skip button ends it first.
+	/// </summary>
+	static GameProcess Start(string data)
+	{
+		GameProcess p = GameProcess.Boot(data);
+		dynamic skip = p.Find("Game/tutorialView/skipButton");
+		if (skip != null && skip.activeInHierarchy)
+			p.Run("click Game/tutorialView/skipButton", "wait 1");
+		return p;
+	}
+
 	/// <summary>A public static method of the game's or the stand-ins' types, picked by its argument types.</summary>
 	static object Static(GameProcess p, string assembly, string type, string method, params object[] args)
 	{
@@ -48,7 +61,7 @@ public class SettingsTests : IDisposable
 	[Fact]
 	public void SettingsOpenTogglesSoundAndShowsTheIds()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Start(data))
 		{
 			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "click " + Settings + "/soundToggle");
 			Assert.True(p.Find(Settings).activeInHierarchy);
@@ -59,14 +72,14 @@ public class SettingsTests : IDisposable
 			Assert.Contains((string)Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetString", "playfabId"), info);
 		}
 		// The next start applies the stored setting.
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Start(data))
 			Assert.Equal(0f, (float)p.Get("Stubs", "UnityEngine.AudioListener", "volume"));
 	}
 
 	[Fact]
 	public void LanguageChosenFromTheListIsLoadedAndKept()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Start(data))
 		{
 			string list = p.Run("call LanguageView LanguageView.ShowDelayed 0", "wait 1", "tree " + Languages + "LanguageItem004");
 			Assert.Contains("Français", list);
@@ -75,7 +88,7 @@ public class SettingsTests : IDisposable
 			Assert.Equal("fr", Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetString", "language"));
 			Assert.False(p.Find("LanguageView").activeInHierarchy);
 		}
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Start(data))
 		{
 			Assert.Equal("fr", Language(p));
 			string list = p.Run("call LanguageView LanguageView.ShowDelayed 0", "wait 1", "tree LanguageView");
@@ -87,7 +100,7 @@ public class SettingsTests : IDisposable
 	[Fact]
 	public void UnknownOrDeviceLanguageFallsBackToTheDefault()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Start(data))
 		{
 			p.Run("call LanguageView LanguageView.SetLanguage fr", "call LanguageView LanguageView.SetLanguage ja");
 			Assert.Equal("en", Language(p));
@@ -117,7 +130,7 @@ public class SettingsTests : IDisposable
 	[Fact]
 	public void DownloadedLanguageFileComesBeforeTheBundledOne()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Start(data))
 		{
 			string cache = (string)p.Get("Stubs", "UnityEngine.Application", "temporaryCachePath");
 			File.WriteAllBytes(Path.Combine(cache, "lang_fr.bytes"), LanguageFile(p, "Downloaded"));
@@ -137,7 +150,7 @@ public class SettingsTests : IDisposable
 	[Fact]
 	public void TranslationUpdateCheckFailsCleanlyOffline()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Start(data))
 		{
 			dynamic manager = p.Find("LocalizationManager").GetComponent(p.LoadFromAssemblyName(new AssemblyName("DriftwoodIsland")).GetType("LocalizationManager"));
 			FieldInfo updating = ((object)manager).GetType().GetField("isUpdating", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -153,7 +166,7 @@ public class SettingsTests : IDisposable
 	[Fact]
 	public void HelpTermsPrivacyAndReportOpenTheirLinks()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Start(data))
 		{
 			string output = p.Run("call SettingsButton SettingsButton.OnClick", "wait 1",
 				"call " + Settings + " SettingsView.OnHelp", "call " + Settings + " SettingsView.OnTermsOfService",
@@ -171,7 +184,7 @@ public class SettingsTests : IDisposable
 	[Fact]
 	public void FacebookConnectInviteAndDisconnect()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Start(data))
 		{
 			dynamic game = p.Get("DriftwoodIsland", "DriftwoodIsland.Game", "Instance");
 			dynamic social = p.Get("DriftwoodIsland", "SocialManager", "instance");
@@ -192,7 +205,7 @@ public class SettingsTests : IDisposable
 	[Fact]
 	public void GooglePlayGameCenterAndKongregateButtons()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Start(data))
 		{
 			Assert.Contains("\"50\"", p.Run("tree " + Gems));
 			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1");
@@ -212,12 +225,12 @@ public class SettingsTests : IDisposable
 	[Fact]
 	public void KongregateRewardIsGrantedOnce()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Start(data))
 		{
 			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "call LanguageView LanguageView.SetLanguage de", "wait 1");
 			Assert.Contains("\"75\"", p.Run("tree " + Gems));
 		}
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Start(data))
 		{
 			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1");
 			Assert.Contains("\"75\"", p.Run("tree " + Gems));
@@ -254,7 +267,7 @@ public class SettingsTests : IDisposable
 		const string Spots = "Game/exploreView/containerTransform";
 		string url;
 		using (HttpListener server = FriendsServer("{\"error\":0,\"players\":[{\"connection\":1,\"connectionId\":\"friend_1\",\"locations\":[\"explore_ridge\"]}]}", out url))
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Start(data))
 		{
 			dynamic social = p.Get("DriftwoodIsland", "SocialManager", "instance");
 			Assembly game = p.LoadFromAssemblyName(new AssemblyName("DriftwoodIsland"));
@@ -281,7 +294,7 @@ public class SettingsTests : IDisposable
 			Assert.Contains("\"@x1\"", p.Run("tree " + Spots + "/FriendItemView001"));
 		}
 		// The island is kept in the save.
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Start(data))
 			Assert.Contains("FriendItemView001", p.Run("tree " + Spots));
 	}
 }
