@@ -288,6 +288,8 @@ namespace DriftwoodIsland.Data
                         }
                         return i; 
                     }).ThenByDescending(System.IO.File.GetLastWriteTimeUtc).ToList();
+                    // A sort of one file reads no key, so the newest index raises increment here too.
+                    increment = Math.Max(increment, SaveLoadUtil.GetIndexFromPath(fileList[0]));
                 }
 
                 return fileList;
