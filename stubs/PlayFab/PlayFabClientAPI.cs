@@ -173,12 +173,14 @@ namespace PlayFab
 	/// <summary>
 	/// The local server's state. Title data: the settings file, a JSON object of key -> string (a non-string value
 	/// is served as its JSON text). Its optional "catalog" key holds a JSON array of {"ItemId", "DisplayName",
-	/// "CustomData"} and "inventory" a JSON array of the ItemIds the player holds, each one use; items whose
+	/// "CustomData"}. The player's inventory is local data: inventory.json, a JSON array of the ItemIds granted to the
+	/// player, each one use (a run or a test puts a granted item there); items whose
 	/// CustomData grants a store product ("iap") are not served, since only the store may sell those.
 	/// </summary>
 	static class LocalServer
 	{
 		public const string UserDataFile = "user_data.json";
+		const string InventoryFile = "inventory.json";
 		const string ConsumedFile = "consumed.json";
 		const string PlayerIdFile = "player_id.json";
 
@@ -262,9 +264,9 @@ namespace PlayFab
 			}
 			List<string> consumed = Read<List<string>>(ConsumedFile);
 			List<ItemInstance> inventory = new List<ItemInstance>();
-			JArray held = TitleArray("inventory");
+			List<string> held = Read<List<string>>(InventoryFile);
 			for (int i = 0; i < held.Count; i++) {
-				string itemId = (string)held[i];
+				string itemId = held[i];
 				string instanceId = itemId + "#" + i;
 				JToken entry;
 				if (!catalog.TryGetValue(itemId, out entry) || consumed.Contains(instanceId)) {
