@@ -41,6 +41,14 @@ public class ShopTests : IDisposable
 		return p.Find(path) != null && (bool)p.Find(path).activeInHierarchy;
 	}
 
+	/// <summary>Boots and ends the tutorial (its skip button), which keeps the shop shut while it runs.</summary>
+	GameProcess Boot()
+	{
+		GameProcess p = GameProcess.Boot(data);
+		p.Run("call Game/tutorialView TutorialView.Cancel");
+		return p;
+	}
+
 	static object Approve(GameProcess p, string sku)
 	{
 		return p.Get("Stubs", "UnityEngine.Purchasing.StandInStore", "ApprovePurchase", sku);
@@ -49,7 +57,7 @@ public class ShopTests : IDisposable
 	[Fact]
 	public void EachButtonOpensTheShopOnItsTab()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			Assert.False(Active(p, "Game/shopView"));
 			p.Run("call ShopButton ShopButton.OnClick", "wait 1");
@@ -71,7 +79,7 @@ public class ShopTests : IDisposable
 	[Fact]
 	public void BuyingResourcesSpendsGemsOrShowsWhatIsMissing()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			string buy = "call " + Shop + "resourceCategory/content/resource_shop_item_wood_ ResourceShopItemView.OnBuyClick";
 			p.Run("call Game/resourcesView ResourceListView.OnClick", "wait 1", buy, "wait 1");
@@ -84,14 +92,14 @@ public class ShopTests : IDisposable
 			p.Run("wait 1", buy, "wait 1");
 			Assert.Equal(2, Amount(p, "resource_gem"));
 			Assert.Equal(78, Amount(p, "resource_wood"));
-			Assert.True(Active(p, "DialogCanvas/MissingView"));
+			Assert.True(Active(p, "MissingView"));
 		}
 	}
 
 	[Fact]
 	public void GemsBoughtWithMoneyAreGrantedOnlyWhenTheStoreApproves()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			p.Run("call ShopButton ShopButton.OnClick", "wait 1");
 			// The view takes a buy click only a second (real time) after the last one.
@@ -111,13 +119,13 @@ public class ShopTests : IDisposable
 	[Fact]
 	public void BuyingASurvivorUnlocksItOrShowsWhatIsMissing()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			string buy = "call " + Hank + " PersonShopItemView.OnBuyClick";
 			p.Run("call PeopleButton PeopleButton.OnClick", "wait 1", buy, "wait 1");
 			Assert.True(Sealed(p, "person_hank"));
 			Assert.Equal(50, Amount(p, "resource_gem"));
-			Assert.Contains("\"150\"", p.Run("tree DialogCanvas/MissingView/itemsContainter"));
+			Assert.Contains("\"150\"", p.Run("tree MissingView/itemsContainter"));
 
 			Get(p, "resource_gem").Amount.RawCurrent = 500f;
 			p.Run("wait 1", buy, "wait 1");
@@ -130,7 +138,7 @@ public class ShopTests : IDisposable
 	[Fact]
 	public void ValuePacksShowWithTheNewBuyerPackAndAreGrantedWhenTheStoreApproves()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			p.Run("wait 2");
 			Assert.Equal(0, p.Find(Shop + "personCategory/valuePackContainer").transform.childCount);
@@ -163,13 +171,13 @@ public class ShopTests : IDisposable
 	{
 		Directory.CreateDirectory(Path.Combine(data, "playfab"));
 		File.WriteAllText(Path.Combine(data, "playfab", "inventory.json"), "[\"gift_gems\"]");
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			p.Run("wait 2");
 			Assert.Equal(50 + 25, Amount(p, "resource_gem"));
-			Assert.True(p.Find("DialogCanvas/ToastView").transform.childCount > 0);
+			Assert.True(p.Find("ToastView").transform.childCount > 0);
 		}
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			p.Run("wait 2");
 			Assert.Equal(75, Amount(p, "resource_gem"));
@@ -179,13 +187,13 @@ public class ShopTests : IDisposable
 	[Fact]
 	public void AMarketingMessageGrantsItsResourcesAndToasts()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			p.Run("call SocialManager KongregateConnection.HandleSwrveAction resource_gem/30;resource_wood/-5;bad;toast/done", "wait 1");
 			Assert.Equal(50 + 30, Amount(p, "resource_gem"));
 			Assert.Equal(30, Amount(p, "resource_wood"));
-			Assert.Contains("Received 30", p.Run("tree DialogCanvas/ToastView"));
-			Assert.Contains("done\"", p.Run("tree DialogCanvas/ToastView"));
+			Assert.Contains("Received 30", p.Run("tree ToastView"));
+			Assert.Contains("done\"", p.Run("tree ToastView"));
 		}
 	}
 }
