@@ -26,7 +26,8 @@ namespace DriftwoodIsland {
         protected override void Awake() {
             base.Awake();
 
-            scrollRect = GetComponentInChildren<ScrollRect>();
+            // base.Awake has hidden the dialog, so its children are inactive here.
+            scrollRect = GetComponentInChildren<ScrollRect>(true);
         }
 
         public void UpdateView(RewardData rewardData) {

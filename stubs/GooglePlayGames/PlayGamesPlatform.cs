@@ -72,6 +72,7 @@ namespace GooglePlayGames
 
 		public void ReportProgress(string achievementId, double percent, Action<bool> callback)
 		{
+			Debug.Log("PlayGamesPlatform: progress " + achievementId + " " + percent);
 			if (callback != null) {
 				callback(user.authenticated);
 			}

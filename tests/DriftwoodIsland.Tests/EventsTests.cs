@@ -1,0 +1,290 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+
+// Live events, achievements, daily and ad rewards (J35-J41), from the start through the player's commands.
+public class EventsTests : IDisposable
+{
+	const string Game = "DriftwoodIsland";
+	readonly string data = Path.Combine(Path.GetTempPath(), "driftwood-events-" + Guid.NewGuid().ToString("N"));
+
+	public void Dispose()
+	{
+		if (Directory.Exists(data))
+			Directory.Delete(data, true);
+	}
+
+	/// <summary>A static method of the game's type, chosen by name and argument count (the game has generic twins).</summary>
+	static object Call(GameProcess p, string type, string method, params object[] args)
+	{
+		Type t = ((object)p.Get(Game, "DriftwoodIsland.Game", "Instance")).GetType().Assembly.GetType(type, true);
+		MethodInfo m = t.GetMethods().First(x => x.Name == method && !x.IsGenericMethod && x.GetParameters().Length == args.Length
+			&& x.GetParameters().Select((a, i) => a.ParameterType.IsInstanceOfType(args[i])).All(ok => ok));
+		return m.Invoke(null, args);
+	}
+
+	static dynamic Obj(GameProcess p, string id)
+	{
+		return Call(p, "DriftwoodIsland.Data.Collection", "GetObject", id);
+	}
+
+	static dynamic GameData(GameProcess p)
+	{
+		return p.Get(Game, "DriftwoodIsland.Data.Collection", "GameData");
+	}
+
+	static float Gems(GameProcess p)
+	{
+		return Obj(p, "resource_gem").Amount.Current;
+	}
+
+	/// <summary>All resources together (the daily reward picks one of them).</summary>
+	static float Resources(GameProcess p)
+	{
+		float sum = 0;
+		foreach (dynamic r in (IEnumerable)Call(p, "DriftwoodIsland.Data.Collection", "GetGroup", "resource"))
+			sum += r.Amount.Current;
+		return sum;
+	}
+
+	static dynamic Winter(GameProcess p)
+	{
+		return ((dynamic)p.Get(Game, "DriftwoodIsland.LiveEventManager", "instance")).triggers["winter"];
+	}
+
+	static List<string> Stories(GameProcess p)
+	{
+		List<string> ids = new List<string>();
+		foreach (dynamic s in (IEnumerable)p.Get(Game, "DriftwoodIsland.Data.Collection", "GetStories"))
+			ids.Add(s.Id + "@" + s.Location.Id);
+		return ids;
+	}
+
+	/// <summary>The winter event's condition (the jungle fully discovered) met, then the settings read again.</summary>
+	static void MeetWinterCondition(GameProcess p)
+	{
+		dynamic jungle = Obj(p, "explore_jungle");
+		jungle.Discover.Amount.RawCurrent = jungle.Discover.Amount.Max;
+		((dynamic)p.Get(Game, "DriftwoodIsland.LiveEventManager", "instance")).ForceLiveEventUpdate();
+		p.Run("wait 1");
+	}
+
+	static void Settings(GameProcess p, string key, string value)
+	{
+		Call(p, "GlobalSettings", "ParsePlayfab", new Dictionary<string, string> { { key, value } });
+		p.Run("wait 1");
+	}
+
+	static void AddOffset(GameProcess p, TimeSpan offset)
+	{
+		Call(p, "DriftwoodIsland.Data.Hourglass", "AddOffset", offset);
+	}
+
+	[Fact]
+	public void WinterEventOpensWithItsConditionAndRewardsOnce()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			// The shipped settings make winter run now, but the jungle is not discovered yet.
+			Assert.Equal("NONE", Winter(p).LiveEvent.State.ToString());
+			Assert.True(Obj(p, "explore_winter").Lock.Blacklisted);
+			Assert.False(p.Find("Game/exploreView/winterTimer/info").activeSelf);
+
+			MeetWinterCondition(p);
+			Assert.Equal("ACTIVE", Winter(p).LiveEvent.State.ToString());
+			Assert.False(Obj(p, "explore_winter").Lock.Blacklisted);
+			Assert.Contains("story_event_intro@explore_jungle", Stories(p));
+			Assert.True(p.Find("Game/exploreView/winterTimer/info").activeSelf);
+
+			// The intro story's choice gains the event reward, as the logbook's choice pays it (origin: the story).
+			dynamic intro = ((IEnumerable)p.Get(Game, "DriftwoodIsland.Data.Collection", "GetStories")).Cast<dynamic>().First(s => s.Id == "story_event_intro");
+			Type commands = ((object)intro).GetType().Assembly.GetType("DriftwoodIsland.Logic.Commands");
+			commands.GetProperty("Origin").SetValue(null, intro);
+			for (int i = 0; i < 2; i++)
+				Call(p, "DriftwoodIsland.Logic.Gain", "Parse", "<gain><liveEvent id=\"winter\" reward=\"reward_1\"/></gain>");
+			Assert.Equal(1, GameData(p).Settings.Ints["reward_1"]);
+			Assert.Single(Stories(p), "reward_1@explore_jungle");
+		}
+	}
+
+	[Fact]
+	public void WinterEndsWithTheFailStoryAndNoMoreRewards()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			MeetWinterCondition(p);
+			AddOffset(p, TimeSpan.FromDays(365 * 80));
+			((dynamic)p.Get(Game, "DriftwoodIsland.LiveEventManager", "instance")).ForceLiveEventUpdate();
+			p.Run("wait 1");
+			Assert.Equal("ENDED", Winter(p).LiveEvent.State.ToString());
+			Assert.Contains("story_event_fail@explore_jungle", Stories(p));
+			Assert.False(p.Find("Game/exploreView/winterTimer").activeSelf);
+
+			Call(p, "DriftwoodIsland.Logic.Gain", "Parse", "<gain><liveEvent id=\"winter\" reward=\"reward_1\"/></gain>");
+			Assert.False(GameData(p).Settings.Ints.ContainsKey("reward_1"));
+		}
+	}
+
+	[Fact]
+	public void EventInfoShowsTheRewardPagesOnlyWhileActive()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			p.Run("call Game/exploreView/winterTimer WinterTimer.ShowInfo", "wait 1");
+			Assert.False(p.Find("WinterRewardView").activeSelf);
+
+			MeetWinterCondition(p);
+			string tree = p.Run("call Game/exploreView/winterTimer WinterTimer.ShowInfo", "wait 1", "call WinterRewardView WinterRewardView.OnNextClick",
+				"call WinterRewardView WinterRewardView.OnNextClick", "wait 1", "tree WinterRewardView");
+			Assert.Contains("WinterRewardViewItem", tree);
+			Assert.Contains("okButton", tree);
+			p.Run("call WinterRewardView WinterRewardView.OnOkClick", "wait 1");
+			Assert.False(p.Find("WinterRewardView").activeSelf);
+
+			// Christmas: the settings put it on now, and the swamp (its condition) and the jungle (its display) are discovered.
+			foreach (string id in new[] { "explore_swamp", "explore_jungle" })
+				Obj(p, id).Discover.Amount.RawCurrent = Obj(p, id).Discover.Amount.Max;
+			string now = DateTime.UtcNow.AddDays(-1).ToString("dd/MM/yyyy HH:mm:ss");
+			Settings(p, "liveEvents", "{\"events\":[{\"name\":\"christmas\",\"start\":\"" + now + "\",\"end\":\"01/01/2100 00:00:00\"}]}");
+			Assert.True(p.Find("Game/exploreView/christmasTimer").activeInHierarchy);
+			p.Run("call Game/exploreView/christmasTimer ChristmasTimer.ShowInfo", "wait 1");
+			Assert.True(p.Find("ChristmasRewardView").activeSelf);
+			p.Run("call ChristmasRewardView ChristmasRewardView.OnOkClick", "wait 1");
+			Assert.False(p.Find("ChristmasRewardView").activeSelf);
+		}
+	}
+
+	[Fact]
+	public void CupidClickGrantsGemsInTheSettingsRange()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			p.Run("wait 11");
+			dynamic view = p.Find("CupidView");
+			Assert.True(view.transform.childCount > 0);
+			float before = Gems(p);
+			p.Run("call CupidView/" + view.transform.GetChild(0).gameObject.name + " CupidItem.OnClick", "wait 3");
+			// CUPID_REWARD_MIN 1, CUPID_REWARD_MAX 4 (the maximum excluded).
+			Assert.InRange(Gems(p) - before, 1f, 3f);
+		}
+	}
+
+	[Fact]
+	public void AchievementIsEarnedClaimedAndKept()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			Type trigger = ((object)p.Get(Game, "DriftwoodIsland.Game", "Instance")).GetType().Assembly.GetType("EventTrigger");
+			// Collecting resources counts: 499 food is not yet the 500 of the first tier; wood does not count for food.
+			Call(p, "AchievementManager", "TriggerEvent", Enum.Parse(trigger, "COLLECT"), "resource_food", 499f, true);
+			Call(p, "AchievementManager", "TriggerEvent", Enum.Parse(trigger, "COLLECT"), "resource_wood", 10f, true);
+			dynamic eater = ((dynamic)p.Get(Game, "AchievementManager", "instance")).GetAchievement("achievement_hefty_eater_1");
+			Assert.False(eater.IsCompleted);
+			Call(p, "AchievementManager", "TriggerEvent", Enum.Parse(trigger, "COLLECT"), "resource_food", 1f, true);
+			Assert.True(eater.IsCompleted);
+
+			p.Run("call AchievementsView OblaVan.AchievementsView.ShowDelayed 0", "wait 1");
+			dynamic item = p.Find("AchievementsView/scrollRect/m_Content").transform.GetChild(0).gameObject;
+			Assert.True(p.Find("AchievementsView/scrollRect/m_Content/" + item.name + "/holderClaim").activeSelf);
+			float before = Gems(p);
+			p.Run("call AchievementsView/scrollRect/m_Content/" + item.name + " AchievementItem.OnClaimReward", "wait 1");
+			Assert.Equal(before + 5, Gems(p));
+			Assert.True(eater.IsClaimed);
+			// The next tier of the goal shows once the first is claimed.
+			Assert.True(((dynamic)p.Get(Game, "AchievementManager", "instance")).GetAchievement("achievement_hefty_eater_2").IsVisible);
+		}
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			dynamic info = ((IEnumerable)GameData(p).Achievements).Cast<dynamic>().First(a => a.Id == "achievement_hefty_eater_1");
+			Assert.True(info.RewardClaimed);
+			Assert.True(((dynamic)p.Get(Game, "AchievementManager", "instance")).GetAchievement("achievement_hefty_eater_1").IsClaimed);
+		}
+	}
+
+	[Fact]
+	public void AchievementsArePushedToGooglePlay()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			Type trigger = ((object)p.Get(Game, "DriftwoodIsland.Game", "Instance")).GetType().Assembly.GetType("EventTrigger");
+			Call(p, "AchievementManager", "TriggerEvent", Enum.Parse(trigger, "COLLECT"), "resource_food", 250f, true);
+			string log = p.Run("wait 61", "call GoogleplayButton GoogleplayButton.ShowUI");
+			// achievement_hefty_eater_1's store id, at 250 of 500.
+			Assert.Contains("PlayGamesPlatform: progress CggI7fnB1mAQAhAB 50", log);
+			Assert.Contains("PlayGamesPlatform: achievements UI", log);
+		}
+	}
+
+	[Fact]
+	public void DailyRewardIsCollectedOncePerDay()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			// The first settings come while the new game's tutorial runs; the live events' refresh a minute later brings them again.
+			Assert.False(p.Find("DailyRewardView").activeSelf);
+			p.Run("wait 61");
+			Assert.True(p.Find("DailyRewardView").activeSelf);
+			float before = Resources(p);
+			p.Run("call DailyRewardView DailyRewardView.OnCollectClick", "wait 3");
+			Assert.True(Resources(p) > before);
+			Assert.Equal("{\"Count\":1,\"Collected\":[1]}", GameData(p).Settings.Strings["dailyReward"]);
+			Assert.False(p.Find("DailyRewardView").activeSelf);
+
+			// The same day again: nothing to collect.
+			Settings(p, "dailyRewardId", "1");
+			Assert.False(p.Find("DailyRewardView").activeSelf);
+		}
+	}
+
+	[Fact]
+	public void DailyRewardStreakGrowsAndResetsAfterAGap()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			Settings(p, "dailyRewardId", "1");
+			p.Run("call DailyRewardView DailyRewardView.OnCollectClick", "wait 3");
+			Settings(p, "dailyRewardId", "2");
+			Assert.Contains("\"NA: 2\"", p.Run("tree DailyRewardView/_dayText"));
+			p.Run("call DailyRewardView DailyRewardView.OnCollectClick", "wait 3");
+			Assert.Equal("{\"Count\":2,\"Collected\":[1,2]}", GameData(p).Settings.Strings["dailyReward"]);
+
+			Settings(p, "dailyRewardId", "5");
+			Assert.Contains("\"NA: 1\"", p.Run("tree DailyRewardView/_dayText"));
+			p.Run("call DailyRewardView DailyRewardView.OnCollectClick", "wait 3");
+			Assert.Equal("{\"Count\":1,\"Collected\":[5]}", GameData(p).Settings.Strings["dailyReward"]);
+		}
+	}
+
+	[Fact]
+	public void VideoRewardGrantsGemsAndSpacesTheNextAd()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			// The package (the ad's reward button) is on once the game gives it (World.UsePackage).
+			GameData(p).World.UsePackage = true;
+			((dynamic)p.Get(Game, "DriftwoodIsland.Game", "CampView")).Refresh();
+			p.Run("wait 1");
+			Assert.True(p.Find("Game/campView/package/button").activeInHierarchy);
+
+			float before = Gems(p);
+			string log = p.Run("call Game/campView/package RewardButton.OnClick", "wait 1");
+			Assert.Contains("Ads: video on FedUp for Video4Gems", log);
+			Assert.True(p.Find("Game/campView/package/rewardView").activeSelf);
+			Assert.False(p.Find("Game/campView/package/button").activeSelf);
+			p.Run("call Game/campView/package/rewardView RewardView.OnClaimClick", "wait 1");
+			// AD_PARADROP_MIN 2, AD_PARADROP_MAX 10.
+			Assert.InRange(Gems(p) - before, 2f, 10f);
+
+			// The next ad waits 15 s of the clock after this one; the button looks again every 15 s.
+			p.Run("wait 16");
+			Assert.False(p.Find("Game/campView/package/button").activeSelf);
+			AddOffset(p, TimeSpan.FromSeconds(20));
+			p.Run("wait 16");
+			Assert.True(p.Find("Game/campView/package/button").activeSelf);
+		}
+	}
+}
