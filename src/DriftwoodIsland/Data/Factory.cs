@@ -2593,6 +2593,7 @@ namespace DriftwoodIsland.Data
 			search.Parts = new List<ItemAmount> ();
 
 			CreateBase<Search>(reader, search);
+			LockExtension.Lock (search);
 
 			search.Cost = new List<ItemAmount> ();
 			search.Amount = new Amount ();
