@@ -215,7 +215,8 @@ namespace UnityEngine
 
 	public sealed class AudioSource : Behaviour
 	{
-		public AudioClip clip { get; set; }
+		[SerializeField] AudioClip m_audioClip;
+		public AudioClip clip { get { return m_audioClip; } set { m_audioClip = value; } }
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = clip != null; }
 		public void Stop() { isPlaying = false; }

@@ -57,7 +57,8 @@ namespace UnityEngine
 			return blank;
 		}
 
-		public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
+		/// <summary>Sprites (art) under the path: one blank placeholder.</summary>
+		public static T[] LoadAll<T>(string path) where T : Object { return typeof(T) == typeof(Sprite) ? new T[] { Load<T>(path) } : new T[0]; }
 
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
 		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
