@@ -67,6 +67,13 @@ public static class Program
 			case "wait":
 				Engine.Run(w.Length > 1 ? Number(w[1]) : 1f);
 				break;
+			case "key":
+				Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));
+				break;
+			case "pause":
+			case "resume":
+				Engine.Pause(w[0] == "pause");
+				break;
 			case "quit":
 				Engine.Quit();
 				break;

@@ -162,7 +162,8 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		public static bool GetKeyDown(KeyCode key) { return false; }
+		internal static KeyCode s_Down;
+		public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && key == s_Down; }
 	}
 
 	public static class QualitySettings

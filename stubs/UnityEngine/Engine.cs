@@ -90,6 +90,14 @@ namespace UnityEngine
 		}
 
 		/// <summary>Runs one frame.</summary>
+		/// <summary>The key goes down for one frame (Input.GetKeyDown), as a finger on the device's key.</summary>
+		public static void PressKey(KeyCode key)
+		{
+			Input.s_Down = key;
+			try { Step(); }
+			finally { Input.s_Down = KeyCode.None; }
+		}
+
 		public static void Step()
 		{
 			Time.Advance();
