@@ -1,0 +1,317 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Xunit;
+
+// The core loop from the start: the survivor stack, explore, forage, labor, build, instant buy, rush, missing
+// resources, rehab, offline labor, back and close, wants. Each test boots a new game and plays it with typed commands.
+public class CoreLoopTests : IDisposable
+{
+	readonly string data = Path.Combine(Path.GetTempPath(), "driftwood-core-" + Guid.NewGuid().ToString("N"));
+
+	public void Dispose()
+	{
+		if (Directory.Exists(data))
+			Directory.Delete(data, true);
+	}
+
+	static Type T(GameProcess p, string name)
+	{
+		return p.LoadFromAssemblyName(new AssemblyName(name.StartsWith("UnityEngine") ? "Stubs" : "DriftwoodIsland")).GetType(name, true);
+	}
+
+	/// <summary>The cookbook object of that id in the running game.</summary>
+	static dynamic Obj(GameProcess p, string id)
+	{
+		return T(p, "DriftwoodIsland.Data.Collection").GetMethod("GetObject", 0, new[] { typeof(string) }).Invoke(null, new object[] { id });
+	}
+
+	static float Stock(GameProcess p, string id)
+	{
+		return (float)Obj(p, id).Amount.Current;
+	}
+
+	static dynamic View(GameProcess p, string path, string type)
+	{
+		return p.Find(path).GetComponent(T(p, type));
+	}
+
+	static dynamic People(GameProcess p)
+	{
+		return View(p, "Game/peopleView", "DriftwoodIsland.PeopleView");
+	}
+
+	/// <summary>Drags the top survivor card by the offset (up explores, left forages, right labors, down builds).</summary>
+	static string Throw(GameProcess p, int dx, int dy)
+	{
+		return p.Run("drag Game/peopleView/containerTransform/" + People(p).CurrentView.gameObject.name + " " + dx + " " + dy, "wait 1");
+	}
+
+	/// <summary>The path of the child under container whose view of that type shows the model of that id.</summary>
+	static string Item(GameProcess p, string container, string type, string id)
+	{
+		dynamic t = p.Find(container).transform;
+		for (int i = 0; i < t.childCount; i++)
+		{
+			dynamic view = t.GetChild(i).gameObject.GetComponent(T(p, type));
+			if (view != null && view.Model != null && view.Model.Id == id)
+				return container + "/" + t.GetChild(i).gameObject.name;
+		}
+		throw new ArgumentException("no view of " + id + " under " + container);
+	}
+
+	static void SkipHour(GameProcess p)
+	{
+		p.Run("set TimeSkip/slider 1", "call TimeSkip TimeSkip.SkipHour", "wait 3");
+	}
+
+	static bool Open(GameProcess p, string path)
+	{
+		return p.Find(path).activeSelf;
+	}
+
+	[Fact]
+	public void ArrowsBrowseTheSurvivorStack()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			string first = People(p).CurrentModel.Id;
+			p.Run("click Game/peopleView/groupControls/right");
+			Assert.NotEqual(first, (string)People(p).CurrentModel.Id);
+			Assert.Contains("\"2/3\"", p.Run("tree Game/peopleView/groupControls"));
+			p.Run("click Game/peopleView/groupControls/left");
+			Assert.Equal(first, (string)People(p).CurrentModel.Id);
+		}
+	}
+
+	[Fact]
+	public void ThrowingTheStackUpExploresUntilTheRidgeIsDiscoveredAndItsWantUnlocksTheMeadow()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			for (int i = 0; i < 3; i++)
+				Throw(p, 0, 300);
+			dynamic ridge = Obj(p, "explore_ridge");
+			Assert.Equal("Active", ridge.Assignment.State.ToString());
+			Assert.Equal(48f, Stock(p, "resource_food"));
+			SkipHour(p);
+			Assert.Equal(10f, (float)ridge.Discover.Amount.Current);
+			Assert.True(ridge.Discover.Lock.State);
+			Assert.False(ridge.Search.Lock.State);
+			Assert.False(Obj(p, "explore_meadow").Lock.State);
+			Assert.Equal(3, (int)People(p).Total);
+		}
+	}
+
+	[Fact]
+	public void ForagingFoodGainsItWhenTheAmountFills()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			p.Run("click " + Item(p, "Game/forageView/containerTransform", "DriftwoodIsland.ForageView", "forage_food"));
+			for (int i = 0; i < 3; i++)
+				Throw(p, -300, 0);
+			SkipHour(p);
+			Assert.Equal(70f, Stock(p, "resource_food"));
+		}
+	}
+
+	[Fact]
+	public void ThrowingOntoAToolEquipsItAtOnce()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			dynamic person = People(p).CurrentModel;
+			p.Run("click " + Item(p, "Game/forageView/containerTransform", "DriftwoodIsland.ForageView", "forage_axe"));
+			Throw(p, -300, 0);
+			Assert.Equal("tool_axe", (string)person.Equipment.Tool.Id);
+			p.Run("wait 2");
+			Assert.Equal(3, (int)People(p).Total);
+		}
+	}
+
+	[Fact]
+	public void AStaffedLaborStationProducesOverTimeAndTakesNoMoreThanItsSlots()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			Throw(p, 300, 0);
+			Throw(p, 300, 0);
+			Throw(p, 300, 0);
+			Assert.Equal(2, (int)Obj(p, "labor_wood_1").Assignment.People.Count);
+			Assert.Equal(1, (int)People(p).Total);
+			SkipHour(p);
+			// Two workers with FORAGE 5 and the base factor 1: 11 wood an hour.
+			Assert.Equal(41f, Stock(p, "resource_wood"), 0);
+		}
+	}
+
+	[Fact]
+	public void ASlotClickTakesTheWorkerOffTheStation()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			Throw(p, 300, 0);
+			string labor = Item(p, "Game/laborView/containerTransform", "DriftwoodIsland.LaborView", "labor_wood_1");
+			p.Run("call " + labor + "/statsContainer/PersonSlotStatView001 PersonSlotStatView.OnClick", "wait 1");
+			Assert.Equal(0, (int)Obj(p, "labor_wood_1").Assignment.People.Count);
+			Assert.Equal(3, (int)People(p).Total);
+		}
+	}
+
+	[Fact]
+	public void ThrowingDownBuildsTheCampfireWhichShowsInCampAndUnlocksTheWorkshop()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			for (int i = 0; i < 3; i++)
+				Throw(p, 0, -300);
+			Assert.Equal(20f, Stock(p, "resource_wood"));
+			SkipHour(p);
+			Assert.NotNull(p.Find("Game/campView/container/build_campfire"));
+			Assert.False(Obj(p, "build_workshop").Lock.State);
+			// The campfire's want raises every survivor's energy maximum by 5.
+			Assert.Equal(25f, (float)People(p).CurrentModel.Energy.Max);
+		}
+	}
+
+	[Fact]
+	public void BuyNowBuildsWithGemsAndAboveTheThresholdAsksFirst()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			string house = Item(p, "Game/buildView/buildingsCategory/content", "DriftwoodIsland.BuildView", "build_house_1");
+			p.Run("call " + house + " BuildView.OnBuyNow", "wait 3");
+			Assert.Equal(40f, Stock(p, "resource_gem"));
+			Assert.NotNull(p.Find("Game/campView/container/build_house_1"));
+			// The house's want upgrades it to the next tier.
+			Assert.False(Obj(p, "build_house_2").Lock.State);
+
+			p.Get("DriftwoodIsland", "GlobalSettings", "SetString", "RUSH_CONFIRM_THRESHOLD", "1");
+			string campfire = Item(p, "Game/buildView/buildingsCategory/content", "DriftwoodIsland.BuildView", "build_campfire");
+			p.Run("call " + campfire + " BuildView.OnBuyNow", "wait 1");
+			Assert.True(Open(p, "ConfirmationView"));
+			Assert.Equal(40f, Stock(p, "resource_gem"));
+			p.Run("call ConfirmationView ConfirmationView.OnClickOk", "wait 3");
+			Assert.True(Stock(p, "resource_gem") < 40f);
+			Assert.NotNull(p.Find("Game/campView/container/build_campfire"));
+		}
+	}
+
+	[Fact]
+	public void RushFinishesARunningBuild()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			for (int i = 0; i < 3; i++)
+				Throw(p, 0, -300);
+			p.Run("call Game/buildView/handleView/rushButton RushStatView.OnClick", "wait 1");
+			Assert.Equal(10f, (float)Obj(p, "build_campfire").Amount.Current);
+			// Under five minutes a rush is free.
+			Assert.Equal(50f, Stock(p, "resource_gem"));
+		}
+	}
+
+	[Fact]
+	public void MissingResourcesArePaidWithGemsAndAGemShortfallGoesToTheStoreWhichDeclines()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			Obj(p, "resource_wood").Amount.RawCurrent = 0f;
+			Throw(p, 0, -300);
+			Assert.True(Open(p, "MissingView"));
+			p.Run("call MissingView MissingView.Purchase", "wait 1");
+			Assert.Equal(10f, Stock(p, "resource_wood"));
+			Assert.Equal(48f, Stock(p, "resource_gem"));
+			Assert.False(Open(p, "MissingView"));
+
+			Obj(p, "resource_wood").Amount.RawCurrent = 0f;
+			Obj(p, "resource_gem").Amount.RawCurrent = 0f;
+			Throw(p, 0, -300);
+			Assert.True(Open(p, "MissingView"));
+			p.Run("call MissingView MissingView.Purchase", "wait 1");
+			Assert.Equal(0f, Stock(p, "resource_wood"));
+			Assert.Equal(0f, Stock(p, "resource_gem"));
+			Assert.Equal(3, (int)People(p).Total);
+		}
+	}
+
+	[Fact]
+	public void AnExhaustedSurvivorRehabilitatesTheAdHealsThemAndARushNeedsGems()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			dynamic person = People(p).CurrentModel;
+			p.Run("call Game/peopleView PeopleView.Kill", "wait 1");
+			Assert.Equal(2, (int)People(p).Total);
+			Assert.Equal("Active", Obj(p, person.Id + "_rehab").Assignment.State.ToString());
+			p.Run("call Game/rehabView RehabView.Open", "wait 5", "click Game/rehabView/watchAdButton", "wait 2");
+			Assert.Equal(3, (int)People(p).Total);
+			Assert.True((float)person.Energy.Current > 0f);
+
+			// A second death rests longer than the ad heals; with no gems the rush opens the missing view.
+			p.Run("call Game/peopleView PeopleView.Kill", "wait 1");
+			Obj(p, "resource_gem").Amount.RawCurrent = 0f;
+			p.Run("call Game/rehabView/rushButton RushStatView.OnClick", "wait 1");
+			Assert.True(Open(p, "MissingView"));
+			Assert.Equal(2, (int)People(p).Total);
+			p.Run("call Game/rehabView RehabView.Close");
+		}
+	}
+
+	[Fact]
+	public void LaborWhileAwayIsShownOnReturnAndGainedOnClose()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			Throw(p, 300, 0);
+			p.Run("pause", "set TimeSkip/slider 1", "call TimeSkip TimeSkip.SkipHour", "resume", "wait 2");
+			Assert.True(Open(p, "LaborTrackerView"));
+			float wood = Stock(p, "resource_wood");
+			p.Run("click LaborTrackerView/okButton", "wait 2");
+			Assert.False(Open(p, "LaborTrackerView"));
+			Assert.True(Stock(p, "resource_wood") >= wood + 5f);
+		}
+	}
+
+	[Fact]
+	public void BackAndTheShadeCloseTheDialogAndBackOnTheGameQuits()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			Obj(p, "resource_wood").Amount.RawCurrent = 0f;
+			Throw(p, 0, -300);
+			p.Run("key Escape", "wait 1");
+			Assert.False(Open(p, "MissingView"));
+			Throw(p, 0, -300);
+			p.Run("call Game/dialogCanvas DialogCanvas.OnShadeClicked", "wait 1");
+			Assert.False(Open(p, "MissingView"));
+			// Back closes what the throw opened, then quits the game.
+			for (int i = 0; i < 3 && !(bool)p.Get("Stubs", "UnityEngine.Engine", "QuitRequested"); i++)
+				p.Run("key Escape", "wait 1");
+			Assert.True((bool)p.Get("Stubs", "UnityEngine.Engine", "QuitRequested"));
+		}
+	}
+
+	[Fact]
+	public void ABuiltCampfireAndABusyLocationRefuseTheSurvivor()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			string campfire = Item(p, "Game/buildView/buildingsCategory/content", "DriftwoodIsland.BuildView", "build_campfire");
+			p.Run("call " + campfire + " BuildView.OnBuyNow", "click " + campfire);
+			Throw(p, 0, -300);
+			Assert.Equal(3, (int)People(p).Total);
+
+			Throw(p, 300, 0);
+			Throw(p, 0, 300);
+			Throw(p, 0, 300);
+			Assert.Equal("Active", Obj(p, "explore_ridge").Assignment.State.ToString());
+			// Back from the station, the worker cannot join the running exploration.
+			p.Run("call " + Item(p, "Game/laborView/containerTransform", "DriftwoodIsland.LaborView", "labor_wood_1") + "/statsContainer/PersonSlotStatView001 PersonSlotStatView.OnClick", "wait 1");
+			Throw(p, 0, 300);
+			Assert.Equal(1, (int)People(p).Total);
+			Assert.Equal(2, (int)Obj(p, "explore_ridge").Assignment.People.Count);
+		}
+	}
+}
