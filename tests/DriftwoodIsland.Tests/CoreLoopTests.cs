@@ -26,6 +26,14 @@ public class CoreLoopTests : IDisposable
 		return T(p, "DriftwoodIsland.Data.Collection").GetMethod("GetObject", 0, new[] { typeof(string) }).Invoke(null, new object[] { id });
 	}
 
+	/// <summary>Boots a new game and skips its tutorial (which sends survivors only where it points).</summary>
+	static GameProcess Boot(string data)
+	{
+		GameProcess p = GameProcess.Boot(data);
+		p.Run("click Game/tutorialView/skipButton", "wait 1");
+		return p;
+	}
+
 	static float Stock(GameProcess p, string id)
 	{
 		return (float)Obj(p, id).Amount.Current;
@@ -73,7 +81,7 @@ public class CoreLoopTests : IDisposable
 	[Fact]
 	public void ArrowsBrowseTheSurvivorStack()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot(data))
 		{
 			string first = People(p).CurrentModel.Id;
 			p.Run("click Game/peopleView/groupControls/right");
@@ -87,7 +95,7 @@ public class CoreLoopTests : IDisposable
 	[Fact]
 	public void ThrowingTheStackUpExploresUntilTheRidgeIsDiscoveredAndItsWantUnlocksTheMeadow()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot(data))
 		{
 			for (int i = 0; i < 3; i++)
 				Throw(p, 0, 300);
@@ -106,7 +114,7 @@ public class CoreLoopTests : IDisposable
 	[Fact]
 	public void ForagingFoodGainsItWhenTheAmountFills()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot(data))
 		{
 			p.Run("click " + Item(p, "Game/forageView/containerTransform", "DriftwoodIsland.ForageView", "forage_food"));
 			for (int i = 0; i < 3; i++)
@@ -119,7 +127,7 @@ public class CoreLoopTests : IDisposable
 	[Fact]
 	public void ThrowingOntoAToolEquipsItAtOnce()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot(data))
 		{
 			dynamic person = People(p).CurrentModel;
 			p.Run("click " + Item(p, "Game/forageView/containerTransform", "DriftwoodIsland.ForageView", "forage_axe"));
@@ -133,7 +141,7 @@ public class CoreLoopTests : IDisposable
 	[Fact]
 	public void AStaffedLaborStationProducesOverTimeAndTakesNoMoreThanItsSlots()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot(data))
 		{
 			Throw(p, 300, 0);
 			Throw(p, 300, 0);
@@ -149,7 +157,7 @@ public class CoreLoopTests : IDisposable
 	[Fact]
 	public void ASlotClickTakesTheWorkerOffTheStation()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot(data))
 		{
 			Throw(p, 300, 0);
 			string labor = Item(p, "Game/laborView/containerTransform", "DriftwoodIsland.LaborView", "labor_wood_1");
@@ -162,7 +170,7 @@ public class CoreLoopTests : IDisposable
 	[Fact]
 	public void ThrowingDownBuildsTheCampfireWhichShowsInCampAndUnlocksTheWorkshop()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot(data))
 		{
 			for (int i = 0; i < 3; i++)
 				Throw(p, 0, -300);
@@ -178,7 +186,7 @@ public class CoreLoopTests : IDisposable
 	[Fact]
 	public void BuyNowBuildsWithGemsAndAboveTheThresholdAsksFirst()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot(data))
 		{
 			string house = Item(p, "Game/buildView/buildingsCategory/content", "DriftwoodIsland.BuildView", "build_house_1");
 			p.Run("call " + house + " BuildView.OnBuyNow", "wait 3");
@@ -201,7 +209,7 @@ public class CoreLoopTests : IDisposable
 	[Fact]
 	public void RushFinishesARunningBuild()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot(data))
 		{
 			for (int i = 0; i < 3; i++)
 				Throw(p, 0, -300);
@@ -215,7 +223,7 @@ public class CoreLoopTests : IDisposable
 	[Fact]
 	public void MissingResourcesArePaidWithGemsAndAGemShortfallGoesToTheStoreWhichDeclines()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot(data))
 		{
 			Obj(p, "resource_wood").Amount.RawCurrent = 0f;
 			Throw(p, 0, -300);
@@ -239,7 +247,7 @@ public class CoreLoopTests : IDisposable
 	[Fact]
 	public void AnExhaustedSurvivorRehabilitatesTheAdHealsThemAndARushNeedsGems()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot(data))
 		{
 			dynamic person = People(p).CurrentModel;
 			p.Run("call Game/peopleView PeopleView.Kill", "wait 1");
@@ -262,7 +270,7 @@ public class CoreLoopTests : IDisposable
 	[Fact]
 	public void LaborWhileAwayIsShownOnReturnAndGainedOnClose()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot(data))
 		{
 			Throw(p, 300, 0);
 			p.Run("pause", "set TimeSkip/slider 1", "call TimeSkip TimeSkip.SkipHour", "resume", "wait 2");
@@ -277,7 +285,7 @@ public class CoreLoopTests : IDisposable
 	[Fact]
 	public void BackAndTheShadeCloseTheDialogAndBackOnTheGameQuits()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot(data))
 		{
 			Obj(p, "resource_wood").Amount.RawCurrent = 0f;
 			Throw(p, 0, -300);
@@ -296,7 +304,7 @@ public class CoreLoopTests : IDisposable
 	[Fact]
 	public void ABuiltCampfireAndABusyLocationRefuseTheSurvivor()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot(data))
 		{
 			string campfire = Item(p, "Game/buildView/buildingsCategory/content", "DriftwoodIsland.BuildView", "build_campfire");
 			p.Run("call " + campfire + " BuildView.OnBuyNow", "click " + campfire);

@@ -73,6 +73,13 @@ public class EventsTests : IDisposable
 		p.Run("wait 1");
 	}
 
+	/// <summary>Ends a new game's tutorial with its skip button (it keeps the daily reward, the ad's reward and settings shut).</summary>
+	static GameProcess SkipTutorial(GameProcess p)
+	{
+		p.Run("click Game/tutorialView/skipButton", "wait 1");
+		return p;
+	}
+
 	static void Settings(GameProcess p, string key, string value)
 	{
 		Call(p, "GlobalSettings", "ParsePlayfab", new Dictionary<string, string> { { key, value } });
@@ -208,11 +215,12 @@ public class EventsTests : IDisposable
 	[Fact]
 	public void AchievementsArePushedToGooglePlay()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = SkipTutorial(GameProcess.Boot(data)))
 		{
 			Type trigger = ((object)p.Get(Game, "DriftwoodIsland.Game", "Instance")).GetType().Assembly.GetType("EventTrigger");
 			Call(p, "AchievementManager", "TriggerEvent", Enum.Parse(trigger, "COLLECT"), "resource_food", 250f, true);
-			string log = p.Run("wait 61", "call SettingsButton/settingsView/GoogleplayButton GoogleplayButton.ShowUI");
+			// The Google Play button is in the settings dialog: its UI button works once the dialog has opened.
+			string log = p.Run("wait 61", "call SettingsButton SettingsButton.OnClick", "wait 1", "click SettingsButton/settingsView/GoogleplayButton/buttonUI");
 			// achievement_hefty_eater_1's store id, at 250 of 500.
 			Assert.Contains("PlayGamesPlatform: progress CggI7fnB1mAQAhAB 50", log);
 			Assert.Contains("PlayGamesPlatform: achievements UI", log);
@@ -222,7 +230,7 @@ public class EventsTests : IDisposable
 	[Fact]
 	public void DailyRewardIsCollectedOncePerDay()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = SkipTutorial(GameProcess.Boot(data)))
 		{
 			// The first settings come while the new game's tutorial runs; the live events' refresh a minute later brings them again.
 			Assert.False(p.Find("DailyRewardView").activeSelf);
@@ -243,7 +251,7 @@ public class EventsTests : IDisposable
 	[Fact]
 	public void DailyRewardStreakGrowsAndResetsAfterAGap()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = SkipTutorial(GameProcess.Boot(data)))
 		{
 			Settings(p, "dailyRewardId", "1");
 			p.Run("call DailyRewardView DailyRewardView.OnCollectClick", "wait 3");
@@ -262,7 +270,7 @@ public class EventsTests : IDisposable
 	[Fact]
 	public void VideoRewardGrantsGemsAndSpacesTheNextAd()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = SkipTutorial(GameProcess.Boot(data)))
 		{
 			// The package (the ad's reward button) is on once the game gives it (World.UsePackage).
 			GameData(p).World.UsePackage = true;

@@ -21,7 +21,7 @@ public class GardenTests : IDisposable
 	[Fact]
 	public void GardenOpensFromItsButtonGrowsALevelAndKeepsIt()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			Assert.False(p.Find("GardenButton/button").activeSelf);
 			p.Run("call Sandbox Sandbox.UseGarden", "wait 1");
@@ -40,7 +40,7 @@ public class GardenTests : IDisposable
 			Assert.True(p.Find(View(p, "BirdCageInfoView")).activeSelf);
 			Assert.Contains("\"levelId\":2", (string)p.Get("DriftwoodIsland", "DriftwoodIsland.Data.Collection", "LoadGardenData", "garden"));
 		}
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			p.Run("call GardenButton GardenButton.OnClick", "wait 2");
 			Assert.StartsWith("Level 2 ", Status(p, Garden(p)));
@@ -122,7 +122,7 @@ public class GardenTests : IDisposable
 	[Fact]
 	public void EssenceUnlocksASurvivorAndShortOfItOpensTheCardPack()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			((dynamic)p.Get("DriftwoodIsland", "DriftwoodIsland.Data.Collection", "GameData")).World.UseEssence = true;
 			p.Run("call PeopleButton PeopleButton.OnClick", "wait 1");
@@ -180,10 +180,19 @@ public class GardenTests : IDisposable
 		}
 	}
 
+	/// <summary>Boots and skips a new game's tutorial, which keeps the garden, the shop and the survivors' unlocks shut.</summary>
+	GameProcess Boot()
+	{
+		GameProcess p = GameProcess.Boot(data);
+		if ((bool)p.Find("Game/tutorialView/skipButton").activeInHierarchy)
+			p.Run("click Game/tutorialView/skipButton", "wait 1");
+		return p;
+	}
+
 	/// <summary>Boots a new game, unlocks the garden with the scene's dev tools and opens it from its button.</summary>
 	GameProcess OpenGarden()
 	{
-		GameProcess p = GameProcess.Boot(data);
+		GameProcess p = Boot();
 		p.Run("call Sandbox Sandbox.UseGarden", "wait 1", "call GardenButton GardenButton.OnClick", "wait 2");
 		Assert.Equal("Level 1  Moves 12  Plots 0/3 0/3 0/3", Status(p, Garden(p)));
 		return p;
@@ -192,7 +201,7 @@ public class GardenTests : IDisposable
 	/// <summary>Boots a new game, queues the winter garden story with the scene's dev tools and takes its garden choice.</summary>
 	GameProcess OpenWinter()
 	{
-		GameProcess p = GameProcess.Boot(data);
+		GameProcess p = Boot();
 		p.Run("call Sandbox Sandbox.CreateStory", "wait 3");
 		p.Run("call " + LastChoice(p) + " LogbookButton.OnButtonClick", "wait 3");
 		Assert.Equal("Level 1  Moves 12  Plots 0/3 0/3 0/3", Status(p, Winter(p)));
