@@ -243,7 +243,7 @@ public class SaveTests : IDisposable
 			p.Run("call Sandbox Sandbox.GenerateBird FORAGE RARITY_COMMON");
 			Assert.Equal(birds + 1, Birds(p));
 
-			Assert.Contains("story_start {\"story_id\":\"story_ridge_intro\"}", p.Run("call Sandbox Sandbox.CreateStory"));
+			Assert.Contains("story_start {\"story_id\":\"story_winter_garden\"}", p.Run("call Sandbox Sandbox.CreateStory"));
 
 			// A pack of birds and essence: each card adds a bird or essence.
 			float essence = (float)Obj(p, "resource_essence").Amount.RawCurrent;
@@ -262,8 +262,11 @@ public class SaveTests : IDisposable
 			p.Run("call ResourceTester ResourceTester.Fill resource_wood");
 			Assert.Equal(240f, Wood(p));
 			Assert.Contains("location_search", p.Run("call TestManager TestManager.GenerateRandomSearch"));
+			// A new location is discovered before it is searched: the rushed run is the first survivor's share of the
+			// ridge's discovery, which starts the ridge's story.
 			string output = p.Run("set StoryTester/locationInputField explore_ridge", "click StoryTester/startButton", "wait 2");
-			Assert.Contains("location_search {\"location_id\":\"explore_ridge\"}", output);
+			Assert.Equal(5f, (float)Obj(p, "explore_ridge").Discover.Amount.Current);
+			Assert.Contains("story_start {\"story_id\":\"story_ridge_intro\"}", output);
 		}
 	}
 
