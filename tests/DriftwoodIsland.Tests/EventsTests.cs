@@ -94,27 +94,34 @@ public class EventsTests : IDisposable
 	[Fact]
 	public void WinterEventOpensWithItsConditionAndRewardsOnce()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = SkipTutorial(GameProcess.Boot(data)))
 		{
 			// The shipped settings make winter run now, but the jungle is not discovered yet.
 			Assert.Equal("NONE", Winter(p).LiveEvent.State.ToString());
 			Assert.True(Obj(p, "explore_winter").Lock.Blacklisted);
 			Assert.False(p.Find("Game/exploreView/winterTimer/info").activeSelf);
 
-			MeetWinterCondition(p);
+			// The dev tools discover the jungle: 12 rushed runs of 5 each.
+			p.Run("call Sandbox Sandbox.Unlock explore_jungle", "call ResourceTester ResourceTester.Fill resource_food",
+				"set StoryTester/locationInputField explore_jungle");
+			for (int i = 0; i < 12; i++)
+				p.Run("click StoryTester/startButton", "wait 5");
 			Assert.Equal("ACTIVE", Winter(p).LiveEvent.State.ToString());
 			Assert.False(Obj(p, "explore_winter").Lock.Blacklisted);
-			Assert.Contains("story_event_intro@explore_jungle", Stories(p));
 			Assert.True(p.Find("Game/exploreView/winterTimer/info").activeSelf);
 
-			// The intro story's choice gains the event reward, as the logbook's choice pays it (origin: the story).
-			dynamic intro = ((IEnumerable)p.Get(Game, "DriftwoodIsland.Data.Collection", "GetStories")).Cast<dynamic>().First(s => s.Id == "story_event_intro");
-			Type commands = ((object)intro).GetType().Assembly.GetType("DriftwoodIsland.Logic.Commands");
-			commands.GetProperty("Origin").SetValue(null, intro);
-			for (int i = 0; i < 2; i++)
-				Call(p, "DriftwoodIsland.Logic.Gain", "Parse", "<gain><liveEvent id=\"winter\" reward=\"reward_1\"/></gain>");
+			// The intro story's choice in the logbook gains the event reward: its story, whose choice pays 10 gems.
+			const string log = "LogbookView/scrollRect/m_Content/";
+			p.Run("wait 3", "call " + log + "LogbookViewItemChoice001/buttonHolder/LogbookChoiceButton001 LogbookButton.OnButtonClick", "wait 3");
 			Assert.Equal(1, GameData(p).Settings.Ints["reward_1"]);
-			Assert.Single(Stories(p), "reward_1@explore_jungle");
+			Assert.Contains("reward_1@explore_jungle", Stories(p));
+			float before = Gems(p);
+			p.Run("call " + log + "LogbookViewItemChoice002/buttonHolder/LogbookChoiceButton001 LogbookButton.OnButtonClick", "wait 3");
+			Assert.Equal(before + 10, Gems(p));
+
+			// A second winter gain of the same reward gives nothing more.
+			Call(p, "DriftwoodIsland.Logic.Gain", "Parse", "<gain><liveEvent id=\"winter\" reward=\"reward_1\"/></gain>");
+			Assert.DoesNotContain("reward_1@explore_jungle", Stories(p));
 		}
 	}
 
