@@ -279,18 +279,20 @@ public class EventsTests : IDisposable
 	{
 		using (GameProcess p = SkipTutorial(GameProcess.Boot(data)))
 		{
-			// The package (the ad's reward button) is on once the game gives it (World.UsePackage).
-			GameData(p).World.UsePackage = true;
-			((dynamic)p.Get(Game, "DriftwoodIsland.Game", "CampView")).Refresh();
-			p.Run("wait 1");
+			// The package (the ad's reward button) comes with the ridge discovered (want_ridge_done: World.UsePackage):
+			// two rushed runs of the dev tools, the ridge's half-way story closed in the logbook between them.
+			Assert.False(p.Find("Game/campView/package").activeSelf);
+			p.Run("set StoryTester/locationInputField explore_ridge", "click StoryTester/startButton", "wait 5",
+				"call LogbookView/scrollRect/m_Content/LogbookViewItemChoice001/buttonHolder/LogbookChoiceButton004 LogbookButton.OnButtonClick",
+				"wait 3", "click StoryTester/startButton", "wait 5");
 			Assert.True(p.Find("Game/campView/package/button").activeInHierarchy);
 
 			float before = Gems(p);
-			string log = p.Run("call Game/campView/package RewardButton.OnClick", "wait 1");
+			string log = p.Run("click Game/campView/package/button", "wait 1");
 			Assert.Contains("Ads: video on FedUp for Video4Gems", log);
 			Assert.True(p.Find("Game/campView/package/rewardView").activeSelf);
 			Assert.False(p.Find("Game/campView/package/button").activeSelf);
-			p.Run("call Game/campView/package/rewardView RewardView.OnClaimClick", "wait 1");
+			p.Run("click Game/campView/package/rewardView/claimButton", "wait 1");
 			// AD_PARADROP_MIN 2, AD_PARADROP_MAX 10.
 			Assert.InRange(Gems(p) - before, 2f, 10f);
 
