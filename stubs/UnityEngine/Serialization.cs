@@ -126,6 +126,9 @@ namespace UnityEngine
 					if (!stub && !IsSerialized(f)) continue;
 					Type ft = f.FieldType;
 					if (typeof(Delegate).IsAssignableFrom(ft)) continue;
+					// A game class without [Serializable] is not serialized: the copy keeps its own field initializer's object.
+					if (!stub && ft.IsClass && !ft.IsArray && ft.Assembly != s_StubAssembly && ft.Assembly != typeof(object).Assembly
+						&& !typeof(Object).IsAssignableFrom(ft) && !ft.IsDefined(typeof(SerializableAttribute), false)) continue;
 					if (ft.IsGenericType && ft.Namespace == "System.Collections.Generic" && ft.GetGenericTypeDefinition() != typeof(List<>)) continue;
 					f.SetValue(dst, CopyValue(f.GetValue(src), map));
 				}
