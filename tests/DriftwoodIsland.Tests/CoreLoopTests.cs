@@ -78,6 +78,17 @@ public class CoreLoopTests : IDisposable
 		return p.Find(path).activeSelf;
 	}
 
+	/// <summary>Clicks the last button of the story choice shown last in the logbook.</summary>
+	static void ChooseLast(GameProcess p)
+	{
+		p.Run("wait 10");
+		string path = "LogbookView/scrollRect/m_Content";
+		dynamic content = p.Find(path).transform;
+		path += "/" + content.GetChild(content.childCount - 1).gameObject.name + "/buttonHolder";
+		dynamic holder = p.Find(path).transform;
+		p.Run("call " + path + "/" + holder.GetChild(holder.childCount - 1).gameObject.name + " LogbookButton.OnButtonClick", "wait 1");
+	}
+
 	[Fact]
 	public void ArrowsBrowseTheSurvivorStack()
 	{
@@ -108,6 +119,26 @@ public class CoreLoopTests : IDisposable
 			Assert.False(ridge.Search.Lock.State);
 			Assert.False(Obj(p, "explore_meadow").Lock.State);
 			Assert.Equal(3, (int)People(p).Total);
+
+			// The ridge's stories end; the meadow's want turns parts on, and then the ridge can be searched.
+			ChooseLast(p);
+			ChooseLast(p);
+			foreach (string explore in new[] { "explore_meadow", "explore_ridge" })
+			{
+				p.Run("click " + Item(p, "Game/exploreView/containerTransform", "DriftwoodIsland.ExploreView", explore));
+				for (int i = 0; i < 3; i++)
+					Throw(p, 0, 300);
+				SkipHour(p);
+			}
+			// Commands.Search tells its finds as a story whose choice gains them.
+			dynamic stories = T(p, "DriftwoodIsland.Data.Collection").GetMethod("GetStories").Invoke(null, null);
+			dynamic search = stories[stories.Count - 1];
+			Assert.Equal("search", (string)search.Generated);
+			var finds = System.Text.RegularExpressions.Regex.Matches((string)search.Telling, "itemModifier id=\"(\\w+)\" current=\"(\\d+)\"");
+			Assert.NotEmpty(finds);
+			float before = Stock(p, finds[0].Groups[1].Value);
+			ChooseLast(p);
+			Assert.Equal(before + float.Parse(finds[0].Groups[2].Value), Stock(p, finds[0].Groups[1].Value));
 		}
 	}
 
