@@ -78,15 +78,15 @@ public class CoreLoopTests : IDisposable
 		return p.Find(path).activeSelf;
 	}
 
-	/// <summary>Clicks the last button of the story choice shown last in the logbook.</summary>
-	static void ChooseLast(GameProcess p)
+	/// <summary>Clicks the last (or the first) button of the story choice shown last in the logbook.</summary>
+	static void Choose(GameProcess p, bool first = false)
 	{
 		p.Run("wait 10");
 		string path = "LogbookView/scrollRect/m_Content";
 		dynamic content = p.Find(path).transform;
 		path += "/" + content.GetChild(content.childCount - 1).gameObject.name + "/buttonHolder";
 		dynamic holder = p.Find(path).transform;
-		p.Run("call " + path + "/" + holder.GetChild(holder.childCount - 1).gameObject.name + " LogbookButton.OnButtonClick", "wait 1");
+		p.Run("call " + path + "/" + holder.GetChild(first ? 0 : holder.childCount - 1).gameObject.name + " LogbookButton.OnButtonClick", "wait 1");
 	}
 
 	[Fact]
@@ -121,8 +121,8 @@ public class CoreLoopTests : IDisposable
 			Assert.Equal(3, (int)People(p).Total);
 
 			// The ridge's stories end; the meadow's want turns parts on, and then the ridge can be searched.
-			ChooseLast(p);
-			ChooseLast(p);
+			Choose(p);
+			Choose(p);
 			foreach (string explore in new[] { "explore_meadow", "explore_ridge" })
 			{
 				p.Run("click " + Item(p, "Game/exploreView/containerTransform", "DriftwoodIsland.ExploreView", explore));
@@ -137,7 +137,7 @@ public class CoreLoopTests : IDisposable
 			var finds = System.Text.RegularExpressions.Regex.Matches((string)search.Telling, "itemModifier id=\"(\\w+)\" current=\"(\\d+)\"");
 			Assert.NotEmpty(finds);
 			float before = Stock(p, finds[0].Groups[1].Value);
-			ChooseLast(p);
+			Choose(p);
 			Assert.Equal(before + float.Parse(finds[0].Groups[2].Value), Stock(p, finds[0].Groups[1].Value));
 		}
 	}
@@ -252,7 +252,7 @@ public class CoreLoopTests : IDisposable
 	}
 
 	[Fact]
-	public void MissingResourcesArePaidWithGemsAndAGemShortfallGoesToTheStoreWhichDeclines()
+	public void MissingResourcesArePaidWithGemsAGemShortfallGoesToTheStoreWhichDeclinesAndAPaidChoiceIsRetried()
 	{
 		using (GameProcess p = Boot(data))
 		{
@@ -272,6 +272,19 @@ public class CoreLoopTests : IDisposable
 			Assert.Equal(0f, Stock(p, "resource_wood"));
 			Assert.Equal(0f, Stock(p, "resource_gem"));
 			Assert.Equal(3, (int)People(p).Total);
+
+			// The ridge story's first choice costs 5 food: the gems buy it and the choice is read again.
+			Obj(p, "resource_gem").Amount.RawCurrent = 50f;
+			for (int i = 0; i < 3; i++)
+				Throw(p, 0, 300);
+			SkipHour(p);
+			Obj(p, "resource_food").Amount.RawCurrent = 0f;
+			Choose(p, true);
+			Assert.True(Open(p, "MissingView"));
+			p.Run("call MissingView MissingView.Purchase", "wait 1");
+			Assert.Equal(49f, Stock(p, "resource_gem"));
+			Assert.Equal(0f, Stock(p, "resource_food"));
+			Assert.Equal(10f, Stock(p, "resource_wood"));
 		}
 	}
 
