@@ -127,7 +127,11 @@ namespace UnityEngine
 					Type ft = f.FieldType;
 					if (typeof(Delegate).IsAssignableFrom(ft)) continue;
 					if (ft.IsGenericType && ft.Namespace == "System.Collections.Generic" && ft.GetGenericTypeDefinition() != typeof(List<>)) continue;
-					f.SetValue(dst, CopyValue(f.GetValue(src), map));
+					object v = f.GetValue(src);
+					// Unity does not serialize an object of a game class that is not [Serializable]: the copy keeps its own.
+					if (!stub && v != null && v.GetType().IsClass && !(v is Object) && !(v is string) && !(v is Array) && !(v is IList)
+						&& v.GetType().Assembly != s_StubAssembly && !v.GetType().IsDefined(typeof(SerializableAttribute), false)) continue;
+					f.SetValue(dst, CopyValue(v, map));
 				}
 			}
 		}
@@ -208,13 +212,13 @@ namespace UnityEngine
 				}
 				else if (typeof(Component).IsAssignableFrom(ft))
 				{
-					if (ft.IsAbstract || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour) || ft.IsGenericTypeDefinition) continue;
-					if (named != null)
+					if (named != null && (typeof(Transform).IsAssignableFrom(ft) || named.GetComponent(ft) != null || !ft.IsAbstract))
 					{
-						// A child that the declaration gave under the field's name is the field's object.
+						// A child that the declaration gave under the field's name is the field's object (also of an abstract type).
 						f.SetValue(target, typeof(Transform).IsAssignableFrom(ft) ? named.m_Transform : (named.GetComponent(ft) ?? named.AddComponent(ft)));
 						continue;
 					}
+					if (ft.IsAbstract || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour) || ft.IsGenericTypeDefinition) continue;
 					Component found = null;
 					if (!typeof(Transform).IsAssignableFrom(ft))
 						for (int i = path.Count - 1; i >= 0 && found == null; i--) found = path[i].GetComponent(ft);
