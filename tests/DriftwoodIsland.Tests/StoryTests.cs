@@ -1,0 +1,112 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Xunit;
+
+// Stories and the logbook, fights, the hunt and the monster collection, through the player's commands.
+public class StoryTests : IDisposable
+{
+	readonly string data = Path.Combine(Path.GetTempPath(), "driftwood-story-" + Guid.NewGuid().ToString("N"));
+
+	public void Dispose()
+	{
+		Directory.Delete(data, true);
+	}
+
+	static object Static(GameProcess p, string type, string method, params object[] args)
+	{
+		Type t = p.LoadFromAssemblyName(new AssemblyName("DriftwoodIsland")).GetType(type, true);
+		foreach (MethodInfo m in t.GetMethods(BindingFlags.Public | BindingFlags.Static))
+			if (m.Name == method && !m.IsGenericMethod && m.GetParameters().Length == args.Length)
+				return m.Invoke(null, args);
+		throw new MissingMethodException(type, method);
+	}
+
+	static dynamic Get(GameProcess p, string id)
+	{
+		return Static(p, "DriftwoodIsland.Data.Collection", "GetObject", id);
+	}
+
+	static float Amount(GameProcess p, string id)
+	{
+		return Get(p, id).Amount.Current;
+	}
+
+	static int Stories(GameProcess p)
+	{
+		return (int)p.Get("DriftwoodIsland", "DriftwoodIsland.Data.Collection", "GetStoryCount");
+	}
+
+	/// <summary>Queues a story at the ridge with these people, as a want's story gain does (Commands.CreateStory).</summary>
+	static void Story(GameProcess p, string id, params string[] people)
+	{
+		Type person = p.LoadFromAssemblyName(new AssemblyName("DriftwoodIsland")).GetType("DriftwoodIsland.Data.Person");
+		IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(person));
+		foreach (string name in people)
+			list.Add(Get(p, name));
+		Static(p, "DriftwoodIsland.Logic.Commands", "CreateStory", id, Get(p, "explore_ridge"), list, 1f);
+	}
+
+	/// <summary>The paths of the logbook's choice buttons on screen, in order.</summary>
+	static List<string> Choices(GameProcess p)
+	{
+		List<string> paths = new List<string>();
+		Walk(p.Find("LogbookView/scrollRect/m_Content"), "LogbookView/scrollRect/m_Content", "LogbookChoiceButton", paths);
+		return paths;
+	}
+
+	static void Walk(dynamic go, string path, string prefix, List<string> paths)
+	{
+		for (int i = 0; i < go.transform.childCount; i++)
+		{
+			dynamic child = go.transform.GetChild(i).gameObject;
+			string name = child.name;
+			if (!child.activeInHierarchy)
+				continue;
+			if (name.StartsWith(prefix))
+				paths.Add(path + "/" + name);
+			Walk(child, path + "/" + name, prefix, paths);
+		}
+	}
+
+	/// <summary>Clicks the logbook's choice button of that index (the scene wires its Button to LogbookButton.OnButtonClick).</summary>
+	static string Choose(GameProcess p, int index)
+	{
+		return p.Run("call " + Choices(p)[index] + " LogbookButton.OnButtonClick", "wait 6");
+	}
+
+	[Fact]
+	public void ReadAStoryAndChoose()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			Story(p, "story_ridge_intro", "person_robert");
+			p.Run("wait 6");
+			Assert.True(p.Find("LogbookView").activeSelf);
+			Assert.Equal(4, Choices(p).Count);
+
+			// The paid choice: 5 food, then 10 wood and zoe grows up; the story reads on.
+			Choose(p, 0);
+			Assert.Equal(45f, Amount(p, "resource_food"));
+			Assert.Equal(40f, Amount(p, "resource_wood"));
+			Assert.False((bool)Static(p, "DriftwoodIsland.Logic.LockExtension", "IsLocked", Get(p, "person_zoe")));
+			Assert.Single(Choices(p));
+
+			// An end choice closes the logbook, which keeps its history in its own file.
+			Choose(p, 0);
+			Assert.Equal(0, Stories(p));
+			Assert.False(p.Find("LogbookView").activeSelf);
+			Assert.True(File.Exists(Path.Combine(data, "Logbook.save")));
+
+			// A story of text only ends at once; the logbook waits on its close row.
+			Story(p, "story_ridge_note");
+			p.Run("wait 6");
+			Assert.Equal(0, Stories(p));
+			Assert.True(p.Find("LogbookView").activeSelf);
+			p.Run("call LogbookView/scrollRect/m_Content/LogbookViewItemClose001 LogbookViewItemClose.OnClick", "wait 2");
+			Assert.False(p.Find("LogbookView").activeSelf);
+		}
+	}
+}
