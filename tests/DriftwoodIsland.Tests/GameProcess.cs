@@ -37,15 +37,19 @@ public sealed class GameProcess : AssemblyLoadContext, IDisposable
 
 	public bool IsReady { get { return (bool)Get("DriftwoodIsland", "DriftwoodIsland.Game", "IsReady"); } }
 
-	/// <summary>A static property's value, or a static method's result.</summary>
+	/// <summary>A static property's value, or a static method's result. Types named in the game's own files (the
+	/// BinaryFormatter saves) resolve in this load context, as in the one context of the player.</summary>
 	public object Get(string assembly, string type, string member, params object[] args)
 	{
-		Type t = LoadFromAssemblyName(new AssemblyName(assembly)).GetType(type, true);
-		PropertyInfo p = t.GetProperty(member, BindingFlags.Public | BindingFlags.Static);
-		if (p != null)
-			return p.GetValue(null);
-		FieldInfo f = t.GetField(member, BindingFlags.Public | BindingFlags.Static);
-		return f != null ? f.GetValue(null) : t.GetMethod(member, BindingFlags.Public | BindingFlags.Static).Invoke(null, args);
+		using (EnterContextualReflection())
+		{
+			Type t = LoadFromAssemblyName(new AssemblyName(assembly)).GetType(type, true);
+			PropertyInfo p = t.GetProperty(member, BindingFlags.Public | BindingFlags.Static);
+			if (p != null)
+				return p.GetValue(null);
+			FieldInfo f = t.GetField(member, BindingFlags.Public | BindingFlags.Static);
+			return f != null ? f.GetValue(null) : t.GetMethod(member, BindingFlags.Public | BindingFlags.Static).Invoke(null, args);
+		}
 	}
 
 	/// <summary>Runs the player's typed command lines and returns what they printed (their answers and the log).</summary>

@@ -109,4 +109,52 @@ public class StoryTests : IDisposable
 			Assert.False(p.Find("LogbookView").activeSelf);
 		}
 	}
+
+	[Fact]
+	public void AStoryLeftHalfWayResumesAfterARestartWithTheLogbookHistory()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			// A finished story is kept in the logbook's file; the next one is left at its second part (the shortcut).
+			Story(p, "story_ridge_intro", "person_robert");
+			p.Run("wait 6");
+			Choose(p, 3);
+			Story(p, "story_ridge_intro", "person_robert");
+			p.Run("wait 6");
+			Choose(p, 2);
+			Assert.Single(Choices(p));
+		}
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			p.Run("wait 6");
+			Assert.Equal(1, Stories(p));
+			Assert.Single(Choices(p));
+			// The separator, text and answer of the finished story come from the logbook's file.
+			Assert.True(p.Find("LogbookView/scrollRect/m_Content").transform.childCount > 4);
+			Choose(p, 0);
+			Assert.Equal(0, Stories(p));
+		}
+	}
+
+	[Fact]
+	public void AChoiceThatCannotBePaidIsRefusedAndEscapeLeavesWithoutGains()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			// 2 food for a 5 food choice, and no shop sells food: nothing is paid, the story stays where it is.
+			Get(p, "resource_food").Amount.RawCurrent = 2f;
+			Story(p, "story_ridge_intro", "person_robert");
+			p.Run("wait 6");
+			Choose(p, 0);
+			Assert.False(p.Find("MissingView").activeSelf);
+			Assert.Equal(2f, Amount(p, "resource_food"));
+			Assert.Equal(30f, Amount(p, "resource_wood"));
+			Assert.Equal(4, Choices(p).Count);
+
+			Choose(p, 1);
+			Assert.Equal(0, Stories(p));
+			Assert.False(p.Find("LogbookView").activeSelf);
+			Assert.Equal(30f, Amount(p, "resource_wood"));
+		}
+	}
 }
