@@ -157,4 +157,68 @@ public class StoryTests : IDisposable
 			Assert.Equal(30f, Amount(p, "resource_wood"));
 		}
 	}
+
+	/// <summary>Holds the fight's attack button down for that long (its HoldButton calls OnAttackDown and OnAttackUp).</summary>
+	static string Attack(GameProcess p, int seconds)
+	{
+		return p.Run("call FightView FightView.OnAttackDown", "wait " + seconds, "call FightView FightView.OnAttackUp", "wait 6");
+	}
+
+	static float Brawler(GameProcess p)
+	{
+		return ((dynamic)p.Get("DriftwoodIsland", "AchievementManager", "instance")).GetAchievement("achievement_brawler_1").counter;
+	}
+
+	[Fact]
+	public void FightAnEnemyInAStory()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			Story(p, "story_wolf", "person_robert");
+			p.Run("wait 6");
+			Choose(p, 0);
+			Assert.True(p.Find("FightView").activeSelf);
+			Assert.False(p.Find("LogbookView").activeSelf);
+			Assert.Contains("\"+10\"", p.Run("tree FightView/arena/enemyContainer"));
+
+			// Robert (fight 3) against the badger (power 2, toughness 10) wins; the win branch is read.
+			Attack(p, 40);
+			Assert.False(p.Find("FightView").activeSelf);
+			Assert.Equal(1f, Brawler(p));
+			Assert.True(Get(p, "person_robert").Energy.Current < 20f);
+			Choose(p, 0);
+			Assert.Equal(60f, Amount(p, "resource_food"));
+			Assert.Equal(0, Stories(p));
+		}
+	}
+
+	[Fact]
+	public void AFightIsLostWithoutFightSkillOrEscaped()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			// Without fight skill every round goes to the badger until Robert has no energy: the lose branch is read.
+			foreach (dynamic skill in Get(p, "person_robert").Skills)
+				if (skill.Type.ToString() == "FIGHT")
+					skill.RawCurrent = 0f;
+			Story(p, "story_wolf", "person_robert");
+			p.Run("wait 6");
+			Choose(p, 0);
+			Attack(p, 40);
+			Assert.False(p.Find("FightView").activeSelf);
+			Assert.Equal(0f, Get(p, "person_robert").Energy.Current);
+			Assert.Equal(0f, Brawler(p));
+			Choose(p, 0);
+			Assert.Equal(50f, Amount(p, "resource_food"));
+
+			// The escape button leaves the fight and ends the story.
+			Story(p, "story_wolf", "person_willy");
+			p.Run("wait 6");
+			Choose(p, 0);
+			p.Run("click FightView/escape", "wait 3");
+			Assert.False(p.Find("FightView").activeSelf);
+			Assert.Equal(20f, Get(p, "person_willy").Energy.Current);
+			Assert.Equal(0, Stories(p));
+		}
+	}
 }
