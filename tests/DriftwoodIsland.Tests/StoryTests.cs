@@ -19,7 +19,8 @@ public class StoryTests : IDisposable
 	{
 		Type t = p.LoadFromAssemblyName(new AssemblyName("DriftwoodIsland")).GetType(type, true);
 		foreach (MethodInfo m in t.GetMethods(BindingFlags.Public | BindingFlags.Static))
-			if (m.Name == method && !m.IsGenericMethod && m.GetParameters().Length == args.Length)
+			if (m.Name == method && !m.IsGenericMethod && m.GetParameters().Length == args.Length
+				&& Array.TrueForAll(m.GetParameters(), a => args[a.Position] == null || a.ParameterType.IsInstanceOfType(args[a.Position])))
 				return m.Invoke(null, args);
 		throw new MissingMethodException(type, method);
 	}
@@ -174,6 +175,9 @@ public class StoryTests : IDisposable
 	{
 		using (GameProcess p = GameProcess.Boot(data))
 		{
+			// Healing is in use (as the palms want gives it) and a story gave a potion; Robert is tired.
+			Static(p, "DriftwoodIsland.Logic.Gain", "Parse", "<gain><world useHeal=\"true\"/><potions num=\"1\"/></gain>");
+			Get(p, "person_robert").Energy.RawCurrent = 10f;
 			Story(p, "story_wolf", "person_robert");
 			p.Run("wait 6");
 			Choose(p, 0);
@@ -181,11 +185,15 @@ public class StoryTests : IDisposable
 			Assert.False(p.Find("LogbookView").activeSelf);
 			Assert.Contains("\"+10\"", p.Run("tree FightView/arena/enemyContainer"));
 
+			// The heal button uses the potion on him.
+			p.Run("click FightView/heal", "wait 1");
+			Assert.True(Get(p, "person_robert").Energy.Current > 10f);
+			Assert.Equal(0, (int)((dynamic)p.Get("DriftwoodIsland", "DriftwoodIsland.Game", "ForageView")).PotionCount);
+
 			// Robert (fight 3) against the badger (power 2, toughness 10) wins; the win branch is read.
 			Attack(p, 40);
 			Assert.False(p.Find("FightView").activeSelf);
 			Assert.Equal(1f, Brawler(p));
-			Assert.True(Get(p, "person_robert").Energy.Current < 20f);
 			Choose(p, 0);
 			Assert.Equal(60f, Amount(p, "resource_food"));
 			Assert.Equal(0, Stories(p));
