@@ -229,4 +229,156 @@ public class StoryTests : IDisposable
 			Assert.Equal(0, Stories(p));
 		}
 	}
+
+	static dynamic World(GameProcess p)
+	{
+		return ((dynamic)p.Get("DriftwoodIsland", "DriftwoodIsland.Data.Collection", "GameData")).World;
+	}
+
+	static string HuntState(GameProcess p)
+	{
+		return p.Get("DriftwoodIsland", "HuntManager", "GetState").ToString();
+	}
+
+	/// <summary>A saved hunt (the game keeps it in its settings strings) at this level and tier, starting and ending so many
+	/// hours from now; the hunt loads it when the ridge is 20 % discovered, which unlocks it.</summary>
+	static void UnlockHunt(GameProcess p, int level, int tier, int kills, double start, double end)
+	{
+		if (level > 0)
+		{
+			DateTime now = (DateTime)p.Get("DriftwoodIsland", "DriftwoodIsland.Data.Hourglass", "ProjectedNow");
+			string json = "{\"Enemy\":{\"Id\":\"hunt_gremlin\",\"Uid\":0,\"MinLevel\":1,\"MaxLevel\":2147483647,\"Chance\":1},"
+				+ "\"_huntStart\":\"" + Static(p, "DriftwoodIsland.Data.Hourglass", "DateTimeToString", now.AddHours(start)) + "\","
+				+ "\"_huntEnd\":\"" + Static(p, "DriftwoodIsland.Data.Hourglass", "DateTimeToString", now.AddHours(end)) + "\","
+				+ "\"_huntCurrent\":\"" + Static(p, "DriftwoodIsland.Data.Hourglass", "DateTimeToString", now) + "\",\"Level\":" + level + ",\"Tier\":" + tier + ",\"KillCount\":[" + kills + "]}";
+			((dynamic)p.Get("DriftwoodIsland", "DriftwoodIsland.Data.Collection", "GameData")).Settings.Strings["huntSettings"] = json;
+		}
+		Get(p, "explore_ridge").Discover.Amount.RawCurrent = 2f;
+		p.Run("wait 3");
+	}
+
+	static dynamic Hunt(GameProcess p)
+	{
+		return ((dynamic)p.Get("DriftwoodIsland", "HuntManager", "GetState")).Data;
+	}
+
+	/// <summary>Selects the hunt's spot on the map and drags the three people up to it; the story comes when they are back.</summary>
+	static string SendToHunt(GameProcess p)
+	{
+		return p.Run("click Game/exploreView/containerTransform/HuntItemView001", "wait 1",
+			"drag Game/peopleView/containerTransform/PersonView002 0 300", "wait 2",
+			"drag Game/peopleView/containerTransform/PersonView003 0 300", "wait 2",
+			"drag Game/peopleView/containerTransform/PersonView001 0 300", "wait 8");
+	}
+
+	[Fact]
+	public void TakePartInTheTimedHunt()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			UnlockHunt(p, 0, 0, 0, 0, 0);
+			Assert.True((bool)World(p).UseHunt);
+			Assert.False((bool)Static(p, "DriftwoodIsland.Logic.LockExtension", "IsLocked", Get(p, "build_collection")));
+			Assert.Contains("Type:Active", HuntState(p));
+			Assert.Contains("timerText [TextMeshProUGUI] \"05h59m\"", p.Run("tree Game/exploreView/containerTransform/HuntItemView001"));
+			Choose(p, 0);
+
+			SendToHunt(p);
+			Choose(p, 0);
+			Assert.True(p.Find("FightView").activeSelf);
+			Attack(p, 40);
+			float before = Amount(p, "resource_food") + Amount(p, "resource_wood") + Amount(p, "resource_gem") + Amount(p, "resource_essence");
+			Choose(p, 0);
+
+			// The tier's reward is paid and the next tier's story is queued for the same people.
+			Assert.True(Amount(p, "resource_food") + Amount(p, "resource_wood") + Amount(p, "resource_gem") + Amount(p, "resource_essence") > before);
+			Assert.Equal(2, (int)Hunt(p).Tier);
+			Assert.Equal(1, (int)Hunt(p).Level);
+			Assert.Equal(1, Stories(p));
+		}
+	}
+
+	[Fact]
+	public void TheLastTierLevelsUpWithACooldown()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			UnlockHunt(p, 1, 3, 0, -1, 5);
+			Choose(p, 0);
+			SendToHunt(p);
+			Choose(p, 0);
+			Attack(p, 40);
+			Choose(p, 0);
+
+			// Tier 3 beaten: one kill of the gremlin, the next level at tier 1, and a new spot waiting out the cooldown.
+			Assert.Equal(2, (int)Hunt(p).Level);
+			Assert.Equal(1, (int)Hunt(p).Tier);
+			Assert.Equal(1, (int)Hunt(p).KillCount[0]);
+			Assert.Contains("Type:Waiting", HuntState(p));
+			Assert.True(p.Find("Game/exploreView/containerTransform/HuntItemView001").activeSelf);
+		}
+	}
+
+	[Fact]
+	public void AMissedHuntCostsTwoLevelsDownToTheFirst()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			UnlockHunt(p, 4, 2, 0, -1, 1);
+			Choose(p, 0);
+			// A day later (the game's TimeSkip) the hunt was missed: two levels down, and the next one is on.
+			p.Run("set TimeSkip/slider 1", "call TimeSkip TimeSkip.SkipDay", "wait 2");
+			Assert.Equal(2, (int)Hunt(p).Level);
+			Assert.Equal(1, (int)Hunt(p).Tier);
+			Assert.Contains("Type:Active", HuntState(p));
+			p.Run("call TimeSkip TimeSkip.SkipDay", "wait 2");
+			Assert.Equal(1, (int)Hunt(p).Level);
+		}
+	}
+
+	[Fact]
+	public void SkipTheHuntCooldownWithGems()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			UnlockHunt(p, 2, 1, 0, 2, 8);
+			Choose(p, 0);
+			Assert.Contains("Type:Waiting", HuntState(p));
+			p.Run("click Game/exploreView/containerTransform/HuntItemView001", "wait 1");
+			List<string> rush = new List<string>();
+			Walk(p.Find("Game/exploreView/handleView/statsContainer"), "Game/exploreView/handleView/statsContainer", "RushStatView", rush);
+			Assert.Contains("50", p.Run("tree " + rush[0]));
+
+			// 49 gems do not pay the 50 gem rush.
+			Get(p, "resource_gem").Amount.RawCurrent = 49f;
+			p.Run("call " + rush[0] + " RushStatView.OnClick", "wait 1");
+			Assert.Contains("Type:Waiting", HuntState(p));
+			Assert.Equal(49f, Amount(p, "resource_gem"));
+
+			Get(p, "resource_gem").Amount.RawCurrent = 50f;
+			p.Run("call " + rush[0] + " RushStatView.OnClick", "wait 1");
+			Assert.Contains("Type:Active", HuntState(p));
+			Assert.Equal(0f, Amount(p, "resource_gem"));
+		}
+	}
+
+	[Fact]
+	public void ViewTheMonsterCollection()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			// A saved hunt at tier 2 with 3 gremlin kills; the hunt unlocks the collection building.
+			UnlockHunt(p, 2, 2, 3, -1, 5);
+			Choose(p, 0);
+			string collection = p.Run("tree Game/buildView/huntCategory/content/CollectionView001");
+			Assert.Contains("CollectableView001 [CollectableView]", collection);
+			Assert.Contains("nameText [TextMeshProUGUI] \"NA: 3\"", collection);
+			Assert.Contains("collectionTitle [TextMeshProUGUI] \"NA: +3\"", collection);
+
+			// The hunt's spot shows its tier in the handle's score view.
+			p.Run("click Game/exploreView/containerTransform/HuntItemView001", "wait 1");
+			object score = p.Find("Game/exploreView/handleView/huntScoreView").GetComponent(p.LoadFromAssemblyName(new AssemblyName("DriftwoodIsland")).GetType("HuntScoreView"));
+			Assert.Equal(2, score.GetType().GetField("_tier", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(score));
+		}
+	}
 }
