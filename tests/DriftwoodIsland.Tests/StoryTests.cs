@@ -25,6 +25,14 @@ public class StoryTests : IDisposable
 		throw new MissingMethodException(type, method);
 	}
 
+	/// <summary>Boots and skips the new game's tutorial (which sends survivors only where it points), where the game has one.</summary>
+	GameProcess Boot()
+	{
+		GameProcess p = GameProcess.Boot(data);
+		p.Run("click Game/tutorialView/skipButton", "wait 1");
+		return p;
+	}
+
 	static dynamic Get(GameProcess p, string id)
 	{
 		return Static(p, "DriftwoodIsland.Data.Collection", "GetObject", id);
@@ -81,7 +89,7 @@ public class StoryTests : IDisposable
 	[Fact]
 	public void ReadAStoryAndChoose()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			Story(p, "story_ridge_intro", "person_robert");
 			p.Run("wait 6");
@@ -114,7 +122,7 @@ public class StoryTests : IDisposable
 	[Fact]
 	public void AStoryLeftHalfWayResumesAfterARestartWithTheLogbookHistory()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			// A finished story is kept in the logbook's file; the next one is left at its second part (the shortcut).
 			Story(p, "story_ridge_intro", "person_robert");
@@ -125,7 +133,7 @@ public class StoryTests : IDisposable
 			Choose(p, 2);
 			Assert.Single(Choices(p));
 		}
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			p.Run("wait 6");
 			Assert.Equal(1, Stories(p));
@@ -140,7 +148,7 @@ public class StoryTests : IDisposable
 	[Fact]
 	public void AChoiceThatCannotBePaidIsRefusedAndEscapeLeavesWithoutGains()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			// 2 food for a 5 food choice, and no shop sells food: nothing is paid, the story stays where it is.
 			Get(p, "resource_food").Amount.RawCurrent = 2f;
@@ -173,7 +181,7 @@ public class StoryTests : IDisposable
 	[Fact]
 	public void FightAnEnemyInAStory()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			// Healing is in use (as the palms want gives it) and a story gave a potion; Robert is tired.
 			Static(p, "DriftwoodIsland.Logic.Gain", "Parse", "<gain><world useHeal=\"true\"/><potions num=\"1\"/></gain>");
@@ -203,7 +211,7 @@ public class StoryTests : IDisposable
 	[Fact]
 	public void AFightIsLostWithoutFightSkillOrEscaped()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			// Without fight skill every round goes to the badger until Robert has no energy: the lose branch is read.
 			foreach (dynamic skill in Get(p, "person_robert").Skills)
@@ -274,7 +282,7 @@ public class StoryTests : IDisposable
 	[Fact]
 	public void TakePartInTheTimedHunt()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			UnlockHunt(p, 0, 0, 0, 0, 0);
 			Assert.True((bool)World(p).UseHunt);
@@ -301,7 +309,7 @@ public class StoryTests : IDisposable
 	[Fact]
 	public void TheLastTierLevelsUpWithACooldown()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			UnlockHunt(p, 1, 3, 0, -1, 5);
 			Choose(p, 0);
@@ -322,7 +330,7 @@ public class StoryTests : IDisposable
 	[Fact]
 	public void AMissedHuntCostsTwoLevelsDownToTheFirst()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			UnlockHunt(p, 4, 2, 0, -1, 1);
 			Choose(p, 0);
@@ -339,7 +347,7 @@ public class StoryTests : IDisposable
 	[Fact]
 	public void SkipTheHuntCooldownWithGems()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			UnlockHunt(p, 2, 1, 0, 2, 8);
 			Choose(p, 0);
@@ -365,7 +373,7 @@ public class StoryTests : IDisposable
 	[Fact]
 	public void ViewTheMonsterCollection()
 	{
-		using (GameProcess p = GameProcess.Boot(data))
+		using (GameProcess p = Boot())
 		{
 			// A saved hunt at tier 2 with 3 gremlin kills; the hunt unlocks the collection building.
 			UnlockHunt(p, 2, 2, 3, -1, 5);
