@@ -212,13 +212,14 @@ namespace UnityEngine
 				}
 				else if (typeof(Component).IsAssignableFrom(ft))
 				{
-					if (named != null && (typeof(Transform).IsAssignableFrom(ft) || named.GetComponent(ft) != null || !ft.IsAbstract))
+					bool general = ft.IsAbstract || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour) || ft.IsGenericTypeDefinition;
+					if (named != null && (!general || named.GetComponent(ft) != null))
 					{
 						// A child that the declaration gave under the field's name is the field's object (also of an abstract type).
 						f.SetValue(target, typeof(Transform).IsAssignableFrom(ft) ? named.m_Transform : (named.GetComponent(ft) ?? named.AddComponent(ft)));
 						continue;
 					}
-					if (ft.IsAbstract || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour) || ft.IsGenericTypeDefinition) continue;
+					if (general) continue;
 					Component found = null;
 					if (!typeof(Transform).IsAssignableFrom(ft))
 						for (int i = path.Count - 1; i >= 0 && found == null; i--) found = path[i].GetComponent(ft);
