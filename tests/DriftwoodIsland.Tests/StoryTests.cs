@@ -150,12 +150,13 @@ public class StoryTests : IDisposable
 	{
 		using (GameProcess p = Boot())
 		{
-			// 2 food for a 5 food choice, and no shop sells food: nothing is paid, the story stays where it is.
+			// 2 food for a 5 food choice: nothing is paid, the missing food is offered for gems, the story stays where it is.
 			Get(p, "resource_food").Amount.RawCurrent = 2f;
 			Story(p, "story_ridge_intro", "person_robert");
 			p.Run("wait 6");
 			Choose(p, 0);
-			Assert.False(p.Find("MissingView").activeSelf);
+			Assert.True(p.Find("MissingView").activeSelf);
+			p.Run("call MissingView MissingView.Hide", "wait 1");
 			Assert.Equal(2f, Amount(p, "resource_food"));
 			Assert.Equal(30f, Amount(p, "resource_wood"));
 			Assert.Equal(4, Choices(p).Count);
