@@ -80,36 +80,39 @@ public class SaveTests : IDisposable
 	}
 
 	[Fact]
-	public void LocalSavesRotateAndFallBackToTheCheckpoint()
+	public void SendingABatchSavesAndTheNextStartLoadsTheNewestGoodSaveOrTheCheckpoint()
 	{
 		using (GameProcess p = GameProcess.Boot(data))
-			p.Run("call ResourceTester ResourceTester.EmptyAll");
-		Assert.Equal(new[] { "sg_0.pb" }, Directory.GetFiles(Autosave).Select(Path.GetFileName));
+		{
+			p.Run("click Game/tutorialView/skipButton", "call ResourceTester ResourceTester.FillAll", "wait 1");
+			Assert.False(Directory.Exists(Autosave));
+			// The whole stack thrown up: the batch starts and the save task writes the first save.
+			dynamic people = Component(p, "Game/peopleView", "DriftwoodIsland", "DriftwoodIsland.PeopleView");
+			for (int i = 0; i < 3; i++)
+				p.Run("drag Game/peopleView/containerTransform/" + people.CurrentView.gameObject.name + " 0 300", "wait 1");
+			p.Run("wait 2");
+			Assert.Equal(new[] { "sg_0.pb" }, Directory.GetFiles(Autosave).Select(Path.GetFileName));
+		}
 
 		using (GameProcess p = GameProcess.Boot(data))
 		{
 			Assert.False(IsNewGame(p));
-			Assert.Equal(0f, Wood(p));
-			p.Run("call ResourceTester ResourceTester.FillAll");
-			for (int i = 0; i < 5; i++)
-				SaveAsync(p);
-			// KeepMax 5: the oldest goes while five are there; the save loaded at the start is copied to the checkpoint.
-			Assert.Equal(new[] { "sg_2.pb", "sg_3.pb", "sg_4.pb", "sg_5.pb" }, Directory.GetFiles(Autosave).Select(Path.GetFileName).OrderBy(n => n));
-			Assert.True(File.Exists(Path.Combine(data, "island", "last", "checkpoint.pb")));
-			// A pause saves at once and schedules a notification for each running task (the killed person's healing).
-			p.Run("call Game/peopleView PeopleView.Kill");
-			p.Get("Stubs", "UnityEngine.Engine", "Pause", true);
-			Assert.True(File.Exists(Path.Combine(Autosave, "sg_6.pb")));
+			Assert.Equal("Active", Obj(p, "explore_ridge").Assignment.State.ToString());
+			// The loaded stack is empty, so the first tick sends again and saves (sg_2; the quit wrote sg_1). A pause
+			// saves at once and schedules a notification for each running task; KeepMax 5: the oldest goes while five
+			// are there; the save loaded at the start is copied to the checkpoint.
+			for (int i = 0; i < 4; i++)
+				p.Get("Stubs", "UnityEngine.Engine", "Pause", true);
 			Assert.NotEmpty((System.Collections.IList)p.Get("Stubs", "DeviceNotifications.LocalNotificationCenter", "Scheduled"));
+			Assert.Equal(new[] { "sg_3.pb", "sg_4.pb", "sg_5.pb", "sg_6.pb" }, Directory.GetFiles(Autosave).Select(Path.GetFileName).OrderBy(n => n));
+			Assert.True(File.Exists(Path.Combine(data, "island", "last", "checkpoint.pb")));
+			p.Run("call ResourceTester ResourceTester.EmptyAll");
 		}
 
 		// The newest save damaged: the one before it loads; all damaged: the checkpoint.
 		File.WriteAllText(Path.Combine(Autosave, "sg_7.pb"), "damaged");
 		using (GameProcess p = GameProcess.Boot(data))
-		{
-			Assert.False(IsNewGame(p));
 			Assert.Equal(240f, Wood(p));
-		}
 		foreach (string f in Directory.GetFiles(Autosave))
 			File.WriteAllText(f, "damaged");
 		using (GameProcess p = GameProcess.Boot(data))
