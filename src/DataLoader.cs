@@ -42,7 +42,11 @@ public class DataLoader : MonoBehaviour
 		Game.Instance.Begin();
 	}
 
-	/// <summary>The cached cookbook when its version matches the bundled XML's, else one built from the XML and cached.</summary>
+	/// <summary>
+	/// The cached cookbook when its version matches the bundled XML's, else one built from the XML and cached. A built
+	/// cookbook with a tag first takes the A/B addendum of that tag (bundled, or the newer one ABTestManager downloaded),
+	/// before any game data, so the cache (which Game.NewGame reloads) keeps it.
+	/// </summary>
 	static void LoadCookBook()
 	{
 		string dataXml = Text("cookbook/data");
@@ -54,6 +58,10 @@ public class DataLoader : MonoBehaviour
 		else
 		{
 			Collection.Factory.CreateCookBook(dataXml, Text("cookbook/map"), Text("cookbook/camp"));
+			if (!string.IsNullOrEmpty(version.Tag))
+			{
+				Collection.Factory.ApplyAddendum(ABTestManager.LoadAddendum(version.Tag), Collection.CookBook);
+			}
 			Collection.SaveLoad.SaveCookBook(Collection.CookBook);
 			Collection.SaveLoad.SaveCookBookVersion(version);
 		}

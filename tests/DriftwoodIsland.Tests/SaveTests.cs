@@ -225,6 +225,34 @@ public class SaveTests : IDisposable
 	}
 
 	[Fact]
+	public void AStartWithATaggedCookbookAppliesTheAddendumOfItsTag()
+	{
+		// A build whose data.xml has the tag "a": addendum/a (version 1, revision 2) sets the rush type and makes the
+		// palms' discovery 50 (40 in data.xml). The second start takes the cached cookbook.
+		string resources = Path.Combine(data, "Resources");
+		foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources"), "*", SearchOption.AllDirectories))
+		{
+			string copy = Path.Combine(resources, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "Resources"), f));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(f, copy);
+		}
+		string xml = Path.Combine(resources, "cookbook", "data.xml");
+		File.WriteAllText(xml, File.ReadAllText(xml).Replace("<content version=\"1\" revision=\"1\">", "<content version=\"1\" revision=\"1\" tag=\"a\">"));
+		for (int start = 0; start < 2; start++)
+			using (GameProcess p = new GameProcess())
+			{
+				p.LoadFromAssemblyName(new AssemblyName("Stubs")).GetType("UnityEngine.Engine").GetProperty("ResourcesPath").SetValue(null, resources);
+				p.Get("Player", "Scenes", "Start", data);
+				for (int i = 0; i < 60 && !p.IsReady; i++)
+					p.Get("Stubs", "UnityEngine.Engine", "Run", 1f);
+				dynamic cookbook = Static(p, "DriftwoodIsland.Data.Collection", "CookBook");
+				Assert.Equal("a 1 2 Full", cookbook.Tag + " " + cookbook.Version + " " + cookbook.Revision + " " + cookbook.VersionOverride.RushType);
+				Assert.Equal(50f, (float)Obj(p, "explore_palms").Discover.Amount.Max);
+			}
+		Assert.True(File.Exists(Path.Combine(data, "cache", "ab_a.bytes")));
+	}
+
+	[Fact]
 	public void SandboxActions()
 	{
 		using (GameProcess p = GameProcess.Boot(data))
