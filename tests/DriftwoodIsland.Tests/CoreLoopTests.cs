@@ -78,6 +78,9 @@ public class CoreLoopTests : IDisposable
 		return p.Find(path).activeSelf;
 	}
 
+	const string Choice = "LogbookView/scrollRect/m_Content/LogbookViewItemChoice00";
+	const string End = "/buttonHolder/LogbookChoiceButton004 LogbookButton.OnButtonClick";
+
 	[Fact]
 	public void ArrowsBrowseTheSurvivorStack()
 	{
@@ -103,7 +106,14 @@ public class CoreLoopTests : IDisposable
 			Assert.Equal("Active", ridge.Assignment.State.ToString());
 			Assert.Equal(48f, Stock(p, "resource_food"));
 			SkipHour(p);
-			Assert.Equal(10f, (float)ridge.Discover.Amount.Current);
+			// One run of the three brings half of the ridge's discovery, which starts its story and the hunt's; once
+			// they are read to their ends, a second run completes the discovery.
+			Assert.Equal(15f, (float)ridge.Discover.Amount.Current);
+			p.Run("wait 3", "call " + Choice + "1" + End, "wait 5", "call " + Choice + "2" + End, "wait 5");
+			for (int i = 0; i < 3; i++)
+				Throw(p, 0, 300);
+			SkipHour(p);
+			Assert.Equal(30f, (float)ridge.Discover.Amount.Current);
 			Assert.True(ridge.Discover.Lock.State);
 			Assert.False(ridge.Search.Lock.State);
 			Assert.False(Obj(p, "explore_meadow").Lock.State);
@@ -130,6 +140,8 @@ public class CoreLoopTests : IDisposable
 		using (GameProcess p = Boot(data))
 		{
 			dynamic person = People(p).CurrentModel;
+			// The tool forages open once the campfire is built (after the tutorial's forage has emptied the food).
+			p.Run("call Sandbox Sandbox.Unlock forage_axe", "wait 1");
 			p.Run("click " + Item(p, "Game/forageView/containerTransform", "DriftwoodIsland.ForageView", "forage_axe"));
 			Throw(p, -300, 0);
 			Assert.Equal("tool_axe", (string)person.Equipment.Tool.Id);

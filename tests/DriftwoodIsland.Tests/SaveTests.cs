@@ -263,9 +263,10 @@ public class SaveTests : IDisposable
 			Assert.Equal(240f, Wood(p));
 			Assert.Contains("location_search", p.Run("call TestManager TestManager.GenerateRandomSearch"));
 			// A new location is discovered before it is searched: the rushed run is the first survivor's share of the
-			// ridge's discovery, which starts the ridge's story.
+			// ridge's discovery, which brings it from 10 to half of 30 and starts the ridge's story.
+			Obj(p, "explore_ridge").Discover.Amount.RawCurrent = 10f;
 			string output = p.Run("set StoryTester/locationInputField explore_ridge", "click StoryTester/startButton", "wait 2");
-			Assert.Equal(5f, (float)Obj(p, "explore_ridge").Discover.Amount.Current);
+			Assert.Equal(15f, (float)Obj(p, "explore_ridge").Discover.Amount.Current);
 			Assert.Contains("story_start {\"story_id\":\"story_ridge_intro\"}", output);
 		}
 	}

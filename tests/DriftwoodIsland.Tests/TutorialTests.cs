@@ -18,46 +18,83 @@ public class TutorialTests : IDisposable
 		return ((dynamic)p.Get("DriftwoodIsland", "DriftwoodIsland.Data.Collection", "GameData")).Tutorial;
 	}
 
-	static string Count(GameProcess p)
+	static dynamic People(GameProcess p)
 	{
-		string tree = p.Run("tree Game/peopleView/groupControls/peopleCountText");
-		return tree.Substring(tree.IndexOf('"')).Trim().Trim('"');
+		return (dynamic)p.Get("DriftwoodIsland", "DriftwoodIsland.Game", "PeopleView");
 	}
 
+	/// <summary>Drags the top survivor card by the offset (up explores, left forages, down builds).</summary>
+	static void Throw(GameProcess p, int dx, int dy)
+	{
+		p.Run("drag Game/peopleView/containerTransform/" + People(p).CurrentView.gameObject.name + " " + dx + " " + dy, "wait 1");
+	}
+
+	static void CycleTo(GameProcess p, string id)
+	{
+		while (People(p).CurrentModel.Id != id)
+			p.Run("click Game/peopleView/groupControls/right");
+	}
+
+	static void Minutes(GameProcess p, int minutes)
+	{
+		for (int i = 0; i < minutes; i++)
+			p.Run("call TimeSkip TimeSkip.SkipMinute");
+		p.Run("wait 3");
+	}
+
+	const string Choice = "LogbookView/scrollRect/m_Content/LogbookViewItemChoice00";
+	const string End = "/buttonHolder/LogbookChoiceButton004 LogbookButton.OnButtonClick";
+
 	[Fact]
-	public void TutorialStepsUntilTheRidgeIsDiscovered()
+	public void TutorialStepsThroughItsPartsInOrder()
 	{
 		using (GameProcess p = GameProcess.Boot(data))
 		{
-			// The ridge is already selected, so the first part is done and the explore part waits.
-			Assert.NotNull(p.Find("Game/tutorialView/ExploreTutorialPart(Clone)"));
+			dynamic ridge = ((dynamic)p.Get("DriftwoodIsland", "DriftwoodIsland.Data.Collection", "GameData")).Objects["explore_ridge"];
+			p.Run("set TimeSkip/slider 1");
+			// The ridge is selected at the start, so the explore part waits; it lets survivors go only to the ridge.
 			Assert.Equal(1, (int)Tutorial(p).Index);
-			// It lets survivors go only to the ridge: a drag to forage is refused.
-			p.Run("drag Game/peopleView/containerTransform/PersonView002 -300 0", "wait 1");
-			Assert.Equal("1/3", Count(p));
-			p.Run("drag Game/peopleView/containerTransform/PersonView002 0 300", "wait 1",
-				"drag Game/peopleView/containerTransform/PersonView003 0 300", "wait 1",
-				"drag Game/peopleView/containerTransform/PersonView001 0 300", "wait 1");
-			Assert.NotNull(p.Find("Game/tutorialView/SelectForageTutorialPart(Clone)"));
+			Throw(p, -300, 0);
+			Assert.Equal(3, (int)People(p).Total);
+			for (int i = 0; i < 3; i++)
+				Throw(p, 0, 300);
+			p.Run("wait 1");
+			// The food forage is already selected: the forage part waits for the three to come back from the ridge.
+			Assert.NotNull(p.Find("Game/tutorialView/ForageTutorialPart(Clone)"));
+			Minutes(p, 2);
+			// Half of the ridge is discovered, which starts its story and the hunt's; both are read to their ends.
+			Assert.Equal(15f, (float)ridge.Discover.Amount.Current);
+			p.Run("wait 3", "call " + Choice + "1" + End, "wait 5", "call " + Choice + "2" + End, "wait 5");
+			for (int i = 0; i < 3; i++)
+				Throw(p, -300, 0);
+			Minutes(p, 1);
+			Assert.NotNull(p.Find("Game/tutorialView/BuildTutorialPart(Clone)"));
+			p.Run("click Game/buildView/buildingsCategory/content/BuildView001");
+			for (int i = 0; i < 3; i++)
+				Throw(p, 0, -300);
+			Minutes(p, 1);
+			// Spreading the workforce: Robert, the stronger forager, may go only to the wood, the others to the ridge.
+			Assert.NotNull(p.Find("Game/tutorialView/SpreadWorkforceTutorialPart(Clone)"));
+			CycleTo(p, "person_robert");
+			Throw(p, 0, 300);
+			Assert.Equal(3, (int)People(p).Total);
+			Throw(p, -300, 0);
+			Throw(p, 0, 300);
+			Throw(p, 0, 300);
+			Minutes(p, 1);
+			// The wood is in; the rush part waits while the ridge's run goes on, which leaves it short of discovered.
+			Assert.NotNull(p.Find("Game/tutorialView/RushTutorialPart(Clone)"));
+			Minutes(p, 1);
+			Assert.Equal(25f, (float)ridge.Discover.Amount.Current);
+			Assert.NotNull(p.Find("Game/tutorialView/OpenRehabTutorialPart(Clone)"));
+			p.Run("call PeopleButton PeopleButton.OnClick", "wait 1", "call Game/shopView ShopView.Close", "wait 1");
+			Assert.NotNull(p.Find("Game/tutorialView/KillPersonPart(Clone)"));
+			CycleTo(p, "person_willy");
+			p.Run("call Game/peopleView PeopleView.Kill", "wait 1");
 			Assert.False((bool)p.Find("PermissionsView").activeSelf);
-			// The discovered ridge ends the tutorial, which asks for the storage permission.
-			p.Run("set TimeSkip/slider 1", "call TimeSkip TimeSkip.SkipMinute", "wait 3");
+			p.Run("call Game/tutorialView/TutorialPopup(Clone) TutorialPopup.OnClick", "wait 1");
 			Assert.False((bool)Tutorial(p).Enabled);
 			Assert.False((bool)p.Find("Game/tutorialView/skipButton").activeSelf);
-			Assert.True((bool)p.Find("PermissionsView").activeSelf);
-		}
-	}
-
-	[Fact]
-	public void PopupClickEndsTheTutorial()
-	{
-		using (GameProcess p = GameProcess.Boot(data))
-		{
-			Tutorial(p).Index = 9;
-			p.Run("wait 1");
-			p.Run("call Game/tutorialView/TutorialPopup(Clone) TutorialPopup.OnClick", "wait 1");
-			Assert.Null(p.Find("Game/tutorialView/TutorialPopup(Clone)"));
-			Assert.False((bool)Tutorial(p).Enabled);
 			Assert.True((bool)p.Find("PermissionsView").activeSelf);
 		}
 	}
