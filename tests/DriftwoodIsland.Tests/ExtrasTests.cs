@@ -74,6 +74,67 @@ public class ExtrasTests : IDisposable
 		}
 	}
 
+	/// <summary>The three survivors of the stack, dragged up to the selected location one by one.</summary>
+	static void ThrowAllUp(GameProcess p)
+	{
+		for (int i = 0; i < 3; i++)
+			p.Run("drag Game/peopleView/containerTransform/" + ((dynamic)p.Get("DriftwoodIsland", "DriftwoodIsland.Game", "PeopleView")).CurrentView.gameObject.name + " 0 300", "wait 1");
+	}
+
+	const string Log = "LogbookView/scrollRect/m_Content";
+
+	/// <summary>Clicks the last button of the logbook's open choice (the story's end) and waits for the next story.</summary>
+	static void EndStory(GameProcess p)
+	{
+		string choice = null, button = null;
+		foreach (string line in p.Run("tree " + Log).Split('\n'))
+		{
+			string name = line.Trim().Split(' ')[0];
+			if (name.StartsWith("LogbookViewItemChoice"))
+				choice = name;
+			else if (name.StartsWith("LogbookChoiceButton"))
+				button = choice + "/buttonHolder/" + name;
+		}
+		p.Run("call " + Log + "/" + button + " LogbookButton.OnButtonClick", "wait 5");
+	}
+
+	[Fact]
+	public void SearchFindsAPartAndTheFindsStoryShopSellsAnother()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			// A ridge one run short of discovered (as after the first run), whose search finds a gear on every roll.
+			dynamic ridge = Item(p, "explore_ridge");
+			ridge.Discover.Amount.RawCurrent = 15f;
+			ridge.Search.Parts[0].Chance = 1f;
+			p.Run("click Game/tutorialView/skipButton", "call Sandbox Sandbox.UseParts", "set TimeSkip/slider 1", "wait 1");
+			ThrowAllUp(p);
+			// The discovery starts the ridge's and the hunt's stories; they are read to their ends before the search.
+			p.Run("call TimeSkip TimeSkip.SkipHour", "wait 6");
+			EndStory(p);
+			EndStory(p);
+			Assert.True((bool)ridge.Discover.Lock.State);
+			ThrowAllUp(p);
+			p.Run("call TimeSkip TimeSkip.SkipHour", "wait 6");
+			Assert.Equal(2f, (float)ridge.Search.Parts[0].Current);
+			// The find's story shops the ridge's parts: with too few gems the spring opens the missing view.
+			string shop = "call " + Log + "/LogbookViewItemChoice003/addonHolder/LogbookPartShopAddon001 LogbookPartShopAddon.BuyItem 1";
+			Item(p, "resource_gem").Amount.RawCurrent = 30f;
+			p.Run(shop, "wait 1");
+			Assert.True((bool)p.Find("MissingView").activeSelf);
+			Assert.Equal(0f, (float)Item(p, "part_spring").Amount.Current);
+			p.Run("call MissingView MissingView.Close", "wait 1");
+			Item(p, "resource_gem").Amount.RawCurrent = 50f;
+			p.Run(shop, "wait 1");
+			Assert.Equal("10", Gems(p));
+			Assert.Equal(1f, (float)Item(p, "part_spring").Amount.Current);
+			Assert.Equal(0f, (float)ridge.Search.Parts[1].Current);
+			// Taking the find gains the gear.
+			EndStory(p);
+			Assert.Equal(1f, (float)Item(p, "part_gear").Amount.Current);
+		}
+	}
+
 	[Fact]
 	public void PartBoughtFromItsPopupAndCrewEntersTheMech()
 	{
