@@ -262,7 +262,7 @@ public class StoryTests : IDisposable
 				+ "\"_huntCurrent\":\"" + Static(p, "DriftwoodIsland.Data.Hourglass", "DateTimeToString", now) + "\",\"Level\":" + level + ",\"Tier\":" + tier + ",\"KillCount\":[" + kills + "]}";
 			((dynamic)p.Get("DriftwoodIsland", "DriftwoodIsland.Data.Collection", "GameData")).Settings.Strings["huntSettings"] = json;
 		}
-		Get(p, "explore_ridge").Discover.Amount.RawCurrent = 2f;
+		Get(p, "explore_ridge").Discover.Amount.RawCurrent = 6f;
 		p.Run("wait 3");
 	}
 
