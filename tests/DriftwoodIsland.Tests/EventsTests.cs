@@ -280,11 +280,10 @@ public class EventsTests : IDisposable
 		using (GameProcess p = SkipTutorial(GameProcess.Boot(data)))
 		{
 			// The package (the ad's reward button) comes with the ridge discovered (want_ridge_done: World.UsePackage):
-			// two rushed runs of the dev tools, the ridge's half-way story closed in the logbook between them.
+			// from 25 of its 30, one rushed run of the dev tools.
 			Assert.False(p.Find("Game/campView/package").activeSelf);
-			p.Run("set StoryTester/locationInputField explore_ridge", "click StoryTester/startButton", "wait 5",
-				"call LogbookView/scrollRect/m_Content/LogbookViewItemChoice001/buttonHolder/LogbookChoiceButton004 LogbookButton.OnButtonClick",
-				"wait 3", "click StoryTester/startButton", "wait 5");
+			Obj(p, "explore_ridge").Discover.Amount.RawCurrent = 25f;
+			p.Run("set StoryTester/locationInputField explore_ridge", "click StoryTester/startButton", "wait 5");
 			Assert.True(p.Find("Game/campView/package/button").activeInHierarchy);
 
 			float before = Gems(p);
