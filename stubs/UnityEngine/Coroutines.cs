@@ -31,20 +31,6 @@ namespace UnityEngine
 		public override bool keepWaiting { get { return !m_Predicate(); } }
 	}
 
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-		public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting { get { return m_Predicate(); } }
-	}
-
-	public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		readonly float m_Until;
-		public WaitForSecondsRealtime(float seconds) { m_Until = Time.unscaledTime + seconds; }
-		public override bool keepWaiting { get { return Time.unscaledTime < m_Until; } }
-	}
-
 	public class AsyncOperation : YieldInstruction
 	{
 		internal float m_Progress;
@@ -52,7 +38,6 @@ namespace UnityEngine
 		public bool isDone { get { return m_Done; } }
 		public float progress { get { return m_Progress; } }
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 
 	public sealed class Coroutine : YieldInstruction
@@ -73,25 +58,7 @@ namespace UnityEngine
 	public static partial class Engine
 	{
 		internal static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
-		static MonoBehaviour s_Runner;
 		static bool s_InEndOfFrame;
-
-		/// <summary>Runs a coroutine owned by the engine itself (for stand-ins that need a yieldable, e.g. tween waits).</summary>
-		public static Coroutine StartCoroutine(IEnumerator routine)
-		{
-			if (!Object.Alive(s_Runner))
-			{
-				GameObject go = new GameObject("[Engine]");
-				go.m_DontDestroy = true;
-				go.hideFlags = HideFlags.HideInHierarchy;
-				s_Suspend++;
-				s_Runner = go.AddComponent<MonoBehaviour>();
-				s_Suspend--;
-				s_Runner.m_Awoken = true;
-				s_Runner.m_Enabled = true;
-			}
-			return StartCoroutine(s_Runner, routine, null);
-		}
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string method)
 		{

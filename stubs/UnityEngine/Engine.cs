@@ -19,7 +19,6 @@ namespace UnityEngine
 		static readonly List<Object> s_PendingDestroy = new List<Object>();
 		static readonly Dictionary<string, Action> s_Scenes = new Dictionary<string, Action>();
 		internal static readonly List<string> s_LoadedScenes = new List<string>();
-		internal static string s_ActiveScene = "";
 		static readonly List<SceneLoad> s_SceneLoads = new List<SceneLoad>();
 
 		/// <summary>Invoked once a frame after Update and coroutines, before LateUpdate.</summary>
@@ -169,8 +168,6 @@ namespace UnityEngine
 			s_Scenes.Clear();
 			s_LoadedScenes.Clear();
 			s_SceneLoads.Clear();
-			s_ActiveScene = "";
-			s_Runner = null;
 			s_Suspend = 0;
 			s_MakingAssets = 0;
 			OnFrame = null;
@@ -428,10 +425,8 @@ namespace UnityEngine
 				foreach (GameObject go in s_Objects.ToArray())
 					if (go.m_Transform.m_Parent == null && go.IsLive && !go.m_DontDestroy) DestroyNow(go);
 				s_LoadedScenes.Clear();
-				s_ActiveScene = name;
 			}
 			if (!s_LoadedScenes.Contains(name)) s_LoadedScenes.Add(name);
-			if (s_ActiveScene == "") s_ActiveScene = name;
 			int first = s_Objects.Count;
 			s_Suspend++;
 			try { build(); }

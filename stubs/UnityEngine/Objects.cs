@@ -17,7 +17,6 @@ namespace UnityEngine
 
 		public virtual string name { get { return m_Name; } set { m_Name = value; } }
 		public HideFlags hideFlags { get; set; }
-		public int GetInstanceID() { return m_InstanceId; }
 
 		internal static bool Alive(Object o) { return !ReferenceEquals(o, null) && !o.m_Destroyed; }
 		public static bool operator ==(Object a, Object b)
@@ -55,12 +54,6 @@ namespace UnityEngine
 		{
 			foreach (Object o in Engine.FindAll(type)) return o;
 			return null;
-		}
-		public static T[] FindObjectsOfType<T>() where T : Object
-		{
-			List<T> list = new List<T>();
-			foreach (Object o in Engine.FindAll(typeof(T))) list.Add((T)o);
-			return list.ToArray();
 		}
 	}
 
@@ -114,8 +107,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type req in new Type[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-					if (req != null && !req.IsAbstract && GetComponent(req) == null) AddComponent(req);
+				if (rc.m_Type0 != null && !rc.m_Type0.IsAbstract && GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
 			if (typeof(Transform).IsAssignableFrom(type)) return m_Transform;
 			Component c = (Component)Activator.CreateInstance(type, true);
 			Engine.Attach(this, c);
@@ -144,31 +136,6 @@ namespace UnityEngine
 			Engine.Collect(this, typeof(T), includeInactive, l, true);
 			return l.Count > 0 ? l[0] : default(T);
 		}
-		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive)
-		{
-			List<T> l = new List<T>();
-			Engine.Collect(this, typeof(T), includeInactive, l, false);
-			return l.ToArray();
-		}
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-			{
-				if (!t.gameObject.activeInHierarchy) continue;
-				Component c = t.gameObject.GetComponent(typeof(T));
-				if (c != null) return (T)(object)c;
-			}
-			return default(T);
-		}
-
-		/// <summary>The active object with this name, or with this path ("Canvas/Panel/Button").</summary>
-		public static GameObject Find(string name)
-		{
-			foreach (GameObject go in Engine.s_Objects)
-				if (go.IsLive && go.activeInHierarchy && (go.name == name || Engine.PathOf(go) == name.TrimStart('/'))) return go;
-			return null;
-		}
 
 		public void SendMessageUpwards(string methodName)
 		{
@@ -193,13 +160,8 @@ namespace UnityEngine
 		public bool CompareTag(string t) { return m_GameObject.CompareTag(t); }
 		public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-		public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
 		public void GetComponents<T>(List<T> results) { m_GameObject.GetComponents(results); }
-		public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
-		public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
 		public void SendMessageUpwards(string methodName) { m_GameObject.SendMessageUpwards(methodName); }
 	}
 

@@ -10,7 +10,6 @@ namespace UnityEngine
 	{
 		byte[] m_Bytes = new byte[0];
 		public TextAsset() { }
-		public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
 		internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
 		public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
 		public byte[] bytes { get { return m_Bytes; } }
@@ -61,7 +60,6 @@ namespace UnityEngine
 		public static T[] LoadAll<T>(string path) where T : Object { return typeof(T) == typeof(Sprite) ? new T[] { Load<T>(path) } : new T[0]; }
 
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
 		public static ResourceRequest LoadAsync(string path, Type type)
 		{
 			ResourceRequest r = new ResourceRequest();
@@ -156,13 +154,6 @@ namespace UnityEngine
 		{
 			get { return s_ResourcesPath ?? Path.Combine(AppContext.BaseDirectory, "Resources"); }
 			set { s_ResourcesPath = value; Resources.ClearCache(); }
-		}
-
-		/// <summary>A live copy of the prefab of that name from the prefab table (null if the table has none).</summary>
-		public static GameObject CreatePrefab(string name, Transform parent = null)
-		{
-			GameObject asset = Resources.LoadPrefab(name);
-			return asset == null ? null : (GameObject)Clone(asset, parent, false);
 		}
 
 		static readonly Dictionary<string, Type> s_Types = new Dictionary<string, Type>();

@@ -9,13 +9,11 @@ namespace UnityEngine.SceneManagement
 	{
 		public string name { get; internal set; }
 		public bool isLoaded { get { return name != null && Engine.s_LoadedScenes.Contains(name); } }
-		public bool IsValid() { return name != null && Engine.HasScene(name); }
 	}
 
 	/// <summary>Loads scenes registered with Engine.RegisterScene; loads complete in the frame loop.</summary>
 	public static class SceneManager
 	{
-		public static Scene GetActiveScene() { return new Scene { name = Engine.s_ActiveScene }; }
 		public static Scene GetSceneByName(string name) { return new Scene { name = Engine.s_LoadedScenes.Contains(name) || Engine.HasScene(name) ? name : null }; }
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 		public static void LoadScene(string sceneName, LoadSceneMode mode)
@@ -23,7 +21,6 @@ namespace UnityEngine.SceneManagement
 			AsyncOperation op = Engine.QueueSceneLoad(sceneName, mode == LoadSceneMode.Additive);
 			((Engine.SceneLoad)op).m_Progress = 0.9f;
 		}
-		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Engine.QueueSceneLoad(sceneName, mode == LoadSceneMode.Additive); }
 	}
 }
