@@ -9,7 +9,6 @@ namespace UnityEngine
 	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
 	public enum SystemLanguage { English = 10, French = 14, German = 15, Italian = 21, Portuguese = 28, Spanish = 34, Unknown = 42 }
 	public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
-	public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
 	public enum KeyCode { None = 0, Escape = 27 }
 
 	public static class Application
@@ -51,8 +50,6 @@ namespace UnityEngine
 
 		public static float time { get { return s_Time; } }
 		public static float deltaTime { get { return s_Delta; } }
-		public static float unscaledTime { get { return s_Unscaled; } }
-		public static float unscaledDeltaTime { get { return s_UnscaledDelta; } }
 		public static float realtimeSinceStartup { get { return s_Unscaled; } }
 		public static int frameCount { get { return s_Frame; } }
 		public static float timeScale { get; set; } = 1f;
@@ -148,7 +145,6 @@ namespace UnityEngine
 
 	public static class SleepTimeout
 	{
-		public const int NeverSleep = -1;
 		public const int SystemSetting = -2;
 	}
 

@@ -79,8 +79,6 @@ namespace UnityEngine
 		public void SetVector(string name, Vector4 value) { m_Values[name] = value; }
 	}
 
-	public sealed class Font : Object { }
-
 	public sealed class Camera : Behaviour
 	{
 		public float orthographicSize { get; set; } = 5f;
@@ -137,8 +135,6 @@ namespace UnityEngine
 	{
 		Color m_Color = Color.white;
 		public Color GetColor() { return m_Color; }
-		public void SetColor(Color color) { m_Color = color; }
-		public float GetAlpha() { return m_Color.a; }
 		public void SetAlpha(float alpha) { m_Color.a = alpha; }
 	}
 
@@ -202,7 +198,6 @@ namespace UnityEngine
 			}
 		}
 		public void SetBool(int id, bool value) { m_Bools[id] = value; }
-		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
 		// The controller's states and their behaviours (the animation asset's part, declared by the scene): a trigger
 		// plays the state of its name, which enters and ends at once.
 		internal List<string> m_StateNames = new List<string>();
