@@ -25,12 +25,6 @@ namespace TMPro
 		}
 
 		public float fontSize { get { return m_fontSize; } set { m_fontSize = value; } }
-		public TMP_FontAsset font { get { return m_fontAsset; } set { m_fontAsset = value; } }
-
-		public void SetText(string text)
-		{
-			this.text = text;
-		}
 
 		// "{0}" takes the number; "{0:2}" takes it with two decimals.
 		public void SetText(string text, float arg0)

@@ -191,8 +191,6 @@ namespace UnityEngine.UI
 		[SerializeField] private float m_Value;
 		public SliderEvent onValueChanged = new SliderEvent();
 
-		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
-		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
 		public float value { get { return m_Value; } set { Set(value); } }
 
 		// Kept within min..max; a change is reported.
@@ -210,14 +208,11 @@ namespace UnityEngine.UI
 	{
 		[Serializable]
 		public class OnChangeEvent : UnityEvent<string> {}
-		[Serializable]
-		public class SubmitEvent : UnityEvent<string> {}
 
 		[SerializeField] private string m_Text = string.Empty;
 		public OnChangeEvent onValueChanged = new OnChangeEvent();
-		public SubmitEvent onEndEdit = new SubmitEvent();
 
-		// A change is reported through onValueChanged; onEndEdit is the caller's to fire when editing ends.
+		// A change is reported through onValueChanged.
 		public string text
 		{
 			get { return m_Text; }
