@@ -10,7 +10,6 @@ namespace TMPro
 	{
 		[SerializeField] protected string m_text = string.Empty;
 		[SerializeField] protected float m_fontSize = 36f;
-		[SerializeField] protected TMP_FontAsset m_fontAsset;
 
 		public virtual string text
 		{

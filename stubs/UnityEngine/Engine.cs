@@ -296,20 +296,18 @@ namespace UnityEngine
 			foreach (Transform t in go.m_Transform.m_Children.ToArray()) Deactivate(t.gameObject);
 		}
 
-		internal static void Collect<T>(GameObject go, Type type, bool includeInactive, List<T> into, bool firstOnly)
+		/// <summary>The first component of that type on go or below it, depth first.</summary>
+		internal static Component FindFirst(GameObject go, Type type, bool includeInactive)
 		{
-			if (!includeInactive && !go.activeInHierarchy) return;
+			if (!includeInactive && !go.activeInHierarchy) return null;
 			foreach (Component c in go.m_Components)
-				if (!c.m_Destroyed && type.IsInstanceOfType(c))
-				{
-					into.Add((T)(object)c);
-					if (firstOnly) return;
-				}
+				if (!c.m_Destroyed && type.IsInstanceOfType(c)) return c;
 			foreach (Transform t in go.m_Transform.m_Children)
 			{
-				Collect(t.gameObject, type, includeInactive, into, firstOnly);
-				if (firstOnly && into.Count > 0) return;
+				Component found = FindFirst(t.gameObject, type, includeInactive);
+				if (found != null) return found;
 			}
+			return null;
 		}
 
 		internal static IEnumerable<Object> FindAll(Type type)

@@ -132,9 +132,7 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive)
 		{
-			List<T> l = new List<T>();
-			Engine.Collect(this, typeof(T), includeInactive, l, true);
-			return l.Count > 0 ? l[0] : default(T);
+			return (T)(object)Engine.FindFirst(this, typeof(T), includeInactive);
 		}
 
 		public void SendMessageUpwards(string methodName)
