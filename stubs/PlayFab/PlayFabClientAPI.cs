@@ -156,8 +156,6 @@ namespace PlayFab
 		static void RunDue()
 		{
 			int now = Time.frameCount;
-			// Calls from a later frame than now were queued before an Engine.Reset: dropped.
-			due.RemoveAll(c => c.Key > now);
 			List<KeyValuePair<int, Action>> ready = due.FindAll(c => c.Key < now);
 			due.RemoveAll(c => c.Key < now);
 			foreach (KeyValuePair<int, Action> c in ready) {

@@ -62,13 +62,6 @@ namespace UnityEngine
 			s_Unscaled += s_UnscaledDelta;
 			s_Time += s_Delta;
 		}
-
-		internal static void ResetTime()
-		{
-			s_Time = s_Unscaled = s_Delta = s_UnscaledDelta = 0f;
-			s_Frame = 0;
-			timeScale = 1f;
-		}
 	}
 
 	public static class Debug

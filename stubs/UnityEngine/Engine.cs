@@ -141,48 +141,20 @@ namespace UnityEngine
 		}
 
 		/// <summary>OnApplicationPause(paused) on every live behaviour.</summary>
-		public static void Pause(bool paused) { Broadcast("OnApplicationPause", paused); }
-
-		/// <summary>OnApplicationFocus(focused) on every live behaviour.</summary>
-		public static void Focus(bool focused) { Broadcast("OnApplicationFocus", focused); }
-
-		static void Broadcast(string message, bool value)
+		public static void Pause(bool paused)
 		{
 			foreach (MonoBehaviour b in s_Behaviours.ToArray())
 			{
 				if (!b.m_Awoken || b.m_Destroyed || !b.isActiveAndEnabled) continue;
-				MethodInfo m = message == "OnApplicationPause" ? Messages(b).OnApplicationPause : Messages(b).OnApplicationFocus;
-				if (m != null) Call(b, m, new object[] { value });
+				Call(b, Messages(b).OnApplicationPause, new object[] { paused });
 			}
-		}
-
-		/// <summary>For tests: destroys everything, clears registries and caches, time back to 0.</summary>
-		public static void Reset()
-		{
-			foreach (GameObject go in s_Objects.ToArray())
-				if (go.m_Transform.m_Parent == null) DestroyNow(go);
-			s_Objects.Clear();
-			s_Behaviours.Clear();
-			s_Coroutines.Clear();
-			s_PendingDestroy.Clear();
-			s_Scenes.Clear();
-			s_LoadedScenes.Clear();
-			s_SceneLoads.Clear();
-			s_Suspend = 0;
-			s_MakingAssets = 0;
-			OnFrame = null;
-			QuitRequested = false;
-			OpenedUrls.Clear();
-			Resources.ClearCache();
-			PlayerPrefs.Unload();
-			Time.ResetTime();
 		}
 
 		// ---- lifecycle ----
 
 		internal sealed class MessageSet
 		{
-			public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationPause, OnApplicationFocus, OnApplicationQuit;
+			public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationPause, OnApplicationQuit;
 		}
 		static readonly Dictionary<Type, MessageSet> s_Messages = new Dictionary<Type, MessageSet>();
 		static readonly Type[] s_Bool = { typeof(bool) };
@@ -203,7 +175,6 @@ namespace UnityEngine
 					OnDisable = FindMethod(t, "OnDisable", Type.EmptyTypes),
 					OnDestroy = FindMethod(t, "OnDestroy", Type.EmptyTypes),
 					OnApplicationPause = FindMethod(t, "OnApplicationPause", s_Bool),
-					OnApplicationFocus = FindMethod(t, "OnApplicationFocus", s_Bool),
 					OnApplicationQuit = FindMethod(t, "OnApplicationQuit", Type.EmptyTypes),
 				};
 				s_Messages[t] = m;

@@ -192,7 +192,8 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in FieldsOf(target.GetType()))
 			{
-				if (!IsSerialized(f)) continue;
+				// A [HideInInspector] field is set by the code at run time, never by a scene.
+				if (!IsSerialized(f) || f.IsDefined(typeof(HideInInspector), true)) continue;
 				Type ft = f.FieldType;
 				object v = f.GetValue(target);
 				if (v != null)

@@ -227,7 +227,7 @@ public class SettingsTests : IDisposable
 	{
 		using (GameProcess p = Start(data))
 		{
-			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "call LanguageView LanguageView.SetLanguage de", "wait 1");
+			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1");
 			Assert.Contains("\"75\"", p.Run("tree " + Gems));
 		}
 		using (GameProcess p = Start(data))

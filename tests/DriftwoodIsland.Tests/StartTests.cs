@@ -28,16 +28,10 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void NewGameBootsToReady()
+	public void NewGameBootsToReadyAndTheSecondStartLoadsItsSave()
 	{
 		Assert.True(Boot());
 		Assert.NotEmpty(Directory.GetFiles(Path.Combine(data, "island", "autosave"), "*.pb"));
-	}
-
-	[Fact]
-	public void SecondStartLoadsTheSave()
-	{
-		Assert.True(Boot());
 		Assert.False(Boot());
 	}
 }
