@@ -1,4 +1,4 @@
-// Stand-in for the PlayFab client SDK (PlayFab): a local server whose calls answer on the next frame; data under persistentDataPath/playfab/, title data from Resources "server/title_data".
+// Stand-in for the PlayFab client SDK (PlayFab): a local server whose calls answer on the next frame; data under persistentDataPath/playfab/, title data from Resources "server/title_data" with the keys of persistentDataPath/playfab/title_data.json over it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -183,6 +183,7 @@ namespace PlayFab
 		const string InventoryFile = "inventory.json";
 		const string ConsumedFile = "consumed.json";
 		const string PlayerIdFile = "player_id.json";
+		const string TitleDataFile = "title_data.json";
 
 		static string Folder {
 			get { return Path.Combine(Application.persistentDataPath, "playfab"); }
@@ -217,15 +218,19 @@ namespace PlayFab
 			return id;
 		}
 
+		/// <summary>The bundled settings file, then the keys of the operator's title_data.json in the folder over them.</summary>
 		public static Dictionary<string, string> TitleData()
 		{
 			Dictionary<string, string> data = new Dictionary<string, string>();
 			TextAsset asset = Resources.Load<TextAsset>("server/title_data");
-			if (asset == null || string.IsNullOrEmpty(asset.text)) {
-				return data;
-			}
-			foreach (KeyValuePair<string, JToken> kv in JObject.Parse(asset.text)) {
-				data[kv.Key] = kv.Value.Type == JTokenType.String ? (string)kv.Value : kv.Value.ToString(Formatting.None);
+			string path = Path.Combine(Folder, TitleDataFile);
+			foreach (string text in new[] { asset != null ? asset.text : null, File.Exists(path) ? File.ReadAllText(path) : null }) {
+				if (string.IsNullOrEmpty(text)) {
+					continue;
+				}
+				foreach (KeyValuePair<string, JToken> kv in JObject.Parse(text)) {
+					data[kv.Key] = kv.Value.Type == JTokenType.String ? (string)kv.Value : kv.Value.ToString(Formatting.None);
+				}
 			}
 			return data;
 		}

@@ -86,6 +86,13 @@ public class EventsTests : IDisposable
 		p.Run("wait 1");
 	}
 
+	/// <summary>The operator's title data on the server (the stand-in's file in the data folder), fetched on a resume.</summary>
+	void ServerSettings(GameProcess p, string json)
+	{
+		File.WriteAllText(Path.Combine(data, "playfab", "title_data.json"), json);
+		p.Run("pause", "resume", "wait 1");
+	}
+
 	static void AddOffset(GameProcess p, TimeSpan offset)
 	{
 		Call(p, "DriftwoodIsland.Data.Hourglass", "AddOffset", offset);
@@ -262,12 +269,12 @@ public class EventsTests : IDisposable
 		{
 			Settings(p, "dailyRewardId", "1");
 			p.Run("call DailyRewardView DailyRewardView.OnCollectClick", "wait 3");
-			Settings(p, "dailyRewardId", "2");
+			ServerSettings(p, "{\"dailyRewardId\": \"2\"}");
 			Assert.Contains("\"NA: 2\"", p.Run("tree DailyRewardView/_dayText"));
 			p.Run("call DailyRewardView DailyRewardView.OnCollectClick", "wait 3");
 			Assert.Equal("{\"Count\":2,\"Collected\":[1,2]}", GameData(p).Settings.Strings["dailyReward"]);
 
-			Settings(p, "dailyRewardId", "5");
+			ServerSettings(p, "{\"dailyRewardId\": \"5\"}");
 			Assert.Contains("\"NA: 1\"", p.Run("tree DailyRewardView/_dayText"));
 			p.Run("call DailyRewardView DailyRewardView.OnCollectClick", "wait 3");
 			Assert.Equal("{\"Count\":1,\"Collected\":[5]}", GameData(p).Settings.Strings["dailyReward"]);
