@@ -82,5 +82,6 @@ public class DataLoader : MonoBehaviour
 	public void Load(GameData gameData)
 	{
 		Game.Instance.NewGame(gameData);
+		Game.PeopleView.Refresh();
 	}
 }

@@ -160,7 +160,10 @@ public class SaveTests : IDisposable
 	{
 		using (GameProcess p = GameProcess.Boot(data))
 		{
-			p.Run("call ResourceTester ResourceTester.FillAll");
+			// The saved game has its whole stack out exploring.
+			p.Run("click Game/tutorialView/skipButton", "call ResourceTester ResourceTester.FillAll", "wait 1");
+			for (int i = 0; i < 3; i++)
+				p.Run("drag Game/peopleView/containerTransform/" + Component(p, "Game/peopleView", "DriftwoodIsland", "DriftwoodIsland.PeopleView").CurrentView.gameObject.name + " 0 300", "wait 1");
 			SaveAsync(p);
 		}
 		Directory.Delete(Path.Combine(data, "island"), true);
@@ -174,6 +177,7 @@ public class SaveTests : IDisposable
 			p.Run("click RecoveryView/recoverButton", "wait 2");
 			Assert.Equal(240f, Wood(p));
 			Assert.False(IsNewGame(p));
+			Assert.Equal(0, Component(p, "Game/peopleView", "DriftwoodIsland", "DriftwoodIsland.PeopleView").Total);
 			Assert.False(p.Find("RecoveryView").activeSelf);
 			Assert.True(UserData().ContainsKey("saveGame2"));
 		}
