@@ -34,7 +34,7 @@ using DriftwoodIsland.Logic;
 	    private Explore conditionLocation;
 
 		/// <summary>
-		/// In every state the event locations are blacklisted with true.
+		/// The event locations are open only while the event is running.
 		/// </summary>
 		protected override void UpdateState()
 		{
@@ -49,7 +49,7 @@ using DriftwoodIsland.Logic;
 	                Blacklist(locations, true);
 	                break;
 	            case LiveEventState.ACTIVE:
-	                Blacklist(locations, true);
+	                Blacklist(locations, false);
 	                break;
 	            case LiveEventState.ENDED: // after end
 	                Blacklist(locations, true);

@@ -151,6 +151,56 @@ public class EventsTests : IDisposable
 	}
 
 	[Fact]
+	public void HalloweenOpensItsLocationWhileActiveAndIsDoneWithItsPerson()
+	{
+		using (GameProcess p = SkipTutorial(GameProcess.Boot(data)))
+		{
+			// The server's dates put the event on; the meadow (its condition, which opens the event's location) from 15 of its 20.
+			string now = DateTime.UtcNow.AddDays(-1).ToString("dd/MM/yyyy HH:mm:ss");
+			ServerSettings(p, "{\"liveEvents\": {\"events\":[{\"name\":\"halloween\",\"start\":\"" + now + "\",\"end\":\"01/01/2100 00:00:00\"}]}}");
+			Obj(p, "explore_meadow").Discover.Amount.RawCurrent = 15f;
+			p.Run("call Sandbox Sandbox.Unlock explore_meadow", "call ResourceTester ResourceTester.Fill resource_food",
+				"set StoryTester/locationInputField explore_meadow", "click StoryTester/startButton", "wait 5", "pause", "resume", "wait 1");
+			dynamic halloween = ((dynamic)p.Get(Game, "DriftwoodIsland.LiveEventManager", "instance")).triggers["halloween"];
+			Assert.Equal("ACTIVE", halloween.LiveEvent.State.ToString());
+			Assert.False(Obj(p, "explore_halloween").Lock.State || Obj(p, "explore_halloween").Lock.Blacklisted);
+
+			// Discovering it (two rushed runs) brings the event's person.
+			Assert.False(halloween.IsComplete());
+			p.Run("set StoryTester/locationInputField explore_halloween", "click StoryTester/startButton", "wait 5", "click StoryTester/startButton", "wait 5");
+			Assert.True(halloween.IsComplete());
+		}
+	}
+
+	[Fact]
+	public void ValentinesStartsWithTheCavernAndIsDoneWithTheSpring()
+	{
+		using (GameProcess p = SkipTutorial(GameProcess.Boot(data)))
+		{
+			// The server's dates put the event on; the palms (its display) are discovered, the cavern (its condition) from 45 of its 50.
+			string now = DateTime.UtcNow.AddDays(-1).ToString("dd/MM/yyyy HH:mm:ss");
+			ServerSettings(p, "{\"liveEvents\": {\"events\":[{\"name\":\"valentines\",\"start\":\"" + now + "\",\"end\":\"01/01/2100 00:00:00\"}]}}");
+			Obj(p, "explore_palms").Discover.Amount.RawCurrent = 40f;
+			Obj(p, "explore_cavern").Discover.Amount.RawCurrent = 45f;
+			p.Run("call Sandbox Sandbox.Unlock explore_cavern", "call ResourceTester ResourceTester.Fill resource_food",
+				"set StoryTester/locationInputField explore_cavern", "click StoryTester/startButton", "wait 5", "pause", "resume", "wait 3");
+			dynamic valentines = ((dynamic)p.Get(Game, "DriftwoodIsland.LiveEventManager", "instance")).triggers["valentines"];
+			Assert.Equal("ACTIVE", valentines.LiveEvent.State.ToString());
+			Assert.False(valentines.IsComplete());
+			Assert.True(p.Find("Game/exploreView/valentinesTimer").activeSelf);
+
+			// The intro story's choice opens the event's location; discovering it (two rushed runs) unlocks the spring.
+			Assert.Contains("story_valentines_intro@explore_cavern", Stories(p));
+			const string choice = "LogbookView/scrollRect/m_Content/LogbookViewItemChoice001/buttonHolder";
+			p.Run("call " + choice + "/" + p.Find(choice).transform.GetChild(0).gameObject.name + " LogbookButton.OnButtonClick", "wait 3");
+			Assert.False(Obj(p, "explore_valentines").Lock.State || Obj(p, "explore_valentines").Lock.Blacklisted);
+			p.Run("set StoryTester/locationInputField explore_valentines", "click StoryTester/startButton", "wait 5", "click StoryTester/startButton", "wait 5", "pause", "resume", "wait 1");
+			Assert.True(valentines.IsComplete());
+			Assert.False(p.Find("Game/exploreView/valentinesTimer").activeSelf);
+		}
+	}
+
+	[Fact]
 	public void EventInfoShowsTheRewardPagesOnlyWhileActive()
 	{
 		using (GameProcess p = GameProcess.Boot(data))
