@@ -165,7 +165,7 @@ public class CoreLoopTests : IDisposable
 	}
 
 	[Fact]
-	public void ThrowingOntoAToolEquipsItAtOnce()
+	public void ThrowingOntoAToolEquipsItAtOnceAndItsBonusSpeedsTheBuild()
 	{
 		using (GameProcess p = Boot(data))
 		{
@@ -177,6 +177,32 @@ public class CoreLoopTests : IDisposable
 			Assert.Equal("tool_axe", (string)person.Equipment.Tool.Id);
 			p.Run("wait 2");
 			Assert.Equal(3, (int)People(p).Total);
+			// The axe's +2 BUILD counts above the skill's maximum of 5: one run (the others at the station) builds 7 of
+			// the campfire's 10.
+			Assert.Equal((string)person.Id, (string)People(p).CurrentModel.Id);
+			Throw(p, 0, -300);
+			Throw(p, 300, 0);
+			Throw(p, 300, 0);
+			SkipHour(p);
+			Assert.Equal(7f, (float)Obj(p, "build_campfire").Amount.Current);
+		}
+	}
+
+	[Fact]
+	public void AWornHatRedrawsTheCardOverTheHairAndTheCardStays()
+	{
+		using (GameProcess p = Boot(data))
+		{
+			dynamic person = People(p).CurrentModel;
+			p.Run("call Sandbox Sandbox.Unlock forage_cap", "wait 1");
+			p.Run("click " + Item(p, "Game/forageView/containerTransform", "DriftwoodIsland.ForageView", "forage_cap"));
+			Throw(p, -300, 0);
+			Assert.Equal("hat_cap", (string)person.Equipment.Hat.Id);
+			p.Run("wait 2");
+			Assert.Equal(3, (int)People(p).Total);
+			string card = p.Run("tree Game/peopleView/containerTransform/" + People(p).CurrentView.gameObject.name);
+			Assert.Contains("hatImage [Image]", card);
+			Assert.Contains("headWithHat [Image]", card);
 		}
 	}
 

@@ -4,8 +4,9 @@ namespace DriftwoodIsland.Data
 {
 	/// <summary>
 	/// A value between Min and Max (stock, progress, energy, skill, cost). RawCurrent is the stored
-	/// value; Current reads it clamped to Min..Max (an unlimited amount is not clamped). Overflow and
-	/// Underflow let BaseExtension.Change store a raw value beyond Max or below Min. Sequence counts
+	/// value; Current reads it clamped to Min..Max (an unlimited amount is not clamped, an overflow amount
+	/// not at Max). Overflow and Underflow let BaseExtension.Change store a raw value beyond Max or below
+	/// Min: a skill overflows, so a tool's bonus counts above the skill's maximum. Sequence counts
 	/// the changes. An explore shares its amount with its discover, so it is stored by reference.
 	/// </summary>
 	[ProtoContract(AsReferenceDefault = true)]
@@ -44,7 +45,7 @@ namespace DriftwoodIsland.Data
 				{
 					return RawCurrent;
 				}
-				float current = RawCurrent > Max ? Max : RawCurrent;
+				float current = RawCurrent > Max && !Overflow ? Max : RawCurrent;
 				return current < Min ? Min : current;
 			}
 			set { RawCurrent = value; }
