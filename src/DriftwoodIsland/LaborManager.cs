@@ -135,8 +135,10 @@ namespace DriftwoodIsland
             var trackingEnd = tracking.End;
             var timeOffline = trackingEnd - trackingStart;
 
-            // The start is reset right away so the same span is not counted twice.
+            // The start is reset right away so the same span is not counted twice, and the
+            // stations' own span starts here too, so the running tick does not pay it again.
             tracking.Start = Hourglass.ProjectedNow;
+            Work.InitLabor();
 
             // fail fast
             if (timeOffline <= TimeSpan.Zero)

@@ -354,12 +354,15 @@ public class CoreLoopTests : IDisposable
 		using (GameProcess p = Boot(data))
 		{
 			Throw(p, 300, 0);
+			float wood = Stock(p, "resource_wood");
 			p.Run("pause", "set TimeSkip/slider 1", "call TimeSkip TimeSkip.SkipHour", "resume", "wait 2");
 			Assert.True(Open(p, "LaborTrackerView"));
-			float wood = Stock(p, "resource_wood");
+			// The hour away is paid once, through the tracker: the running game's tick pays none of it.
+			Assert.Equal(wood, Stock(p, "resource_wood"), 2);
 			p.Run("click LaborTrackerView/okButton", "wait 2");
 			Assert.False(Open(p, "LaborTrackerView"));
-			Assert.True(Stock(p, "resource_wood") >= wood + 5f);
+			// One worker with FORAGE 5 and the base factor 1: 6 wood an hour.
+			Assert.Equal(wood + 6f, Stock(p, "resource_wood"), 1);
 		}
 	}
 
