@@ -144,16 +144,19 @@ public class GardenTests : IDisposable
 	}
 
 	[Fact]
-	public void WinterGardenOfAStoryReturnsToItsWinBranch()
+	public void WinterGardenOfAStoryGivesItsBirdsAndReturnsToItsWinBranch()
 	{
 		using (GameProcess p = OpenWinter())
 		{
 			for (int level = 1; level <= 3; level++)
 			{
 				Grow(p, Winter(p));
-				p.Run("wait 2", "call " + Winter(p) + " GameGarden.ClosePopup");
+				p.Run("wait 2", "call " + Winter(p) + " GameGarden.ClosePopup", "wait 1");
 			}
 			Assert.Null(p.Find(Winter(p)));
+			// The last level's bird comes to the stack once, after the dialog: the stack shows one card, no animation's
+			// card left over.
+			Assert.Single(Regex.Matches(p.Run("wait 5", "tree Game/peopleView/containerTransform"), @"(?m)^  \w+View\d+ \["));
 
 			// The win story's choice gains 10 essence.
 			p.Run("wait 2");
@@ -202,14 +205,15 @@ public class GardenTests : IDisposable
 	GameProcess OpenWinter()
 	{
 		GameProcess p = Boot();
+		// Every reward is a bird.
+		p.Get("DriftwoodIsland", "GlobalSettings", "SetString", "gardenWinterSettings", "{\"essenceChance\":0}");
 		p.Run("call Sandbox Sandbox.CreateStory", "wait 3");
 		p.Run("call " + LastChoice(p) + " LogbookButton.OnButtonClick", "wait 3");
 		Assert.Equal("Level 1  Moves 12  Plots 0/3 0/3 0/3", Status(p, Winter(p)));
 		return p;
 	}
 
-	/// <summary>Waters the first plot not yet grown until the level is grown (a watering may wilt another plot); a
-	/// winter level ends at once.</summary>
+	/// <summary>Waters the first plot not yet grown until the level is grown (a watering may wilt another plot).</summary>
 	static void Grow(GameProcess p, string garden)
 	{
 		string level = Status(p, garden).Split("  ")[0];

@@ -4,8 +4,9 @@ using UnityEngine.Events;
 namespace TinkerIsland.Game.GardenWinter {
     /// <summary>
     /// The winter garden that DialogGardenWinter loads from the prefab "GameGardenWinter", mostly
-    /// for a story garden (groupId). A grown level ends at once, after its reward; OnLevelCompleted
-    /// tells whether it was the last of levelCount, on which a story garden takes its win branch.
+    /// for a story garden (groupId). As in the plain garden, a grown level stays won until the reward
+    /// popup closes and then ends; OnLevelCompleted tells whether it was the last of levelCount, on
+    /// which a story garden takes its win branch.
     /// </summary>
     public class GameGarden : TinkerIsland.Game.Garden.GardenBase {
         public UnityEvent<GardenRewardType, GardenRewardRarity, UnityAction<GameObject>> OnReward = new UnityEvent<GardenRewardType, GardenRewardRarity, UnityAction<GameObject>>();
@@ -30,7 +31,6 @@ namespace TinkerIsland.Game.GardenWinter {
         }
 
         protected override void Grown(int grownLevel) {
-            EndLevel();
         }
 
         protected override void LevelCompleted(int completedLevel) {
