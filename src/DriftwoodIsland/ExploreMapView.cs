@@ -204,8 +204,8 @@ namespace DriftwoodIsland
 		}
 
 		/// <summary>
-		/// Each friend gets an island next to the friend's latest location; an island that exists
-		/// gets the friend's new data.
+		/// Each friend whose progress the friends server holds gets an island next to the friend's
+		/// latest location; an island that exists gets the friend's new data.
 		/// </summary>
 		void OnFriendsUpdate(FriendConnection connection)
 		{
@@ -213,6 +213,9 @@ namespace DriftwoodIsland
 				return;
 			}
 			foreach (FriendConnection friend in SocialManager.GetFriends()) {
+				if (friend.locations == null || friend.locations.Length == 0) {
+					continue;
+				}
 				string id = ExploreHelper.GenerateId(friend);
 				if (Collection.GetObject(id) == null) {
 					ExploreHelper.GenerateFriendExplore(friend);

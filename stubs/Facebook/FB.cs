@@ -1,6 +1,10 @@
-// Stand-in for the Facebook SDK (Facebook.Unity): one local player with no friends; invites answered cancelled; Graph calls answer with the player's id and name.
+// Stand-in for the Facebook SDK (Facebook.Unity): one local player whose friends (who use the app) are listed in
+// persistentDataPath/facebook/friends.txt, a friend a line: the id, a space, the name; invites answered cancelled;
+// Graph calls answer with the player's id and name and those friends.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
 using UnityEngine.SocialPlatforms;
 
 namespace Facebook.Unity
@@ -103,7 +107,7 @@ namespace Facebook.Unity
 		}
 
 		/// <summary>
-		/// Answers with the local player's id and name and empty friend lists (the player has no friends);
+		/// Answers with the local player's id and name and the friends of the friend file (none without it);
 		/// an error when nobody is signed in.
 		/// </summary>
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, IDictionary<string, string> formData)
@@ -115,13 +119,30 @@ namespace Facebook.Unity
 				callback(new Result(null, false, "No access token"));
 				return;
 			}
-			Dictionary<string, object> noFriends = new Dictionary<string, object> { { "data", new List<object>() } };
+			Dictionary<string, object> friends = new Dictionary<string, object> { { "data", Friends() } };
 			callback(new Result(new Dictionary<string, object> {
 				{ "id", StandInLocalUser.LocalId },
 				{ "name", StandInLocalUser.LocalName },
-				{ "friends", noFriends },
-				{ "context", new Dictionary<string, object> { { "friends_using_app", noFriends } } },
+				{ "friends", friends },
+				{ "context", new Dictionary<string, object> { { "friends_using_app", friends } } },
 			}, false));
+		}
+
+		/// <summary>The friend file's friends, each an id and a name.</summary>
+		static List<object> Friends()
+		{
+			List<object> friends = new List<object>();
+			string file = Path.Combine(Application.persistentDataPath, "facebook", "friends.txt");
+			if (!File.Exists(file)) {
+				return friends;
+			}
+			foreach (string line in File.ReadAllLines(file)) {
+				string[] parts = line.Trim().Split(new[] { ' ' }, 2);
+				if (parts[0].Length > 0) {
+					friends.Add(new Dictionary<string, object> { { "id", parts[0] }, { "name", parts.Length > 1 ? parts[1].Trim() : "" } });
+				}
+			}
+			return friends;
 		}
 
 		public static class Mobile

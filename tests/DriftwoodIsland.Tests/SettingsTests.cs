@@ -1,11 +1,8 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Xunit;
 
 // Settings, language and social sign-ins (J44-J49): the settings dialog, its sign-in buttons and the language dialog
@@ -237,55 +234,22 @@ public class SettingsTests : IDisposable
 		}
 	}
 
-	/// <summary>A friends server on a free local port that answers every request with the reply; its url.</summary>
-	static HttpListener FriendsServer(string reply, out string url)
-	{
-		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-		free.Start();
-		url = "http://localhost:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
-		free.Stop();
-		HttpListener listener = new HttpListener();
-		listener.Prefixes.Add(url);
-		listener.Start();
-		Task.Run(() =>
-		{
-			while (listener.IsListening)
-			{
-				HttpListenerContext c;
-				try { c = listener.GetContext(); } catch (Exception) { return; }
-				byte[] bytes = Encoding.UTF8.GetBytes(reply);
-				c.Response.OutputStream.Write(bytes, 0, bytes.Length);
-				c.Response.Close();
-			}
-		});
-		return listener;
-	}
-
 	[Fact]
 	public void FriendsIslandAppearsForAFriendAndIsExplored()
 	{
 		const string Spots = "Game/exploreView/containerTransform";
-		string url;
-		using (HttpListener server = FriendsServer("{\"error\":0,\"players\":[{\"connection\":1,\"connectionId\":\"friend_1\",\"locations\":[\"explore_ridge\"]}]}", out url))
+		// Two Facebook friends; the friends server holds the progress of the first.
+		Directory.CreateDirectory(Path.Combine(data, "facebook"));
+		File.WriteAllLines(Path.Combine(data, "facebook", "friends.txt"), new[] { "friend_1 Ann", "friend_2 Bob" });
+		Directory.CreateDirectory(Path.Combine(data, "friends", "1"));
+		File.WriteAllLines(Path.Combine(data, "friends", "1", "friend_1.txt"), new[] { "explore_ridge", "explore_meadow" });
 		using (GameProcess p = Start(data))
 		{
-			dynamic social = p.Get("DriftwoodIsland", "SocialManager", "instance");
-			Assembly game = p.LoadFromAssemblyName(new AssemblyName("DriftwoodIsland"));
-			game.GetType("SocialManager").GetField("apiUrl", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(social, url);
-
-			// The sign-in stand-ins give no friends: no island.
 			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "click " + Settings + "/FacebookButton/button", "wait 1");
-			social.LoadProgress();
-			Assert.DoesNotContain("FriendItemView", p.Run("wait 1", "tree " + Spots));
-
-			dynamic friend = Activator.CreateInstance(game.GetType("FriendConnection"));
-			friend.connection = (dynamic)Enum.Parse(game.GetType("ConnectionType"), "FACEBOOK");
-			friend.connectionId = "friend_1";
-			social.AddFriend(friend);
-			social.LoadProgress();
-			WaitFor(p, () => friend.locations != null);
-			Assert.Equal("explore_ridge", (string)friend.locations[0]);
-			Assert.Contains("FriendItemView001", p.Run("wait 1", "tree " + Spots));
+			WaitFor(p, () => p.Find(Spots + "/FriendItemView001") != null);
+			string spots = p.Run("wait 1", "tree " + Spots);
+			Assert.Contains("FriendItemView001", spots);
+			Assert.DoesNotContain("FriendItemView002", spots);
 
 			// Explored as any spot: selected, a survivor dragged up.
 			string handle = p.Run("click " + Spots + "/FriendItemView001/button", "wait 1", "tree Game/exploreView/handleView");
