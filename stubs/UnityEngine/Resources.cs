@@ -103,14 +103,21 @@ namespace UnityEngine
 				go = new GameObject(Path.GetFileName(path));
 				go.m_Asset = true;
 				string[] parts = types.Split(';');
-				AddComponents(go, parts[0], path);
+				GameObject[] objects = new GameObject[parts.Length];
+				objects[0] = go;
 				// "; child: Type, Type" gives a child of that name (the object of the root's field of that name).
 				for (int i = 1; i < parts.Length; i++)
 				{
 					int c = parts[i].IndexOf(':');
-					GameObject child = new GameObject(parts[i].Substring(0, c).Trim());
-					child.transform.SetParent(go.transform, false);
-					AddComponents(child, parts[i].Substring(c + 1), path);
+					objects[i] = new GameObject(parts[i].Substring(0, c).Trim());
+					objects[i].transform.SetParent(go.transform, false);
+					parts[i] = parts[i].Substring(c + 1);
+				}
+				for (int i = 0; i < parts.Length; i++)
+				{
+					string[] hook = parts[i].Split(new[] { "->" }, StringSplitOptions.None);
+					AddComponents(objects[i], hook[0], path);
+					if (hook.Length > 1) Hook(objects[i], hook[1].Trim(), path);
 				}
 				Engine.FillTree(go, new List<GameObject>());
 			}
@@ -127,6 +134,22 @@ namespace UnityEngine
 				if (t == null) Debug.LogError("Prefab '" + path + "': no type " + tn.Trim());
 				else go.AddComponent(t);
 			}
+		}
+
+		/// <summary>"Types -> Method": the object's Button calls Method of a component of that object, else of the root, as the
+		/// prefab's persistent onClick listener.</summary>
+		static void Hook(GameObject go, string method, string path)
+		{
+			UI.Button button = go.GetComponent<UI.Button>();
+			foreach (GameObject owner in new[] { go, go.transform.root.gameObject })
+				foreach (Component c in owner.GetComponents<Component>())
+				{
+					System.Reflection.MethodInfo m = c is UI.Button ? null : c.GetType().GetMethod(method, Type.EmptyTypes);
+					if (button == null || m == null) continue;
+					UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, (Events.UnityAction)Delegate.CreateDelegate(typeof(Events.UnityAction), c, m));
+					return;
+				}
+			Debug.LogError("Prefab '" + path + "': no Button on " + go.name + " or no method " + method);
 		}
 
 		static Dictionary<string, string> ReadTable()

@@ -79,7 +79,7 @@ public class CoreLoopTests : IDisposable
 	}
 
 	const string Choice = "LogbookView/scrollRect/m_Content/LogbookViewItemChoice00";
-	const string End = "/buttonHolder/LogbookChoiceButton004 LogbookButton.OnButtonClick";
+	const string End = "/buttonHolder/LogbookChoiceButton004";
 
 	/// <summary>Clicks the last (or the first) button of the story choice shown last in the logbook.</summary>
 	static void Choose(GameProcess p, bool first = false)
@@ -89,7 +89,7 @@ public class CoreLoopTests : IDisposable
 		dynamic content = p.Find(path).transform;
 		path += "/" + content.GetChild(content.childCount - 1).gameObject.name + "/buttonHolder";
 		dynamic holder = p.Find(path).transform;
-		p.Run("call " + path + "/" + holder.GetChild(first ? 0 : holder.childCount - 1).gameObject.name + " LogbookButton.OnButtonClick", "wait 1");
+		p.Run("click " + path + "/" + holder.GetChild(first ? 0 : holder.childCount - 1).gameObject.name, "wait 1");
 	}
 
 	[Fact]
@@ -120,7 +120,7 @@ public class CoreLoopTests : IDisposable
 			// One run of the three brings half of the ridge's discovery, which starts its story and the hunt's; once
 			// they are read to their ends, a second run completes the discovery.
 			Assert.Equal(15f, (float)ridge.Discover.Amount.Current);
-			p.Run("wait 3", "call " + Choice + "1" + End, "wait 5", "call " + Choice + "2" + End, "wait 5");
+			p.Run("wait 3", "click " + Choice + "1" + End, "wait 5", "click " + Choice + "2" + End, "wait 5");
 			for (int i = 0; i < 3; i++)
 				Throw(p, 0, 300);
 			SkipHour(p);
@@ -203,7 +203,7 @@ public class CoreLoopTests : IDisposable
 		{
 			Throw(p, 300, 0);
 			string labor = Item(p, "Game/laborView/containerTransform", "DriftwoodIsland.LaborView", "labor_wood_1");
-			p.Run("call " + labor + "/statsContainer/PersonSlotStatView001 PersonSlotStatView.OnClick", "wait 1");
+			p.Run("click " + labor + "/statsContainer/PersonSlotStatView001/button", "wait 1");
 			Assert.Equal(0, (int)Obj(p, "labor_wood_1").Assignment.People.Count);
 			Assert.Equal(3, (int)People(p).Total);
 		}
@@ -231,7 +231,7 @@ public class CoreLoopTests : IDisposable
 		using (GameProcess p = Boot(data))
 		{
 			string house = Item(p, "Game/buildView/buildingsCategory/content", "DriftwoodIsland.BuildView", "build_house_1");
-			p.Run("call " + house + " BuildView.OnBuyNow", "wait 3");
+			p.Run("click " + house + "/buyNow", "wait 3");
 			Assert.Equal(40f, Stock(p, "resource_gem"));
 			Assert.NotNull(p.Find("Game/campView/container/build_house_1"));
 			// The house's want upgrades it to the next tier.
@@ -239,10 +239,10 @@ public class CoreLoopTests : IDisposable
 
 			p.Get("DriftwoodIsland", "GlobalSettings", "SetString", "RUSH_CONFIRM_THRESHOLD", "1");
 			string campfire = Item(p, "Game/buildView/buildingsCategory/content", "DriftwoodIsland.BuildView", "build_campfire");
-			p.Run("call " + campfire + " BuildView.OnBuyNow", "wait 1");
+			p.Run("click " + campfire + "/buyNow", "wait 1");
 			Assert.True(Open(p, "ConfirmationView"));
 			Assert.Equal(40f, Stock(p, "resource_gem"));
-			p.Run("call ConfirmationView ConfirmationView.OnClickOk", "wait 3");
+			p.Run("click ConfirmationView/okButton", "wait 3");
 			Assert.True(Stock(p, "resource_gem") < 40f);
 			Assert.NotNull(p.Find("Game/campView/container/build_campfire"));
 		}
@@ -255,7 +255,7 @@ public class CoreLoopTests : IDisposable
 		{
 			for (int i = 0; i < 3; i++)
 				Throw(p, 0, -300);
-			p.Run("call Game/buildView/handleView/rushButton RushStatView.OnClick", "wait 1");
+			p.Run("click Game/buildView/handleView/rushButton/content", "wait 1");
 			Assert.Equal(10f, (float)Obj(p, "build_campfire").Amount.Current);
 			// Under five minutes a rush is free.
 			Assert.Equal(50f, Stock(p, "resource_gem"));
@@ -270,7 +270,7 @@ public class CoreLoopTests : IDisposable
 			Obj(p, "resource_wood").Amount.RawCurrent = 0f;
 			Throw(p, 0, -300);
 			Assert.True(Open(p, "MissingView"));
-			p.Run("call MissingView MissingView.Purchase", "wait 1");
+			p.Run("click MissingView/buttonImage", "wait 1");
 			Assert.Equal(10f, Stock(p, "resource_wood"));
 			Assert.Equal(48f, Stock(p, "resource_gem"));
 			Assert.False(Open(p, "MissingView"));
@@ -279,7 +279,7 @@ public class CoreLoopTests : IDisposable
 			Obj(p, "resource_gem").Amount.RawCurrent = 0f;
 			Throw(p, 0, -300);
 			Assert.True(Open(p, "MissingView"));
-			p.Run("call MissingView MissingView.Purchase", "wait 1");
+			p.Run("click MissingView/buttonImage", "wait 1");
 			Assert.Equal(0f, Stock(p, "resource_wood"));
 			Assert.Equal(0f, Stock(p, "resource_gem"));
 			Assert.Equal(3, (int)People(p).Total);
@@ -292,7 +292,7 @@ public class CoreLoopTests : IDisposable
 			Obj(p, "resource_food").Amount.RawCurrent = 0f;
 			Choose(p, true);
 			Assert.True(Open(p, "MissingView"));
-			p.Run("call MissingView MissingView.Purchase", "wait 1");
+			p.Run("click MissingView/buttonImage", "wait 1");
 			Assert.Equal(49f, Stock(p, "resource_gem"));
 			Assert.Equal(0f, Stock(p, "resource_food"));
 			Assert.Equal(10f, Stock(p, "resource_wood"));
@@ -315,7 +315,7 @@ public class CoreLoopTests : IDisposable
 			// A second death rests longer than the ad heals; with no gems the rush opens the missing view.
 			p.Run("call Game/peopleView PeopleView.Kill", "wait 1");
 			Obj(p, "resource_gem").Amount.RawCurrent = 0f;
-			p.Run("call Game/rehabView/rushButton RushStatView.OnClick", "wait 1");
+			p.Run("click Game/rehabView/rushButton/content", "wait 1");
 			Assert.True(Open(p, "MissingView"));
 			Assert.Equal(2, (int)People(p).Total);
 			p.Run("call Game/rehabView RehabView.Close");
@@ -362,7 +362,7 @@ public class CoreLoopTests : IDisposable
 		using (GameProcess p = Boot(data))
 		{
 			string campfire = Item(p, "Game/buildView/buildingsCategory/content", "DriftwoodIsland.BuildView", "build_campfire");
-			p.Run("call " + campfire + " BuildView.OnBuyNow", "click " + campfire);
+			p.Run("click " + campfire + "/buyNow", "click " + campfire);
 			Throw(p, 0, -300);
 			Assert.Equal(3, (int)People(p).Total);
 
@@ -371,7 +371,7 @@ public class CoreLoopTests : IDisposable
 			Throw(p, 0, 300);
 			Assert.Equal("Active", Obj(p, "explore_ridge").Assignment.State.ToString());
 			// Back from the station, the worker cannot join the running exploration.
-			p.Run("call " + Item(p, "Game/laborView/containerTransform", "DriftwoodIsland.LaborView", "labor_wood_1") + "/statsContainer/PersonSlotStatView001 PersonSlotStatView.OnClick", "wait 1");
+			p.Run("click " + Item(p, "Game/laborView/containerTransform", "DriftwoodIsland.LaborView", "labor_wood_1") + "/statsContainer/PersonSlotStatView001/button", "wait 1");
 			Throw(p, 0, 300);
 			Assert.Equal(1, (int)People(p).Total);
 			Assert.Equal(2, (int)Obj(p, "explore_ridge").Assignment.People.Count);

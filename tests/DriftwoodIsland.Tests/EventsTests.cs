@@ -102,7 +102,7 @@ public class EventsTests : IDisposable
 			Assert.False(p.Find("Game/exploreView/winterTimer/info").activeSelf);
 
 			// The dev tools discover the jungle: 12 rushed runs of 5 each.
-			p.Run("call Sandbox Sandbox.Unlock explore_jungle", "call ResourceTester ResourceTester.Fill resource_food",
+			p.Run("call Sandbox Sandbox.DevTools", "call Sandbox Sandbox.Unlock explore_jungle", "call ResourceTester ResourceTester.Fill resource_food",
 				"set StoryTester/locationInputField explore_jungle");
 			for (int i = 0; i < 12; i++)
 				p.Run("click StoryTester/startButton", "wait 5");
@@ -112,11 +112,11 @@ public class EventsTests : IDisposable
 
 			// The intro story's choice in the logbook gains the event reward: its story, whose choice pays 10 gems.
 			const string log = "LogbookView/scrollRect/m_Content/";
-			p.Run("wait 3", "call " + log + "LogbookViewItemChoice001/buttonHolder/LogbookChoiceButton001 LogbookButton.OnButtonClick", "wait 3");
+			p.Run("wait 3", "click " + log + "LogbookViewItemChoice001/buttonHolder/LogbookChoiceButton001", "wait 3");
 			Assert.Equal(1, GameData(p).Settings.Ints["reward_1"]);
 			Assert.Contains("reward_1@explore_jungle", Stories(p));
 			float before = Gems(p);
-			p.Run("call " + log + "LogbookViewItemChoice002/buttonHolder/LogbookChoiceButton001 LogbookButton.OnButtonClick", "wait 3");
+			p.Run("click " + log + "LogbookViewItemChoice002/buttonHolder/LogbookChoiceButton001", "wait 3");
 			Assert.Equal(before + 10, Gems(p));
 
 			// A second winter gain of the same reward gives nothing more.
@@ -148,15 +148,15 @@ public class EventsTests : IDisposable
 	{
 		using (GameProcess p = GameProcess.Boot(data))
 		{
-			p.Run("call Game/exploreView/winterTimer WinterTimer.ShowInfo", "wait 1");
+			p.Run("click Game/exploreView/winterTimer/info", "wait 1");
 			Assert.False(p.Find("WinterRewardView").activeSelf);
 
 			MeetWinterCondition(p);
-			string tree = p.Run("call Game/exploreView/winterTimer WinterTimer.ShowInfo", "wait 1", "call WinterRewardView WinterRewardView.OnNextClick",
-				"call WinterRewardView WinterRewardView.OnNextClick", "wait 1", "tree WinterRewardView");
+			string tree = p.Run("click Game/exploreView/winterTimer/info", "wait 1", "click WinterRewardView/nextButton",
+				"click WinterRewardView/nextButton", "wait 1", "tree WinterRewardView");
 			Assert.Contains("WinterRewardViewItem", tree);
 			Assert.Contains("okButton", tree);
-			p.Run("call WinterRewardView WinterRewardView.OnOkClick", "wait 1");
+			p.Run("click WinterRewardView/okButton", "wait 1");
 			Assert.False(p.Find("WinterRewardView").activeSelf);
 
 			// Christmas: the settings put it on now, and the swamp (its condition) and the jungle (its display) are discovered.
@@ -165,9 +165,9 @@ public class EventsTests : IDisposable
 			string now = DateTime.UtcNow.AddDays(-1).ToString("dd/MM/yyyy HH:mm:ss");
 			Settings(p, "liveEvents", "{\"events\":[{\"name\":\"christmas\",\"start\":\"" + now + "\",\"end\":\"01/01/2100 00:00:00\"}]}");
 			Assert.True(p.Find("Game/exploreView/christmasTimer").activeInHierarchy);
-			p.Run("call Game/exploreView/christmasTimer ChristmasTimer.ShowInfo", "wait 1");
+			p.Run("click Game/exploreView/christmasTimer/info", "wait 1");
 			Assert.True(p.Find("ChristmasRewardView").activeSelf);
-			p.Run("call ChristmasRewardView ChristmasRewardView.OnOkClick", "wait 1");
+			p.Run("click ChristmasRewardView/okButton", "wait 1");
 			Assert.False(p.Find("ChristmasRewardView").activeSelf);
 		}
 	}
@@ -181,7 +181,7 @@ public class EventsTests : IDisposable
 			dynamic view = p.Find("CupidView");
 			Assert.True(view.transform.childCount > 0);
 			float before = Gems(p);
-			p.Run("call CupidView/" + view.transform.GetChild(0).gameObject.name + " CupidItem.OnClick", "wait 3");
+			p.Run("click CupidView/" + view.transform.GetChild(0).gameObject.name + "/canvasGroup", "wait 3");
 			// CUPID_REWARD_MIN 1, CUPID_REWARD_MAX 4 (the maximum excluded).
 			Assert.InRange(Gems(p) - before, 1f, 3f);
 		}
@@ -200,14 +200,17 @@ public class EventsTests : IDisposable
 			Assert.False(eater.IsCompleted);
 			Call(p, "AchievementManager", "TriggerEvent", Enum.Parse(trigger, "COLLECT"), "resource_food", 1f, true);
 			Assert.True(eater.IsCompleted);
+			// The settings button's badge counts the achievements to claim.
+			Assert.Contains("countText [TextMeshProUGUI] \"1\"", p.Run("wait 2", "tree SettingsButton/counter"));
 
-			p.Run("call AchievementsView OblaVan.AchievementsView.ShowDelayed 0", "wait 1");
+			p.Run("click Game/tutorialView/skipButton", "wait 1", "click SettingsButton/button", "wait 1", "click SettingsButton/settingsView/achievementsButton", "wait 1");
 			dynamic item = p.Find("AchievementsView/scrollRect/m_Content").transform.GetChild(0).gameObject;
 			Assert.True(p.Find("AchievementsView/scrollRect/m_Content/" + item.name + "/holderClaim").activeSelf);
 			float before = Gems(p);
-			p.Run("call AchievementsView/scrollRect/m_Content/" + item.name + " AchievementItem.OnClaimReward", "wait 1");
+			p.Run("click AchievementsView/scrollRect/m_Content/" + item.name + "/holderClaim", "wait 1");
 			Assert.Equal(before + 5, Gems(p));
 			Assert.True(eater.IsClaimed);
+			Assert.False(p.Find("SettingsButton/counter").activeSelf);
 			// The next tier of the goal shows once the first is claimed.
 			Assert.True(((dynamic)p.Get(Game, "AchievementManager", "instance")).GetAchievement("achievement_hefty_eater_2").IsVisible);
 		}
@@ -227,7 +230,7 @@ public class EventsTests : IDisposable
 			Type trigger = ((object)p.Get(Game, "DriftwoodIsland.Game", "Instance")).GetType().Assembly.GetType("EventTrigger");
 			Call(p, "AchievementManager", "TriggerEvent", Enum.Parse(trigger, "COLLECT"), "resource_food", 250f, true);
 			// The Google Play button is in the settings dialog: its UI button works once the dialog has opened.
-			string log = p.Run("wait 61", "call SettingsButton SettingsButton.OnClick", "wait 1", "click SettingsButton/settingsView/GoogleplayButton/buttonUI");
+			string log = p.Run("wait 61", "click SettingsButton/button", "wait 1", "click SettingsButton/settingsView/GoogleplayButton/buttonUI");
 			// achievement_hefty_eater_1's store id, at 250 of 500.
 			Assert.Contains("PlayGamesPlatform: progress CggI7fnB1mAQAhAB 50", log);
 			Assert.Contains("PlayGamesPlatform: achievements UI", log);
@@ -244,7 +247,7 @@ public class EventsTests : IDisposable
 			p.Run("wait 61");
 			Assert.True(p.Find("DailyRewardView").activeSelf);
 			float before = Resources(p);
-			p.Run("call DailyRewardView DailyRewardView.OnCollectClick", "wait 3");
+			p.Run("click DailyRewardView/collectButton", "wait 3");
 			Assert.True(Resources(p) > before);
 			Assert.Equal("{\"Count\":1,\"Collected\":[1]}", GameData(p).Settings.Strings["dailyReward"]);
 			Assert.False(p.Find("DailyRewardView").activeSelf);
@@ -261,15 +264,15 @@ public class EventsTests : IDisposable
 		using (GameProcess p = SkipTutorial(GameProcess.Boot(data)))
 		{
 			Settings(p, "dailyRewardId", "1");
-			p.Run("call DailyRewardView DailyRewardView.OnCollectClick", "wait 3");
+			p.Run("click DailyRewardView/collectButton", "wait 3");
 			Settings(p, "dailyRewardId", "2");
 			Assert.Contains("\"NA: 2\"", p.Run("tree DailyRewardView/_dayText"));
-			p.Run("call DailyRewardView DailyRewardView.OnCollectClick", "wait 3");
+			p.Run("click DailyRewardView/collectButton", "wait 3");
 			Assert.Equal("{\"Count\":2,\"Collected\":[1,2]}", GameData(p).Settings.Strings["dailyReward"]);
 
 			Settings(p, "dailyRewardId", "5");
 			Assert.Contains("\"NA: 1\"", p.Run("tree DailyRewardView/_dayText"));
-			p.Run("call DailyRewardView DailyRewardView.OnCollectClick", "wait 3");
+			p.Run("click DailyRewardView/collectButton", "wait 3");
 			Assert.Equal("{\"Count\":1,\"Collected\":[5]}", GameData(p).Settings.Strings["dailyReward"]);
 		}
 	}
@@ -283,7 +286,7 @@ public class EventsTests : IDisposable
 			// from 25 of its 30, one rushed run of the dev tools.
 			Assert.False(p.Find("Game/campView/package").activeSelf);
 			Obj(p, "explore_ridge").Discover.Amount.RawCurrent = 25f;
-			p.Run("set StoryTester/locationInputField explore_ridge", "click StoryTester/startButton", "wait 5");
+			p.Run("call Sandbox Sandbox.DevTools", "set StoryTester/locationInputField explore_ridge", "click StoryTester/startButton", "wait 5");
 			Assert.True(p.Find("Game/campView/package/button").activeInHierarchy);
 
 			float before = Gems(p);

@@ -34,21 +34,21 @@ public class ExtrasTests : IDisposable
 	{
 		using (GameProcess p = GameProcess.Boot(data))
 		{
-			p.Run("call Sandbox Sandbox.UseSteamEngine", "call Game Game.Refresh", "call Game/campView/steamEngine TimeMashineView.OnClick");
+			p.Run("call Sandbox Sandbox.UseSteamEngine", "call Game Game.Refresh", "click Game/campView/steamEngine/button");
 			Assert.Contains("\"0 ", p.Run("tree Game/popupView/container"));
-			p.Run("call Game/popupView/container/steamEngine SteamEnginePopupView.OnClick", "wait 1");
+			p.Run("click Game/popupView/container/steamEngine/button", "wait 1");
 			dynamic effect = World(p).TimeMashineEffect;
 			Assert.Equal(TimeSpan.FromHours(1), effect.EffectEnd - effect.EffectStart);
 			Assert.Equal(TimeSpan.FromHours(24), effect.CooldownEnd - effect.CooldownStart);
 			Assert.Equal("50", Gems(p));
 			// Running or cooling down, the machine offers no popup.
-			p.Run("call Game/campView/steamEngine TimeMashineView.OnClick");
+			p.Run("click Game/campView/steamEngine/button");
 			Assert.Null(p.Find("Game/popupView/container/steamEngine"));
 
 			p.Run("set TimeSkip/slider 1", "call TimeSkip TimeSkip.SkipDay", "call TimeSkip TimeSkip.SkipHour", "wait 1",
-				"call Game/campView/steamEngine TimeMashineView.OnClick");
+				"click Game/campView/steamEngine/button");
 			Assert.Contains("\"20 ", p.Run("tree Game/popupView/container"));
-			p.Run("call Game/popupView/container/steamEngine SteamEnginePopupView.OnClick", "wait 1");
+			p.Run("click Game/popupView/container/steamEngine/button", "wait 1");
 			Assert.Equal("30", Gems(p));
 			Assert.True(World(p).TimeMashineEffect.EffectEnd > effect.CooldownEnd);
 		}
@@ -60,16 +60,16 @@ public class ExtrasTests : IDisposable
 		using (GameProcess p = GameProcess.Boot(data))
 		{
 			// Before the world uses bottles, the bottle offers nothing.
-			p.Run("wait 11", "call Game/campView/bottle RewardBottle.OnClick");
+			p.Run("wait 11", "click Game/campView/bottle");
 			Assert.Null(p.Find("Game/popupView/container/bottle"));
-			p.Run("call Sandbox Sandbox.UseBottle", "wait 11", "call Game/campView/bottle RewardBottle.OnClick");
-			string log = p.Run("call Game/popupView/container/bottle BottlePopupView.OnClick", "wait 1");
+			p.Run("call Sandbox Sandbox.UseBottle", "wait 11", "click Game/campView/bottle");
+			string log = p.Run("click Game/popupView/container/bottle/button", "wait 1");
 			Assert.Contains("Ads: video on Bottle Screen", log);
 			dynamic effect = World(p).BottleEffect;
 			Assert.Equal(TimeSpan.FromHours(4), effect.EffectEnd - effect.EffectStart);
 			Assert.Equal(TimeSpan.FromHours(8), effect.CooldownEnd - effect.CooldownStart);
 			// While the boost runs, the bottle offers no other video.
-			p.Run("wait 11", "call Game/campView/bottle RewardBottle.OnClick");
+			p.Run("wait 11", "click Game/campView/bottle");
 			Assert.Null(p.Find("Game/popupView/container/bottle"));
 		}
 	}
@@ -95,7 +95,7 @@ public class ExtrasTests : IDisposable
 			else if (name.StartsWith("LogbookChoiceButton"))
 				button = choice + "/buttonHolder/" + name;
 		}
-		p.Run("call " + Log + "/" + button + " LogbookButton.OnButtonClick", "wait 5");
+		p.Run("click " + Log + "/" + button, "wait 5");
 	}
 
 	[Fact]
@@ -142,12 +142,12 @@ public class ExtrasTests : IDisposable
 		{
 			p.Run("click Game/tutorialView/skipButton", "call Sandbox Sandbox.UseParts", "call Sandbox Sandbox.Unlock part_gear", "wait 1",
 				"click Game/partsView/containerTransform/PartView001",
-				"call Game/popupView/container/part_gear PartPopupView.OnBuy", "wait 1");
+				"click Game/popupView/container/part_gear/buyButton", "wait 1");
 			Assert.Equal(1f, (float)Item(p, "part_gear").Amount.Current);
 			Assert.Equal("25", Gems(p));
 			// With too few gems the part is not bought.
 			Item(p, "resource_gem").Amount.RawCurrent = 10f;
-			p.Run("click Game/partsView/containerTransform/PartView001", "call Game/popupView/container/part_gear PartPopupView.OnBuy");
+			p.Run("click Game/partsView/containerTransform/PartView001", "click Game/popupView/container/part_gear/buyButton");
 			Assert.Equal(1f, (float)Item(p, "part_gear").Amount.Current);
 
 			dynamic mech = Item(p, "mech_2");

@@ -30,7 +30,7 @@ public class GardenTests : IDisposable
 			int people = Count(p, "person");
 			float essence = Amount(p, "resource_essence");
 
-			Assert.Contains("story_tinker_garden_intro", p.Run("call GardenButton GardenButton.OnClick", "wait 2"));
+			Assert.Contains("story_tinker_garden_intro", p.Run("click GardenButton/button", "wait 2"));
 			Grow(p, Garden(p));
 			// The reward is a bird or essence; the first level unlocks the bird cage.
 			Assert.True(Count(p, "person") == people + 1 ^ Amount(p, "resource_essence") > essence);
@@ -42,7 +42,7 @@ public class GardenTests : IDisposable
 		}
 		using (GameProcess p = Boot())
 		{
-			p.Run("call GardenButton GardenButton.OnClick", "wait 2");
+			p.Run("click GardenButton/button", "wait 2");
 			Assert.StartsWith("Level 2 ", Status(p, Garden(p)));
 		}
 	}
@@ -90,7 +90,7 @@ public class GardenTests : IDisposable
 			p.Run("call " + Garden(p) + " GameGarden.OpenPack", "wait 1");
 			int people = Count(p, "person");
 			float essence = Amount(p, "resource_essence");
-			p.Run("call " + View(p, "CardPackView") + " CardPackView.OnBuyClick", "wait 2");
+			p.Run("click " + View(p, "CardPackView") + "/buyImage", "wait 2");
 			Assert.True(p.Find(View(p, "MissingView")).activeSelf);
 			Assert.Equal(people, Count(p, "person"));
 			Assert.Equal(essence, Amount(p, "resource_essence"));
@@ -107,7 +107,7 @@ public class GardenTests : IDisposable
 			int people = Count(p, "person");
 			float essence = Amount(p, "resource_essence");
 
-			p.Run("call " + View(p, "CardPackView") + " CardPackView.OnBuyClick", "wait 3");
+			p.Run("click " + View(p, "CardPackView") + "/buyImage", "wait 3");
 			Assert.Equal(0f, Amount(p, "resource_gem"));
 			// Three cards: each a bird, or essence of 10, 40 or 200.
 			int birds = Count(p, "person") - people;
@@ -125,18 +125,18 @@ public class GardenTests : IDisposable
 		using (GameProcess p = Boot())
 		{
 			((dynamic)p.Get("DriftwoodIsland", "DriftwoodIsland.Data.Collection", "GameData")).World.UseEssence = true;
-			p.Run("call PeopleButton PeopleButton.OnClick", "wait 1");
+			p.Run("click PeopleButton/button", "wait 1");
 			Assert.Equal(0f, (float)Model(p, "person_bear").Lock.Count);
 			Assert.False(p.Find(View(p, "CardPackView")).activeSelf);
 
-			p.Run("call " + Bear + " EssenceShopItemView.OnBuyClick", "wait 1");
+			p.Run("click " + Bear + "/button", "wait 1");
 			Assert.True(p.Find(View(p, "CardPackView")).activeSelf);
 			Assert.Equal(10f, Amount(p, "resource_essence"));
 			Assert.Equal(0f, (float)Model(p, "person_bear").Lock.Count);
 
 			p.Run("call " + View(p, "CardPackView") + " CardPackView.Hide", "wait 1");
 			Model(p, "resource_essence").Amount.RawCurrent = 60f;
-			p.Run("call " + Bear + " EssenceShopItemView.OnBuyClick", "wait 1");
+			p.Run("click " + Bear + "/button", "wait 1");
 			Assert.Equal(10f, Amount(p, "resource_essence"));
 			Assert.False(Model(p, "person_bear").Lock.State);
 			Assert.NotEqual(0f, (float)Model(p, "person_bear").Lock.Count);
@@ -158,7 +158,7 @@ public class GardenTests : IDisposable
 			// The win story's choice gains 10 essence.
 			p.Run("wait 2");
 			float essence = Amount(p, "resource_essence");
-			p.Run("call " + LastChoice(p) + " LogbookButton.OnButtonClick", "wait 2");
+			p.Run("click " + LastChoice(p), "wait 2");
 			Assert.Equal(essence + 10f, Amount(p, "resource_essence"));
 		}
 	}
@@ -175,7 +175,7 @@ public class GardenTests : IDisposable
 			Assert.NotNull(LastChoice(p));
 
 			float essence = Amount(p, "resource_essence");
-			p.Run("call " + LastChoice(p) + " LogbookButton.OnButtonClick", "wait 2");
+			p.Run("click " + LastChoice(p), "wait 2");
 			Assert.Equal(essence, Amount(p, "resource_essence"));
 		}
 	}
@@ -193,7 +193,7 @@ public class GardenTests : IDisposable
 	GameProcess OpenGarden()
 	{
 		GameProcess p = Boot();
-		p.Run("call Sandbox Sandbox.UseGarden", "wait 1", "call GardenButton GardenButton.OnClick", "wait 2");
+		p.Run("call Sandbox Sandbox.UseGarden", "wait 1", "click GardenButton/button", "wait 2");
 		Assert.Equal("Level 1  Moves 12  Plots 0/3 0/3 0/3", Status(p, Garden(p)));
 		return p;
 	}
@@ -203,7 +203,7 @@ public class GardenTests : IDisposable
 	{
 		GameProcess p = Boot();
 		p.Run("call Sandbox Sandbox.CreateStory", "wait 3");
-		p.Run("call " + LastChoice(p) + " LogbookButton.OnButtonClick", "wait 3");
+		p.Run("click " + LastChoice(p), "wait 3");
 		Assert.Equal("Level 1  Moves 12  Plots 0/3 0/3 0/3", Status(p, Winter(p)));
 		return p;
 	}

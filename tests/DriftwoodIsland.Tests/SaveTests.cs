@@ -288,6 +288,10 @@ public class SaveTests : IDisposable
 	{
 		using (GameProcess p = GameProcess.Boot(data))
 		{
+			// The settings view hides the dev panels until the dev tools show them.
+			Assert.False(p.Find("StoryTester").activeSelf);
+			p.Run("call Sandbox Sandbox.DevTools");
+			Assert.True(p.Find("TimeSkip").activeSelf && p.Find("StoryTester").activeSelf);
 			p.Run("call ResourceTester ResourceTester.EmptyAll");
 			Assert.Equal(0f, Wood(p));
 			p.Run("call ResourceTester ResourceTester.Fill resource_wood");

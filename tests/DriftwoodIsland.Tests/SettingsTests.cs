@@ -63,11 +63,11 @@ public class SettingsTests : IDisposable
 	{
 		using (GameProcess p = Start(data))
 		{
-			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "click " + Settings + "/soundToggle");
+			p.Run("click SettingsButton/button", "wait 1", "click " + Settings + "/soundToggle");
 			Assert.True(p.Find(Settings).activeInHierarchy);
 			Assert.Equal(0f, (float)p.Get("Stubs", "UnityEngine.AudioListener", "volume"));
 			Assert.Equal(0, Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetInt", "sound_toggle", 1));
-			string info = p.Run("call " + Settings + " SettingsView.ShowInfo", "tree " + Settings + "/textInfo");
+			string info = p.Run("click " + Settings + "/infoButton", "tree " + Settings + "/textInfo");
 			Assert.Contains("local_player", info);
 			Assert.Contains((string)Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetString", "playfabId"), info);
 		}
@@ -81,9 +81,9 @@ public class SettingsTests : IDisposable
 	{
 		using (GameProcess p = Start(data))
 		{
-			string list = p.Run("call LanguageView LanguageView.ShowDelayed 0", "wait 1", "tree " + Languages + "LanguageItem004");
+			string list = p.Run("click SettingsButton/button", "wait 1", "click " + Settings + "/languageButton", "wait 1", "tree " + Languages + "LanguageItem004");
 			Assert.Contains("Français", list);
-			p.Run("call " + Languages + "LanguageItem004 LanguageItem.OnClick", "wait 1");
+			p.Run("click " + Languages + "LanguageItem004", "wait 1");
 			Assert.Equal("fr", Language(p));
 			Assert.Equal("fr", Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetString", "language"));
 			Assert.False(p.Find("LanguageView").activeInHierarchy);
@@ -91,7 +91,7 @@ public class SettingsTests : IDisposable
 		using (GameProcess p = Start(data))
 		{
 			Assert.Equal("fr", Language(p));
-			string list = p.Run("call LanguageView LanguageView.ShowDelayed 0", "wait 1", "tree LanguageView");
+			string list = p.Run("click SettingsButton/button", "wait 1", "click " + Settings + "/languageButton", "wait 1", "tree LanguageView");
 			Assert.Contains("English", list);
 			Assert.DoesNotContain("Français", list);
 		}
@@ -104,8 +104,8 @@ public class SettingsTests : IDisposable
 		{
 			p.Run("call LanguageView LanguageView.SetLanguage fr", "call LanguageView LanguageView.SetLanguage ja");
 			Assert.Equal("en", Language(p));
-			p.Run("call LanguageView LanguageView.SetLanguage fr", "call LanguageView LanguageView.ShowDelayed 0", "wait 1",
-				"call " + Languages + "LanguageItem001 LanguageItem.OnClick");
+			p.Run("call LanguageView LanguageView.SetLanguage fr", "click SettingsButton/button", "wait 1", "click " + Settings + "/languageButton",
+				"wait 1", "click " + Languages + "LanguageItem001");
 			Assert.Equal("en", Language(p));
 			Assert.Equal("en", Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetString", "language"));
 		}
@@ -168,9 +168,9 @@ public class SettingsTests : IDisposable
 	{
 		using (GameProcess p = Start(data))
 		{
-			string output = p.Run("call SettingsButton SettingsButton.OnClick", "wait 1",
-				"call " + Settings + " SettingsView.OnHelp", "call " + Settings + " SettingsView.OnTermsOfService",
-				"call " + Settings + " SettingsView.OnPrivacyPolicy", "call " + Settings + " SettingsView.OnReportIssue");
+			string output = p.Run("click SettingsButton/button", "wait 1",
+				"click " + Settings + "/helpButton", "click " + Settings + "/termsButton", "click " + Settings + "/privacyButton",
+				"click " + Settings + "/reportButton");
 			Assert.Contains("[Kongregate] window support", output);
 			Assert.Contains("[Kongregate] window privacy", output);
 			dynamic urls = p.Get("Stubs", "UnityEngine.Engine", "OpenedUrls");
@@ -189,7 +189,7 @@ public class SettingsTests : IDisposable
 			dynamic game = p.Get("DriftwoodIsland", "DriftwoodIsland.Game", "Instance");
 			dynamic social = p.Get("DriftwoodIsland", "SocialManager", "instance");
 			string playfabId = game.PlayfabId;
-			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "click " + Settings + "/FacebookButton/button", "wait 1");
+			p.Run("click SettingsButton/button", "wait 1", "click " + Settings + "/FacebookButton/button", "wait 1");
 			Assert.True(p.Find(Settings + "/FacebookButton/ButtonDisconnect").activeInHierarchy);
 			Assert.Equal("local_player", (string)social.me.facebookId);
 			Assert.Equal(playfabId + "_fb", (string)game.PlayfabId);
@@ -208,7 +208,7 @@ public class SettingsTests : IDisposable
 		using (GameProcess p = Start(data))
 		{
 			Assert.Contains("\"50\"", p.Run("tree " + Gems));
-			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1");
+			p.Run("click SettingsButton/button", "wait 1");
 			Assert.Contains("\"75\"", p.Run("tree " + Gems));
 
 			Assert.True(p.Find(Settings + "/GoogleplayButton/buttonUI").activeInHierarchy);
@@ -227,12 +227,12 @@ public class SettingsTests : IDisposable
 	{
 		using (GameProcess p = Start(data))
 		{
-			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "call LanguageView LanguageView.SetLanguage de", "wait 1");
+			p.Run("click SettingsButton/button", "wait 1", "call LanguageView LanguageView.SetLanguage de", "wait 1");
 			Assert.Contains("\"75\"", p.Run("tree " + Gems));
 		}
 		using (GameProcess p = Start(data))
 		{
-			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1");
+			p.Run("click SettingsButton/button", "wait 1");
 			Assert.Contains("\"75\"", p.Run("tree " + Gems));
 		}
 	}
@@ -274,7 +274,7 @@ public class SettingsTests : IDisposable
 			game.GetType("SocialManager").GetField("apiUrl", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(social, url);
 
 			// The sign-in stand-ins give no friends: no island.
-			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "click " + Settings + "/FacebookButton/button", "wait 1");
+			p.Run("click SettingsButton/button", "wait 1", "click " + Settings + "/FacebookButton/button", "wait 1");
 			social.LoadProgress();
 			Assert.DoesNotContain("FriendItemView", p.Run("wait 1", "tree " + Spots));
 

@@ -45,7 +45,7 @@ public class ShopTests : IDisposable
 	GameProcess Boot()
 	{
 		GameProcess p = GameProcess.Boot(data);
-		p.Run("call Game/tutorialView TutorialView.Cancel");
+		p.Run("click Game/tutorialView/skipButton");
 		return p;
 	}
 
@@ -60,13 +60,13 @@ public class ShopTests : IDisposable
 		using (GameProcess p = Boot())
 		{
 			Assert.False(Active(p, "Game/shopView"));
-			p.Run("call ShopButton ShopButton.OnClick", "wait 1");
+			p.Run("click ShopButton/button", "wait 1");
 			Assert.True(Active(p, Shop + "gemCategory/content/gem_shop_item_2_gems.second"));
 			Assert.False(Active(p, Shop + "personCategory"));
-			p.Run("call PeopleButton PeopleButton.OnClick", "wait 1");
+			p.Run("click PeopleButton/button", "wait 1");
 			Assert.True(Active(p, Hank));
 			Assert.False(Active(p, Shop + "gemCategory"));
-			p.Run("call Game/resourcesView ResourceListView.OnClick", "wait 1");
+			p.Run("click Game/resourcesView/shopButton", "wait 1");
 			Assert.True(Active(p, Shop + "resourceCategory/content/resource_shop_item_wood_"));
 			Assert.False(Active(p, Shop + "personCategory"));
 			// A tab's own toggle switches the page too.
@@ -81,8 +81,8 @@ public class ShopTests : IDisposable
 	{
 		using (GameProcess p = Boot())
 		{
-			string buy = "call " + Shop + "resourceCategory/content/resource_shop_item_wood_ ResourceShopItemView.OnBuyClick";
-			p.Run("call Game/resourcesView ResourceListView.OnClick", "wait 1", buy, "wait 1");
+			string buy = "click " + Shop + "resourceCategory/content/resource_shop_item_wood_/buyButton";
+			p.Run("click Game/resourcesView/shopButton", "wait 1", buy, "wait 1");
 			Assert.Equal(50 - 6, Amount(p, "resource_gem"));
 			Assert.Equal(30 + 48, Amount(p, "resource_wood"));
 			Assert.Contains("\"78\"", p.Run("tree Game/resourcesView/containerTransform/ResourceView002"));
@@ -101,10 +101,10 @@ public class ShopTests : IDisposable
 	{
 		using (GameProcess p = Boot())
 		{
-			p.Run("call ShopButton ShopButton.OnClick", "wait 1");
+			p.Run("click ShopButton/button", "wait 1");
 			// The view takes a buy click only a second (real time) after the last one.
 			Thread.Sleep(1100);
-			string output = p.Run("call " + Shop + "gemCategory/content/gem_shop_item_2_gems.second GemShopItemView.OnBuyClick", "wait 1");
+			string output = p.Run("click " + Shop + "gemCategory/content/gem_shop_item_2_gems.second/buyButton", "wait 1");
 			Assert.Contains("BillingManager.Purchase(gems.second)", output);
 			Assert.Contains("finish purchase FAIL PaymentDeclined", output);
 			Assert.Equal(50, Amount(p, "resource_gem"));
@@ -121,8 +121,8 @@ public class ShopTests : IDisposable
 	{
 		using (GameProcess p = Boot())
 		{
-			string buy = "call " + Hank + " PersonShopItemView.OnBuyClick";
-			p.Run("call PeopleButton PeopleButton.OnClick", "wait 1", buy, "wait 1");
+			string buy = "click " + Hank + "/buyButton";
+			p.Run("click PeopleButton/button", "wait 1", buy, "wait 1");
 			Assert.True(Sealed(p, "person_hank"));
 			Assert.Equal(50, Amount(p, "resource_gem"));
 			Assert.Contains("\"150\"", p.Run("tree MissingView/itemsContainter"));
@@ -150,7 +150,7 @@ public class ShopTests : IDisposable
 			Assert.Contains("\"47h59m\"", p.Run("tree ValuePackManager/button"));
 			Assert.Equal(8, p.Find(Shop + "personCategory/valuePackContainer").transform.childCount);
 
-			string output = p.Run("call ValuePackManager/view ValuePackView.OnBuyClick", "wait 1");
+			string output = p.Run("click ValuePackManager/view/buyButton", "wait 1");
 			Assert.Contains("BillingManager.Purchase(valuepack.first.discount)", output);
 			Assert.Contains("finish purchase FAIL PaymentDeclined", output);
 			Assert.True(Sealed(p, "person_hank"));

@@ -80,10 +80,10 @@ public class StoryTests : IDisposable
 		}
 	}
 
-	/// <summary>Clicks the logbook's choice button of that index (the scene wires its Button to LogbookButton.OnButtonClick).</summary>
+	/// <summary>Clicks the logbook's choice button of that index (its prefab hooks its Button to LogbookButton.OnButtonClick).</summary>
 	static string Choose(GameProcess p, int index)
 	{
-		return p.Run("call " + Choices(p)[index] + " LogbookButton.OnButtonClick", "wait 6");
+		return p.Run("click " + Choices(p)[index], "wait 6");
 	}
 
 	[Fact]
@@ -114,7 +114,7 @@ public class StoryTests : IDisposable
 			p.Run("wait 6");
 			Assert.Equal(0, Stories(p));
 			Assert.True(p.Find("LogbookView").activeSelf);
-			p.Run("call LogbookView/scrollRect/m_Content/LogbookViewItemClose001 LogbookViewItemClose.OnClick", "wait 2");
+			p.Run("click LogbookView/scrollRect/m_Content/LogbookViewItemClose001", "wait 2");
 			Assert.False(p.Find("LogbookView").activeSelf);
 		}
 	}
@@ -360,12 +360,12 @@ public class StoryTests : IDisposable
 
 			// 49 gems do not pay the 50 gem rush.
 			Get(p, "resource_gem").Amount.RawCurrent = 49f;
-			p.Run("call " + rush[0] + " RushStatView.OnClick", "wait 1");
+			p.Run("click " + rush[0] + "/content", "wait 1");
 			Assert.Contains("Type:Waiting", HuntState(p));
 			Assert.Equal(49f, Amount(p, "resource_gem"));
 
 			Get(p, "resource_gem").Amount.RawCurrent = 50f;
-			p.Run("call " + rush[0] + " RushStatView.OnClick", "wait 1");
+			p.Run("click " + rush[0] + "/content", "wait 1");
 			Assert.Contains("Type:Active", HuntState(p));
 			Assert.Equal(0f, Amount(p, "resource_gem"));
 		}

@@ -43,7 +43,7 @@ public class TutorialTests : IDisposable
 	}
 
 	const string Choice = "LogbookView/scrollRect/m_Content/LogbookViewItemChoice00";
-	const string End = "/buttonHolder/LogbookChoiceButton004 LogbookButton.OnButtonClick";
+	const string End = "/buttonHolder/LogbookChoiceButton004";
 
 	[Fact]
 	public void TutorialStepsThroughItsPartsInOrder()
@@ -64,7 +64,7 @@ public class TutorialTests : IDisposable
 			Minutes(p, 2);
 			// Half of the ridge is discovered, which starts its story and the hunt's; both are read to their ends.
 			Assert.Equal(15f, (float)ridge.Discover.Amount.Current);
-			p.Run("wait 3", "call " + Choice + "1" + End, "wait 5", "call " + Choice + "2" + End, "wait 5");
+			p.Run("wait 3", "click " + Choice + "1" + End, "wait 5", "click " + Choice + "2" + End, "wait 5");
 			for (int i = 0; i < 3; i++)
 				Throw(p, -300, 0);
 			Minutes(p, 1);
@@ -87,12 +87,12 @@ public class TutorialTests : IDisposable
 			Minutes(p, 1);
 			Assert.Equal(25f, (float)ridge.Discover.Amount.Current);
 			Assert.NotNull(p.Find("Game/tutorialView/OpenRehabTutorialPart(Clone)"));
-			p.Run("call PeopleButton PeopleButton.OnClick", "wait 1", "call Game/shopView ShopView.Close", "wait 1");
+			p.Run("click PeopleButton/button", "wait 1", "call Game/shopView ShopView.Close", "wait 1");
 			Assert.NotNull(p.Find("Game/tutorialView/KillPersonPart(Clone)"));
 			CycleTo(p, "person_willy");
 			p.Run("call Game/peopleView PeopleView.Kill", "wait 1");
 			Assert.False((bool)p.Find("PermissionsView").activeSelf);
-			p.Run("call Game/tutorialView/TutorialPopup(Clone) TutorialPopup.OnClick", "wait 1");
+			p.Run("click Game/tutorialView/TutorialPopup(Clone)/button", "wait 1");
 			Assert.False((bool)Tutorial(p).Enabled);
 			Assert.False((bool)p.Find("Game/tutorialView/skipButton").activeSelf);
 			Assert.True((bool)p.Find("PermissionsView").activeSelf);
@@ -107,7 +107,7 @@ public class TutorialTests : IDisposable
 			p.Run("click Game/tutorialView/skipButton", "wait 1");
 			Assert.False((bool)Tutorial(p).Enabled);
 			Assert.True((bool)p.Find("PermissionsView").activeSelf);
-			Assert.Contains("Permission request", p.Run("call PermissionsView PermissionsView.OnOkClick", "wait 1"));
+			Assert.Contains("Permission request", p.Run("click PermissionsView/okButton", "wait 1"));
 			Assert.False((bool)p.Find("PermissionsView").activeSelf);
 			Assert.True((bool)p.Get("Stubs", "UniAndroidPermission", "IsPermitted", 0));
 		}
