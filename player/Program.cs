@@ -133,8 +133,11 @@ public static class Program
 		data.pointerPress = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler) ?? go;
 		ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
 		data.clickCount = 1;
-		GameObject clicked = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
-		Console.WriteLine(clicked != null ? "clicked " + Engine.PathOf(clicked) : "nothing to click at " + Engine.PathOf(go));
+		// The path where the click lands, taken before its handler runs (which may move the object, as a pool's despawn does).
+		GameObject target = ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
+		string path = target != null ? Engine.PathOf(target) : null;
+		ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
+		Console.WriteLine(path != null ? "clicked " + path : "nothing to click at " + Engine.PathOf(go));
 		Engine.Step();
 	}
 
