@@ -60,11 +60,11 @@ public class SettingsTests : IDisposable
 	{
 		using (GameProcess p = Start(data))
 		{
-			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "click " + Settings + "/soundToggle");
+			p.Run("click SettingsButton/button", "wait 1", "click " + Settings + "/soundToggle");
 			Assert.True(p.Find(Settings).activeInHierarchy);
 			Assert.Equal(0f, (float)p.Get("Stubs", "UnityEngine.AudioListener", "volume"));
 			Assert.Equal(0, Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetInt", "sound_toggle", 1));
-			string info = p.Run("call " + Settings + " SettingsView.ShowInfo", "tree " + Settings + "/textInfo");
+			string info = p.Run("click " + Settings + "/infoButton", "tree " + Settings + "/textInfo");
 			Assert.Contains("local_player", info);
 			Assert.Contains((string)Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetString", "playfabId"), info);
 		}
@@ -78,9 +78,9 @@ public class SettingsTests : IDisposable
 	{
 		using (GameProcess p = Start(data))
 		{
-			string list = p.Run("call LanguageView LanguageView.ShowDelayed 0", "wait 1", "tree " + Languages + "LanguageItem004");
+			string list = p.Run("click SettingsButton/button", "wait 1", "click " + Settings + "/languageButton", "wait 1", "tree " + Languages + "LanguageItem004");
 			Assert.Contains("Français", list);
-			p.Run("call " + Languages + "LanguageItem004 LanguageItem.OnClick", "wait 1");
+			p.Run("click " + Languages + "LanguageItem004", "wait 1");
 			Assert.Equal("fr", Language(p));
 			Assert.Equal("fr", Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetString", "language"));
 			Assert.False(p.Find("LanguageView").activeInHierarchy);
@@ -88,7 +88,7 @@ public class SettingsTests : IDisposable
 		using (GameProcess p = Start(data))
 		{
 			Assert.Equal("fr", Language(p));
-			string list = p.Run("call LanguageView LanguageView.ShowDelayed 0", "wait 1", "tree LanguageView");
+			string list = p.Run("click SettingsButton/button", "wait 1", "click " + Settings + "/languageButton", "wait 1", "tree LanguageView");
 			Assert.Contains("English", list);
 			Assert.DoesNotContain("Français", list);
 		}
@@ -101,8 +101,8 @@ public class SettingsTests : IDisposable
 		{
 			p.Run("call LanguageView LanguageView.SetLanguage fr", "call LanguageView LanguageView.SetLanguage ja");
 			Assert.Equal("en", Language(p));
-			p.Run("call LanguageView LanguageView.SetLanguage fr", "call LanguageView LanguageView.ShowDelayed 0", "wait 1",
-				"call " + Languages + "LanguageItem001 LanguageItem.OnClick");
+			p.Run("call LanguageView LanguageView.SetLanguage fr", "click SettingsButton/button", "wait 1", "click " + Settings + "/languageButton",
+				"wait 1", "click " + Languages + "LanguageItem001");
 			Assert.Equal("en", Language(p));
 			Assert.Equal("en", Static(p, "Stubs", "UnityEngine.PlayerPrefs", "GetString", "language"));
 		}
@@ -165,9 +165,9 @@ public class SettingsTests : IDisposable
 	{
 		using (GameProcess p = Start(data))
 		{
-			string output = p.Run("call SettingsButton SettingsButton.OnClick", "wait 1",
-				"call " + Settings + " SettingsView.OnHelp", "call " + Settings + " SettingsView.OnTermsOfService",
-				"call " + Settings + " SettingsView.OnPrivacyPolicy", "call " + Settings + " SettingsView.OnReportIssue");
+			string output = p.Run("click SettingsButton/button", "wait 1",
+				"click " + Settings + "/helpButton", "click " + Settings + "/termsButton", "click " + Settings + "/privacyButton",
+				"click " + Settings + "/reportButton");
 			Assert.Contains("[Kongregate] window support", output);
 			Assert.Contains("[Kongregate] window privacy", output);
 			dynamic urls = p.Get("Stubs", "UnityEngine.Engine", "OpenedUrls");
@@ -186,7 +186,7 @@ public class SettingsTests : IDisposable
 			dynamic game = p.Get("DriftwoodIsland", "DriftwoodIsland.Game", "Instance");
 			dynamic social = p.Get("DriftwoodIsland", "SocialManager", "instance");
 			string playfabId = game.PlayfabId;
-			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "click " + Settings + "/FacebookButton/button", "wait 1");
+			p.Run("click SettingsButton/button", "wait 1", "click " + Settings + "/FacebookButton/button", "wait 1");
 			Assert.True(p.Find(Settings + "/FacebookButton/ButtonDisconnect").activeInHierarchy);
 			Assert.Equal("local_player", (string)social.me.facebookId);
 			Assert.Equal(playfabId + "_fb", (string)game.PlayfabId);
@@ -205,7 +205,7 @@ public class SettingsTests : IDisposable
 		using (GameProcess p = Start(data))
 		{
 			Assert.Contains("\"50\"", p.Run("tree " + Gems));
-			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1");
+			p.Run("click SettingsButton/button", "wait 1");
 			Assert.Contains("\"75\"", p.Run("tree " + Gems));
 
 			Assert.True(p.Find(Settings + "/GoogleplayButton/buttonUI").activeInHierarchy);
@@ -224,12 +224,12 @@ public class SettingsTests : IDisposable
 	{
 		using (GameProcess p = Start(data))
 		{
-			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1");
+			p.Run("click SettingsButton/button", "wait 1");
 			Assert.Contains("\"75\"", p.Run("tree " + Gems));
 		}
 		using (GameProcess p = Start(data))
 		{
-			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1");
+			p.Run("click SettingsButton/button", "wait 1");
 			Assert.Contains("\"75\"", p.Run("tree " + Gems));
 		}
 	}
@@ -245,7 +245,7 @@ public class SettingsTests : IDisposable
 		File.WriteAllLines(Path.Combine(data, "friends", "1", "friend_1.txt"), new[] { "explore_ridge", "explore_meadow" });
 		using (GameProcess p = Start(data))
 		{
-			p.Run("call SettingsButton SettingsButton.OnClick", "wait 1", "click " + Settings + "/FacebookButton/button", "wait 1");
+			p.Run("click SettingsButton/button", "wait 1", "click " + Settings + "/FacebookButton/button", "wait 1");
 			WaitFor(p, () => p.Find(Spots + "/FriendItemView001") != null);
 			string spots = p.Run("wait 1", "tree " + Spots);
 			Assert.Contains("FriendItemView001", spots);
