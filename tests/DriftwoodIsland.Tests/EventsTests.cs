@@ -160,7 +160,7 @@ public class EventsTests : IDisposable
 			ServerSettings(p, "{\"liveEvents\": {\"events\":[{\"name\":\"halloween\",\"start\":\"" + now + "\",\"end\":\"01/01/2100 00:00:00\"}]}}");
 			Obj(p, "explore_meadow").Discover.Amount.RawCurrent = 15f;
 			p.Run("call Sandbox Sandbox.Unlock explore_meadow", "call ResourceTester ResourceTester.Fill resource_food",
-				"set StoryTester/locationInputField explore_meadow", "click StoryTester/startButton", "wait 5", "pause", "resume", "wait 1");
+				"call Sandbox Sandbox.DevTools", "set StoryTester/locationInputField explore_meadow", "click StoryTester/startButton", "wait 5", "pause", "resume", "wait 1");
 			dynamic halloween = ((dynamic)p.Get(Game, "DriftwoodIsland.LiveEventManager", "instance")).triggers["halloween"];
 			Assert.Equal("ACTIVE", halloween.LiveEvent.State.ToString());
 			Assert.False(Obj(p, "explore_halloween").Lock.State || Obj(p, "explore_halloween").Lock.Blacklisted);
@@ -183,7 +183,7 @@ public class EventsTests : IDisposable
 			Obj(p, "explore_palms").Discover.Amount.RawCurrent = 40f;
 			Obj(p, "explore_cavern").Discover.Amount.RawCurrent = 45f;
 			p.Run("call Sandbox Sandbox.Unlock explore_cavern", "call ResourceTester ResourceTester.Fill resource_food",
-				"set StoryTester/locationInputField explore_cavern", "click StoryTester/startButton", "wait 5", "pause", "resume", "wait 3");
+				"call Sandbox Sandbox.DevTools", "set StoryTester/locationInputField explore_cavern", "click StoryTester/startButton", "wait 5", "pause", "resume", "wait 3");
 			dynamic valentines = ((dynamic)p.Get(Game, "DriftwoodIsland.LiveEventManager", "instance")).triggers["valentines"];
 			Assert.Equal("ACTIVE", valentines.LiveEvent.State.ToString());
 			Assert.False(valentines.IsComplete());
@@ -192,7 +192,7 @@ public class EventsTests : IDisposable
 			// The intro story's choice opens the event's location; discovering it (two rushed runs) unlocks the spring.
 			Assert.Contains("story_valentines_intro@explore_cavern", Stories(p));
 			const string choice = "LogbookView/scrollRect/m_Content/LogbookViewItemChoice001/buttonHolder";
-			p.Run("call " + choice + "/" + p.Find(choice).transform.GetChild(0).gameObject.name + " LogbookButton.OnButtonClick", "wait 3");
+			p.Run("click " + choice + "/" + p.Find(choice).transform.GetChild(0).gameObject.name, "wait 3");
 			Assert.False(Obj(p, "explore_valentines").Lock.State || Obj(p, "explore_valentines").Lock.Blacklisted);
 			p.Run("set StoryTester/locationInputField explore_valentines", "click StoryTester/startButton", "wait 5", "click StoryTester/startButton", "wait 5", "pause", "resume", "wait 1");
 			Assert.True(valentines.IsComplete());
