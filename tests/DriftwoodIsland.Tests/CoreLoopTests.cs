@@ -164,19 +164,26 @@ public class CoreLoopTests : IDisposable
 		}
 	}
 
+	/// <summary>Opens the equipment forage (the tool and hat forages open once the campfire is built), taps it and throws the
+	/// first card onto it, which equips at once: the card stays in the stack. The card's survivor.</summary>
+	static dynamic Equip(GameProcess p, string forage)
+	{
+		dynamic person = People(p).CurrentModel;
+		p.Run("call Sandbox Sandbox.Unlock " + forage, "wait 1");
+		p.Run("click " + Item(p, "Game/forageView/containerTransform", "DriftwoodIsland.ForageView", forage));
+		Throw(p, -300, 0);
+		p.Run("wait 2");
+		Assert.Equal(3, (int)People(p).Total);
+		return person;
+	}
+
 	[Fact]
 	public void ThrowingOntoAToolEquipsItAtOnceAndItsBonusSpeedsTheBuild()
 	{
 		using (GameProcess p = Boot(data))
 		{
-			dynamic person = People(p).CurrentModel;
-			// The tool forages open once the campfire is built (after the tutorial's forage has emptied the food).
-			p.Run("call Sandbox Sandbox.Unlock forage_axe", "wait 1");
-			p.Run("click " + Item(p, "Game/forageView/containerTransform", "DriftwoodIsland.ForageView", "forage_axe"));
-			Throw(p, -300, 0);
+			dynamic person = Equip(p, "forage_axe");
 			Assert.Equal("tool_axe", (string)person.Equipment.Tool.Id);
-			p.Run("wait 2");
-			Assert.Equal(3, (int)People(p).Total);
 			// The axe's +2 BUILD counts above the skill's maximum of 5: one run (the others at the station) builds 7 of
 			// the campfire's 10.
 			Assert.Equal((string)person.Id, (string)People(p).CurrentModel.Id);
@@ -193,13 +200,8 @@ public class CoreLoopTests : IDisposable
 	{
 		using (GameProcess p = Boot(data))
 		{
-			dynamic person = People(p).CurrentModel;
-			p.Run("call Sandbox Sandbox.Unlock forage_cap", "wait 1");
-			p.Run("click " + Item(p, "Game/forageView/containerTransform", "DriftwoodIsland.ForageView", "forage_cap"));
-			Throw(p, -300, 0);
+			dynamic person = Equip(p, "forage_cap");
 			Assert.Equal("hat_cap", (string)person.Equipment.Hat.Id);
-			p.Run("wait 2");
-			Assert.Equal(3, (int)People(p).Total);
 			string card = p.Run("tree Game/peopleView/containerTransform/" + People(p).CurrentView.gameObject.name);
 			Assert.Contains("hatImage [Image]", card);
 			Assert.Contains("headWithHat [Image]", card);

@@ -86,6 +86,13 @@ public class EventsTests : IDisposable
 		p.Run("wait 1");
 	}
 
+	/// <summary>The live events' dates that put the event on: from yesterday on.</summary>
+	static string Running(string name)
+	{
+		string now = DateTime.UtcNow.AddDays(-1).ToString("dd/MM/yyyy HH:mm:ss");
+		return "{\"events\":[{\"name\":\"" + name + "\",\"start\":\"" + now + "\",\"end\":\"01/01/2100 00:00:00\"}]}";
+	}
+
 	/// <summary>The operator's title data on the server (the stand-in's file in the data folder), fetched on a resume.</summary>
 	void ServerSettings(GameProcess p, string json)
 	{
@@ -156,8 +163,7 @@ public class EventsTests : IDisposable
 		using (GameProcess p = SkipTutorial(GameProcess.Boot(data)))
 		{
 			// The server's dates put the event on; the meadow (its condition, which opens the event's location) from 15 of its 20.
-			string now = DateTime.UtcNow.AddDays(-1).ToString("dd/MM/yyyy HH:mm:ss");
-			ServerSettings(p, "{\"liveEvents\": {\"events\":[{\"name\":\"halloween\",\"start\":\"" + now + "\",\"end\":\"01/01/2100 00:00:00\"}]}}");
+			ServerSettings(p, "{\"liveEvents\": " + Running("halloween") + "}");
 			Obj(p, "explore_meadow").Discover.Amount.RawCurrent = 15f;
 			p.Run("call Sandbox Sandbox.Unlock explore_meadow", "call ResourceTester ResourceTester.Fill resource_food",
 				"call Sandbox Sandbox.DevTools", "set StoryTester/locationInputField explore_meadow", "click StoryTester/startButton", "wait 5", "pause", "resume", "wait 1");
@@ -178,8 +184,7 @@ public class EventsTests : IDisposable
 		using (GameProcess p = SkipTutorial(GameProcess.Boot(data)))
 		{
 			// The server's dates put the event on; the palms (its display) are discovered, the cavern (its condition) from 45 of its 50.
-			string now = DateTime.UtcNow.AddDays(-1).ToString("dd/MM/yyyy HH:mm:ss");
-			ServerSettings(p, "{\"liveEvents\": {\"events\":[{\"name\":\"valentines\",\"start\":\"" + now + "\",\"end\":\"01/01/2100 00:00:00\"}]}}");
+			ServerSettings(p, "{\"liveEvents\": " + Running("valentines") + "}");
 			Obj(p, "explore_palms").Discover.Amount.RawCurrent = 40f;
 			Obj(p, "explore_cavern").Discover.Amount.RawCurrent = 45f;
 			p.Run("call Sandbox Sandbox.Unlock explore_cavern", "call ResourceTester ResourceTester.Fill resource_food",
@@ -219,8 +224,7 @@ public class EventsTests : IDisposable
 			// Christmas: the settings put it on now, and the swamp (its condition) and the jungle (its display) are discovered.
 			foreach (string id in new[] { "explore_swamp", "explore_jungle" })
 				Obj(p, id).Discover.Amount.RawCurrent = Obj(p, id).Discover.Amount.Max;
-			string now = DateTime.UtcNow.AddDays(-1).ToString("dd/MM/yyyy HH:mm:ss");
-			Settings(p, "liveEvents", "{\"events\":[{\"name\":\"christmas\",\"start\":\"" + now + "\",\"end\":\"01/01/2100 00:00:00\"}]}");
+			Settings(p, "liveEvents", Running("christmas"));
 			Assert.True(p.Find("Game/exploreView/christmasTimer").activeInHierarchy);
 			p.Run("click Game/exploreView/christmasTimer/info", "wait 1");
 			Assert.True(p.Find("ChristmasRewardView").activeSelf);
