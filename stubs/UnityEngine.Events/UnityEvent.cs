@@ -163,5 +163,10 @@ namespace UnityEditor.Events
 		{
 			unityEvent.AddPersistentCall(call, new object[] { argument });
 		}
+
+		public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
+		{
+			unityEvent.AddPersistentCall(call, new object[] { argument });
+		}
 	}
 }

@@ -105,7 +105,8 @@ namespace UnityEngine
 				string[] parts = types.Split(';');
 				GameObject[] objects = new GameObject[parts.Length];
 				objects[0] = go;
-				// "; child: Type, Type" gives a child of that name (the object of the root's field of that name).
+				// "; child: Type, Type" gives a child of that name (the object of the root's field of that name; "; field[0]: Type"
+				// the first element of an array field).
 				for (int i = 1; i < parts.Length; i++)
 				{
 					int c = parts[i].IndexOf(':');
@@ -137,16 +138,20 @@ namespace UnityEngine
 		}
 
 		/// <summary>"Types -> Method": the object's Button calls Method of a component of that object, else of the root, as the
-		/// prefab's persistent onClick listener.</summary>
+		/// prefab's persistent onClick listener; "-> Method(2)" calls Method(int) with that argument.</summary>
 		static void Hook(GameObject go, string method, string path)
 		{
 			UI.Button button = go.GetComponent<UI.Button>();
+			string[] call = method.Split('(', ')');
 			foreach (GameObject owner in new[] { go, go.transform.root.gameObject })
 				foreach (Component c in owner.GetComponents<Component>())
 				{
-					System.Reflection.MethodInfo m = c is UI.Button ? null : c.GetType().GetMethod(method, Type.EmptyTypes);
+					System.Reflection.MethodInfo m = c is UI.Button ? null : c.GetType().GetMethod(call[0].Trim(), call.Length > 1 ? new[] { typeof(int) } : Type.EmptyTypes);
 					if (button == null || m == null) continue;
-					UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, (Events.UnityAction)Delegate.CreateDelegate(typeof(Events.UnityAction), c, m));
+					if (call.Length > 1)
+						UnityEditor.Events.UnityEventTools.AddIntPersistentListener(button.onClick, (Events.UnityAction<int>)Delegate.CreateDelegate(typeof(Events.UnityAction<int>), c, m), int.Parse(call[1]));
+					else
+						UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, (Events.UnityAction)Delegate.CreateDelegate(typeof(Events.UnityAction), c, m));
 					return;
 				}
 			Debug.LogError("Prefab '" + path + "': no Button on " + go.name + " or no method " + method);

@@ -176,7 +176,8 @@ namespace UnityEngine
 		// ---- serialized-field filling ----
 
 		/// <summary>Gives each null serialized field of the tree's components what a scene would: a child object for a
-		/// component/GameObject field (or an object of that type already on the path above), a blank asset, empty arrays.</summary>
+		/// component/GameObject field (or an object of that type already on the path above), a blank asset, an array of the
+		/// children named field[0], field[1], ... (else empty).</summary>
 		internal static void FillTree(GameObject go, List<GameObject> path)
 		{
 			if (path.Count > 12) return;
@@ -241,7 +242,7 @@ namespace UnityEngine
 					if (asset is ScriptableObject) FillObject(asset, go, path, depth + 1);
 				}
 				else if (ft == typeof(string)) f.SetValue(target, "");
-				else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+				else if (ft.IsArray) f.SetValue(target, NamedChildren(go, f.Name, ft.GetElementType()));
 				else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
 				else if (IsPlainSerializable(ft) && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null && depth < 4)
 				{
@@ -263,6 +264,15 @@ namespace UnityEngine
 			foreach (Transform t in parent.m_Transform.m_Children)
 				if (t.gameObject.name == name) return t.gameObject;
 			return null;
+		}
+
+		static Array NamedChildren(GameObject parent, string name, Type type)
+		{
+			List<GameObject> found = new List<GameObject>();
+			for (GameObject c; (c = NamedChild(parent, name + "[" + found.Count + "]")) != null; ) found.Add(c);
+			Array a = Array.CreateInstance(type, found.Count);
+			for (int i = 0; i < found.Count; i++) a.SetValue(type == typeof(GameObject) ? (object)found[i] : found[i].GetComponent(type), i);
+			return a;
 		}
 
 		static GameObject NewChild(GameObject parent, string name)

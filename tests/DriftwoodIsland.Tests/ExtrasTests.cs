@@ -118,7 +118,7 @@ public class ExtrasTests : IDisposable
 			p.Run("call TimeSkip TimeSkip.SkipHour", "wait 6");
 			Assert.Equal(2f, (float)ridge.Search.Parts[0].Current);
 			// The find's story shops the ridge's parts: with too few gems the spring opens the missing view.
-			string shop = "call " + Log + "/LogbookViewItemChoice003/addonHolder/LogbookPartShopAddon001 LogbookPartShopAddon.BuyItem 1";
+			string shop = "click " + Log + "/LogbookViewItemChoice003/addonHolder/LogbookPartShopAddon001/buttons[1]";
 			Item(p, "resource_gem").Amount.RawCurrent = 30f;
 			p.Run(shop, "wait 1");
 			Assert.True((bool)p.Find("MissingView").activeSelf);
