@@ -36,7 +36,7 @@ public class GardenTests : IDisposable
 			Assert.True(Count(p, "person") == people + 1 ^ Amount(p, "resource_essence") > essence);
 			Assert.False(Model(p, "bird_cage").Lock.State);
 			Assert.False(p.Find(View(p, "BirdCageInfoView")).activeSelf);
-			p.Run("wait 2", "call " + Garden(p) + " GameGarden.ClosePopup", "call " + Garden(p) + " GameGarden.Close", "wait 2");
+			p.Run("wait 2", "click " + Garden(p) + "/closePopup", "click " + Garden(p) + "/close", "wait 2");
 			Assert.True(p.Find(View(p, "BirdCageInfoView")).activeSelf);
 			Assert.Contains("\"levelId\":2", (string)p.Get("DriftwoodIsland", "DriftwoodIsland.Data.Collection", "LoadGardenData", "garden"));
 		}
@@ -52,20 +52,20 @@ public class GardenTests : IDisposable
 	{
 		using (GameProcess p = OpenGarden())
 		{
-			p.Run("call " + Garden(p) + " GameGarden.Water 0", "call " + Garden(p) + " GameGarden.Water 0", "call " + Garden(p) + " GameGarden.Water 0");
+			p.Run("click " + Garden(p) + "/plot0", "click " + Garden(p) + "/plot0", "click " + Garden(p) + "/plot0");
 			Assert.Equal("Level 1  Moves 9  Plots 3/3 0/3 0/3", Status(p, Garden(p)));
-			Assert.Contains("cannot be watered", p.Run("call " + Garden(p) + " GameGarden.Water 0"));
+			Assert.Contains("cannot be watered", p.Run("click " + Garden(p) + "/plot0"));
 			Assert.Equal("Level 1  Moves 9  Plots 3/3 0/3 0/3", Status(p, Garden(p)));
-			p.Run("call " + Garden(p) + " GameGarden.Retry");
+			p.Run("click " + Garden(p) + "/retry");
 			Assert.Equal("Level 1  Moves 12  Plots 0/3 0/3 0/3", Status(p, Garden(p)));
 
 			// A grown level waits for its reward popup: no watering, no bought moves, no retry.
 			Grow(p, Garden(p));
 			string grown = Status(p, Garden(p));
-			p.Run("call " + Garden(p) + " GameGarden.Water 0", "call " + Garden(p) + " GameGarden.BuyMoves", "call " + Garden(p) + " GameGarden.Retry");
+			p.Run("click " + Garden(p) + "/plot0", "click " + Garden(p) + "/buyMoves", "click " + Garden(p) + "/retry");
 			Assert.Equal(grown, Status(p, Garden(p)));
 			Assert.Equal(50f, Amount(p, "resource_gem"));
-			p.Run("wait 2", "call " + Garden(p) + " GameGarden.ClosePopup");
+			p.Run("wait 2", "click " + Garden(p) + "/closePopup");
 			Assert.Equal("Level 2  Moves 15  Plots 0/3 0/3 0/3 0/3", Status(p, Garden(p)));
 		}
 	}
@@ -76,12 +76,12 @@ public class GardenTests : IDisposable
 		using (GameProcess p = OpenGarden())
 		{
 			for (int i = 0; i < 5; i++)
-				p.Run("call " + Garden(p) + " GameGarden.BuyMoves");
+				p.Run("click " + Garden(p) + "/buyMoves");
 			Assert.Equal(0f, Amount(p, "resource_gem"));
 			Assert.StartsWith("Level 1  Moves 37 ", Status(p, Garden(p)));
 			Assert.False(p.Find(View(p, "MissingView")).activeSelf);
 
-			p.Run("call " + Garden(p) + " GameGarden.BuyMoves", "wait 1");
+			p.Run("click " + Garden(p) + "/buyMoves", "wait 1");
 			Assert.True(p.Find(View(p, "MissingView")).activeSelf);
 			Assert.StartsWith("Level 1  Moves 37 ", Status(p, Garden(p)));
 
@@ -151,7 +151,7 @@ public class GardenTests : IDisposable
 			for (int level = 1; level <= 3; level++)
 			{
 				Grow(p, Winter(p));
-				p.Run("wait 2", "call " + Winter(p) + " GameGarden.ClosePopup", "wait 1");
+				p.Run("wait 2", "click " + Winter(p) + "/closePopup", "wait 1");
 			}
 			Assert.Null(p.Find(Winter(p)));
 			// The last level's bird comes to the stack once, after the dialog: the stack shows one card, no animation's
@@ -173,7 +173,7 @@ public class GardenTests : IDisposable
 		{
 			Grow(p, Winter(p));
 			Assert.Null(LastChoice(p));
-			p.Run("wait 2", "call " + Winter(p) + " GameGarden.ClosePopup", "call " + Winter(p) + " GameGarden.Close", "wait 3");
+			p.Run("wait 2", "click " + Winter(p) + "/closePopup", "click " + Winter(p) + "/close", "wait 3");
 			Assert.Null(p.Find(Winter(p)));
 			Assert.NotNull(LastChoice(p));
 
@@ -224,12 +224,12 @@ public class GardenTests : IDisposable
 				return;
 			if (status.EndsWith("Out of moves"))
 			{
-				p.Run("call " + garden + " GameGarden.Retry");
+				p.Run("click " + garden + "/retry");
 				continue;
 			}
 			string[] plots = Regex.Match(status, @"Plots ([\d/ ]+)").Groups[1].Value.Trim().Split(' ');
 			int plot = Array.FindIndex(plots, s => s.Split('/')[0] != s.Split('/')[1]);
-			p.Run("call " + garden + " GameGarden.Water " + plot);
+			p.Run("click " + garden + "/plot" + plot);
 		}
 		Assert.Fail("the level did not grow: " + Status(p, garden));
 	}
