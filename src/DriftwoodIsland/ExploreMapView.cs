@@ -145,7 +145,7 @@ namespace DriftwoodIsland
 
 		protected override bool VisibiltyChecker(Explore model)
 		{
-			return !model.IsLocked();
+			return !model.IsLocked() && !model.IsBlacklisted();
 		}
 
 		/// <summary>

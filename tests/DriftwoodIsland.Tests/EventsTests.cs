@@ -157,16 +157,54 @@ public class EventsTests : IDisposable
 		}
 	}
 
+	/// <summary>The meadow (Halloween's condition, which opens the event's location) found from 15 of its 20 by a rushed run.</summary>
+	static void FindTheMeadow(GameProcess p)
+	{
+		Obj(p, "explore_meadow").Discover.Amount.RawCurrent = 15f;
+		p.Run("call Sandbox Sandbox.Unlock explore_meadow", "call ResourceTester ResourceTester.Fill resource_food",
+			"call Sandbox Sandbox.DevTools", "set StoryTester/locationInputField explore_meadow", "click StoryTester/startButton", "wait 5");
+	}
+
+	/// <summary>Whether the explore map shows a spot for the location.</summary>
+	static bool Shown(GameProcess p, string id)
+	{
+		Type type = ((object)p.Get(Game, "DriftwoodIsland.Game", "Instance")).GetType().Assembly.GetType("DriftwoodIsland.ExploreView", true);
+		dynamic spots = p.Find("Game/exploreView/containerTransform").transform;
+		for (int i = 0; i < spots.childCount; i++)
+		{
+			dynamic spot = spots.GetChild(i).gameObject, view = spot.GetComponent(type);
+			if (spot.activeSelf && view != null && view.Model != null && view.Model.Id == id)
+				return true;
+		}
+		return false;
+	}
+
+	[Fact]
+	public void AnEventsBlacklistedLocationIsOffTheMapUntilTheEventReleasesIt()
+	{
+		using (GameProcess p = SkipTutorial(GameProcess.Boot(data)))
+		{
+			// With the bundled dates Halloween has not started: the meadow opens its location, which the event keeps blacklisted.
+			FindTheMeadow(p);
+			Assert.False(Obj(p, "explore_halloween").Lock.State);
+			Assert.True(Obj(p, "explore_halloween").Lock.Blacklisted);
+			Assert.False(Shown(p, "explore_halloween"));
+
+			// The server's dates put the event on, which releases it: its spot shows.
+			ServerSettings(p, "{\"liveEvents\": " + Running("halloween") + "}");
+			Assert.True(Shown(p, "explore_halloween"));
+		}
+	}
+
 	[Fact]
 	public void HalloweenOpensItsLocationWhileActiveAndIsDoneWithItsPerson()
 	{
 		using (GameProcess p = SkipTutorial(GameProcess.Boot(data)))
 		{
-			// The server's dates put the event on; the meadow (its condition, which opens the event's location) from 15 of its 20.
+			// The server's dates put the event on.
 			ServerSettings(p, "{\"liveEvents\": " + Running("halloween") + "}");
-			Obj(p, "explore_meadow").Discover.Amount.RawCurrent = 15f;
-			p.Run("call Sandbox Sandbox.Unlock explore_meadow", "call ResourceTester ResourceTester.Fill resource_food",
-				"call Sandbox Sandbox.DevTools", "set StoryTester/locationInputField explore_meadow", "click StoryTester/startButton", "wait 5", "pause", "resume", "wait 1");
+			FindTheMeadow(p);
+			p.Run("pause", "resume", "wait 1");
 			dynamic halloween = ((dynamic)p.Get(Game, "DriftwoodIsland.LiveEventManager", "instance")).triggers["halloween"];
 			Assert.Equal("ACTIVE", halloween.LiveEvent.State.ToString());
 			Assert.False(Obj(p, "explore_halloween").Lock.State || Obj(p, "explore_halloween").Lock.Blacklisted);
