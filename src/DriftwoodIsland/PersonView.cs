@@ -206,6 +206,7 @@ namespace DriftwoodIsland
 			if(characterView != null)
 			{
 				characterView.Person = Model;
+				characterView.Refresh ();
 			}
 		}
 		

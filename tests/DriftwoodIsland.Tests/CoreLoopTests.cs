@@ -164,13 +164,19 @@ public class CoreLoopTests : IDisposable
 		}
 	}
 
-	/// <summary>Opens the equipment forage (the tool and hat forages open once the campfire is built), taps it and throws the
-	/// first card onto it, which equips at once: the card stays in the stack. The card's survivor.</summary>
+	/// <summary>Opens the equipment forage (the tool and hat forages open once the campfire is built) and taps it.</summary>
+	static void Offer(GameProcess p, string forage)
+	{
+		p.Run("call Sandbox Sandbox.Unlock " + forage, "wait 1");
+		p.Run("click " + Item(p, "Game/forageView/containerTransform", "DriftwoodIsland.ForageView", forage));
+	}
+
+	/// <summary>Offers the equipment forage and throws the first card onto it, which equips at once: the card stays in the
+	/// stack. The card's survivor.</summary>
 	static dynamic Equip(GameProcess p, string forage)
 	{
 		dynamic person = People(p).CurrentModel;
-		p.Run("call Sandbox Sandbox.Unlock " + forage, "wait 1");
-		p.Run("click " + Item(p, "Game/forageView/containerTransform", "DriftwoodIsland.ForageView", forage));
+		Offer(p, forage);
 		Throw(p, -300, 0);
 		p.Run("wait 2");
 		Assert.Equal(3, (int)People(p).Total);
@@ -200,12 +206,33 @@ public class CoreLoopTests : IDisposable
 	{
 		using (GameProcess p = Boot(data))
 		{
-			dynamic person = Equip(p, "forage_cap");
+			// The equipment is worn at the game's work tick (once a second; a worker at the wood station marks each with the
+			// station's End). A tick's frames less the drag's 11 put the tick in the frame after the drop: worn then, the
+			// survivor is never seen to leave the stack, so the card stays and must redraw.
+			Throw(p, 300, 0);
+			dynamic person = People(p).CurrentModel;
+			Offer(p, "forage_cap");
+			ToTick(p);
+			for (int i = ToTick(p); i > 11; i--)
+				p.Run("wait 0.01");
+			string card = "Game/peopleView/containerTransform/" + People(p).CurrentView.gameObject.name;
+			p.Run("drag " + card + " -300 0");
 			Assert.Equal("hat_cap", (string)person.Equipment.Hat.Id);
-			string card = p.Run("tree Game/peopleView/containerTransform/" + People(p).CurrentView.gameObject.name);
-			Assert.Contains("hatImage [Image]", card);
-			Assert.Contains("headWithHat [Image]", card);
+			string tree = p.Run("wait 1", "tree " + card);
+			Assert.Contains("hatImage [Image]", tree);
+			Assert.Contains("headWithHat [Image]", tree);
 		}
+	}
+
+	/// <summary>Runs frames through the next work tick; how many.</summary>
+	static int ToTick(GameProcess p)
+	{
+		dynamic station = Obj(p, "labor_wood_1").Assignment;
+		DateTime end = station.End;
+		int frames = 0;
+		while (station.End == end && frames++ < 60)
+			p.Run("wait 0.01");
+		return frames;
 	}
 
 	[Fact]
