@@ -336,7 +336,7 @@ public class CoreLoopTests : IDisposable
 			p.Run("call Game/peopleView PeopleView.Kill", "wait 1");
 			Assert.Equal(2, (int)People(p).Total);
 			Assert.Equal("Active", Obj(p, person.Id + "_rehab").Assignment.State.ToString());
-			p.Run("call Game/rehabView RehabView.Open", "wait 5", "click Game/rehabView/watchAdButton", "wait 2");
+			p.Run("click Game/peopleView/openRehabButton", "wait 5", "click Game/rehabView/watchAdButton", "wait 2");
 			Assert.Equal(3, (int)People(p).Total);
 			Assert.True((float)person.Energy.Current > 0f);
 
@@ -346,7 +346,7 @@ public class CoreLoopTests : IDisposable
 			p.Run("click Game/rehabView/rushButton/content", "wait 1");
 			Assert.True(Open(p, "MissingView"));
 			Assert.Equal(2, (int)People(p).Total);
-			p.Run("call Game/rehabView RehabView.Close");
+			p.Run("click Game/rehabView/closeButton");
 		}
 	}
 
@@ -378,7 +378,7 @@ public class CoreLoopTests : IDisposable
 			p.Run("key Escape", "wait 1");
 			Assert.False(Open(p, "MissingView"));
 			Throw(p, 0, -300);
-			p.Run("call Game/dialogCanvas DialogCanvas.OnShadeClicked", "wait 1");
+			p.Run("click Game/dialogCanvas/shade", "wait 1");
 			Assert.False(Open(p, "MissingView"));
 			// Back closes what the throw opened, then quits the game.
 			for (int i = 0; i < 3 && !(bool)p.Get("Stubs", "UnityEngine.Engine", "QuitRequested"); i++)

@@ -87,7 +87,7 @@ public class TutorialTests : IDisposable
 			Minutes(p, 1);
 			Assert.Equal(25f, (float)ridge.Discover.Amount.Current);
 			Assert.NotNull(p.Find("Game/tutorialView/OpenRehabTutorialPart(Clone)"));
-			p.Run("click PeopleButton/button", "wait 1", "call Game/shopView ShopView.Close", "wait 1");
+			p.Run("click PeopleButton/button", "wait 1", "click Game/shopView/closeButton", "wait 1");
 			Assert.NotNull(p.Find("Game/tutorialView/KillPersonPart(Clone)"));
 			CycleTo(p, "person_willy");
 			p.Run("call Game/peopleView PeopleView.Kill", "wait 1");
