@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (engine core): WWW and WWWForm - real HTTP requests in the background; offline they end with error set.
+// Stand-in for UnityEngine (engine core): WWW and WWWForm - real HTTP requests in the background (a file:// url reads the file, as Unity's WWW does); offline they end with error set.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -30,9 +30,14 @@ namespace UnityEngine
 			{
 				try
 				{
-					HttpResponseMessage r = form == null ? await s_Client.GetAsync(url) : await s_Client.PostAsync(url, form.Content());
-					m_Bytes = await r.Content.ReadAsByteArrayAsync();
-					if (!r.IsSuccessStatusCode) m_Error = (int)r.StatusCode + " " + r.ReasonPhrase;
+					if (url.StartsWith("file://"))
+						m_Bytes = System.IO.File.ReadAllBytes(new Uri(url).LocalPath);
+					else
+					{
+						HttpResponseMessage r = form == null ? await s_Client.GetAsync(url) : await s_Client.PostAsync(url, form.Content());
+						m_Bytes = await r.Content.ReadAsByteArrayAsync();
+						if (!r.IsSuccessStatusCode) m_Error = (int)r.StatusCode + " " + r.ReasonPhrase;
+					}
 				}
 				catch (Exception e) { m_Error = e.GetBaseException().Message; }
 				m_Done = true;

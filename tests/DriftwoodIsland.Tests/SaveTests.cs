@@ -321,7 +321,7 @@ public class SaveTests : IDisposable
 			p.Run("set TimeSkip/slider 0.5", "call TimeSkip TimeSkip.SkipDay", "call TimeSkip TimeSkip.SkipHour");
 			Assert.Equal(new TimeSpan(12, 30, 0), (TimeSpan)Static(p, "DriftwoodIsland.Data.Hourglass", "Offset"));
 
-			p.Run("call SaveGameManager SaveGameManager.Show", "call SaveGameManager SaveGameManager.UpdateXML", "wait 2");
+			p.Run("call SaveGameManager SaveGameManager.Show", "click SaveGameManager/updateXMLButton", "wait 2");
 			Assert.True(p.Find("SaveGameManager").activeSelf);
 			Assert.False(Component(p, "SaveGameManager/updateXMLButton", "Stubs", "UnityEngine.UI.Button").interactable);
 
