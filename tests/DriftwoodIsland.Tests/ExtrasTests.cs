@@ -123,7 +123,7 @@ public class ExtrasTests : IDisposable
 			p.Run(shop, "wait 1");
 			Assert.True((bool)p.Find("MissingView").activeSelf);
 			Assert.Equal(0f, (float)Item(p, "part_spring").Amount.Current);
-			p.Run("call MissingView MissingView.Close", "wait 1");
+			p.Run("click Game/dialogCanvas/shade", "wait 1");
 			Item(p, "resource_gem").Amount.RawCurrent = 50f;
 			p.Run(shop, "wait 1");
 			Assert.Equal("10", Gems(p));

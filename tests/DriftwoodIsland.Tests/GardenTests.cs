@@ -85,7 +85,7 @@ public class GardenTests : IDisposable
 			Assert.True(p.Find(View(p, "MissingView")).activeSelf);
 			Assert.StartsWith("Level 1  Moves 37 ", Status(p, Garden(p)));
 
-			p.Run("call " + View(p, "MissingView") + " MissingView.Hide", "wait 1");
+			p.Run("click Game/dialogCanvas/shade", "wait 1");
 			Assert.False(p.Find(View(p, "MissingView")).activeSelf);
 			p.Run("call " + Garden(p) + " GameGarden.OpenPack", "wait 1");
 			int people = Count(p, "person");
@@ -114,7 +114,7 @@ public class GardenTests : IDisposable
 			float gained = Amount(p, "resource_essence") - essence;
 			Assert.InRange(birds, 0, 3);
 			Assert.True(birds == 3 ? gained == 0f : gained >= 10f * (3 - birds), birds + " birds, " + gained + " essence");
-			p.Run("call " + View(p, "CardPackView") + " CardPackView.Hide", "wait 1");
+			p.Run("click Game/dialogCanvas/shade", "wait 1");
 			Assert.False(p.Find(View(p, "CardPackView")).activeSelf);
 		}
 	}
@@ -134,7 +134,7 @@ public class GardenTests : IDisposable
 			Assert.Equal(10f, Amount(p, "resource_essence"));
 			Assert.Equal(0f, (float)Model(p, "person_bear").Lock.Count);
 
-			p.Run("call " + View(p, "CardPackView") + " CardPackView.Hide", "wait 1");
+			p.Run("click Game/dialogCanvas/shade", "wait 1");
 			Model(p, "resource_essence").Amount.RawCurrent = 60f;
 			p.Run("click " + Bear + "/button", "wait 1");
 			Assert.Equal(10f, Amount(p, "resource_essence"));

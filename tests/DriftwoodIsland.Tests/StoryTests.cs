@@ -156,7 +156,7 @@ public class StoryTests : IDisposable
 			p.Run("wait 6");
 			Choose(p, 0);
 			Assert.True(p.Find("MissingView").activeSelf);
-			p.Run("call MissingView MissingView.Hide", "wait 1");
+			p.Run("click Game/dialogCanvas/shade", "wait 1");
 			Assert.Equal(2f, Amount(p, "resource_food"));
 			Assert.Equal(30f, Amount(p, "resource_wood"));
 			Assert.Equal(4, Choices(p).Count);
