@@ -87,7 +87,7 @@ public class GardenTests : IDisposable
 
 			p.Run("click Game/dialogCanvas/shade", "wait 1");
 			Assert.False(p.Find(View(p, "MissingView")).activeSelf);
-			p.Run("call " + Garden(p) + " GameGarden.OpenPack", "wait 1");
+			p.Run("click " + Garden(p) + "/openPack", "wait 1");
 			int people = Count(p, "person");
 			float essence = Amount(p, "resource_essence");
 			p.Run("click " + View(p, "CardPackView") + "/buyImage", "wait 2");
@@ -102,7 +102,7 @@ public class GardenTests : IDisposable
 	{
 		using (GameProcess p = OpenGarden())
 		{
-			p.Run("call " + Garden(p) + " GameGarden.OpenPack", "wait 1");
+			p.Run("click " + Garden(p) + "/openPack", "wait 1");
 			Assert.True(p.Find(View(p, "CardPackView")).activeSelf);
 			int people = Count(p, "person");
 			float essence = Amount(p, "resource_essence");
