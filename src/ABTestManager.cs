@@ -94,8 +94,11 @@ public class ABTestManager : UIBehaviour
 		
 		//2 get cached add-in from documents
 		instance.EnsureABFile(code);
-		cachedBook = Collection.SaveLoad.FromByteArray<CookBook>(File.ReadAllBytes(instance.ABFilePath(code)));
-		Log.log(instance, "Cached addendum - version:{0} , revision:{1}, tag:{2}", cachedBook.Version, cachedBook.Revision, cachedBook.Tag);
+		var cachedPath = instance.ABFilePath(code);
+		if (File.Exists(cachedPath)) {
+			cachedBook = Collection.SaveLoad.FromByteArray<CookBook>(File.ReadAllBytes(cachedPath));
+			Log.log(instance, "Cached addendum - version:{0} , revision:{1}, tag:{2}", cachedBook.Version, cachedBook.Revision, cachedBook.Tag);
+		}
 		
 		Resources.UnloadUnusedAssets();
 		
@@ -106,7 +109,7 @@ public class ABTestManager : UIBehaviour
 			if (cachedBook.Tag == (resourceBook.Tag)) {
 				if (cachedBook.Version < resourceBook.Version) {
 					resultBook = resourceBook;
-				} else if (cachedBook.Revision < resourceBook.Revision) {
+				} else if (cachedBook.Version == resourceBook.Version && cachedBook.Revision < resourceBook.Revision) {
 					resultBook = resourceBook;
 				}
 			}
