@@ -14,6 +14,7 @@ public class AchievementManager : MonoBehaviour
 {
 	private string saveFile;
 	private static bool initRequest = false;
+	private bool legacyLoadFailed = false;
 	
 	public static AchievementManager instance;
 	public readonly List<Achievement> achievements = new List<Achievement>();
@@ -206,12 +207,13 @@ public class AchievementManager : MonoBehaviour
 		}
 
 		// An empty list means nothing has been saved in the new format yet. In that case the old
-		// save file is converted into GameData.Achievements and then removed, so the conversion
-		// happens only once.
+		// save file is converted into GameData.Achievements and, if it was read without error,
+		// removed, so the conversion happens only once.
 		if (list.Count == 0)
 		{
 			LegacyLoad();
-			Delete();
+			if (!legacyLoadFailed)
+				Delete();
 		}
 
 		// Entries whose id no longer matches a defined tier are skipped. Tiers with no entry keep
@@ -227,6 +229,7 @@ public class AchievementManager : MonoBehaviour
 	
 	public void LegacyLoad()
 	{
+		legacyLoadFailed = false;
 		try
 		{
 			if (File.Exists(saveFile))
@@ -267,6 +270,7 @@ public class AchievementManager : MonoBehaviour
 		}
 		catch(Exception e)
 		{
+			legacyLoadFailed = true;
 			Crashlytics.RecordCustomException("AchievementManager.LegacyLoad", "can't load achievements from legacy file", e.StackTrace);
 		}
 	}
