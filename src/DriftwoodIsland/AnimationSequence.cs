@@ -34,6 +34,12 @@ namespace DriftwoodIsland
             instance = this;
         }
 
+        private void OnDestroy()
+        {
+            if (instance == this)
+                activeCoroutine = null;
+        }
+
         /// <summary>
         /// Queued, so the icons fly only after every animation added earlier has finished.
         /// </summary>
