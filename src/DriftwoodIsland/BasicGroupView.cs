@@ -260,7 +260,7 @@ namespace DriftwoodIsland {
                 }
                 U view;
                 if (modelToViewDictionary.TryGetValue(model, out view)) {
-                    if (visibiltyPassed) {
+                    if (visibiltyPassed && creationPassed) {
                         // The view gets an extra Refresh here through Add(U), so a newly listed
                         // view shows current data.
                         Add(view as U);
