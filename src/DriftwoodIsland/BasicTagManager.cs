@@ -95,7 +95,8 @@ namespace DriftwoodIsland
         currentTag.transform.DOKill();
 
         currentTag = null;
-        oneTag = null;
+        if (target == null)
+          oneTag = null;
       }
 
       // Always null here: currentTag is nulled whenever one was found.
