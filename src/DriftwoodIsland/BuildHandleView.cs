@@ -55,8 +55,10 @@ namespace DriftwoodIsland {
         rushButton = mainStats.Add<RushStatView>();
       }
 
-      // Not guarded like the others, so each Init call adds another cost title.
-      title = mainStats.Add<CostTitleStatView>();
+      // Guarded like the others, so a repeated Init reuses the cost title already added.
+      if (title == null) {
+        title = mainStats.Add<CostTitleStatView>();
+      }
       title.gameObject.SetActive(false);
 
       amountView.Init();
