@@ -15,6 +15,7 @@ namespace DriftwoodIsland
     public class BurnItemView : MonoBehaviour, ITempTexture
     {
         private RectTransform _rectTransform;
+        private Material _burnMaterial;
         [SerializeField] private RawImage rawImage;
         [SerializeField] protected AudioSource audioSource;
 
@@ -78,6 +79,11 @@ namespace DriftwoodIsland
 
         IEnumerator AnimateBurningDelay(float duration)
         {
+            if (_burnMaterial == null)
+            {
+                _burnMaterial = new Material(rawImage.material);
+                rawImage.material = _burnMaterial;
+            }
             rawImage.material.SetFloat("_BurnProgress", 0);
             // The material is animated directly; _BurnProgress goes from 0 to 1 over duration.
             rawImage.material.DOFloat(1, "_BurnProgress", duration).SetEase(Ease.InQuad);
@@ -100,6 +106,11 @@ namespace DriftwoodIsland
         private void OnDestroy()
         {
             Clear();
+            if (_burnMaterial != null)
+            {
+                _burnMaterial.DOKill();
+                Destroy(_burnMaterial);
+            }
         }
     }
 }

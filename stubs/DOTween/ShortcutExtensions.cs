@@ -170,6 +170,11 @@ namespace DG.Tweening
 				v => { v = Snap(v, snapping); target.flexibleWidth = v.x; target.flexibleHeight = v.y; }, endValue, duration, LerpV2);
 		}
 
+		public static int DOKill(this Material target, bool complete = false)
+		{
+			return DOTween.Kill(target, complete);
+		}
+
 		public static Tweener DOFloat(this Material target, float endValue, string property, float duration)
 		{
 			return DOTween.Make(target, () => target.GetFloat(property), v => target.SetFloat(property, v), endValue, duration, LerpF);
