@@ -223,7 +223,7 @@ namespace DriftwoodIsland
 					bodyImage.gameObject.SetActive (false);
 				}
 
-				if (toolHandSprite != null && handImage != null) {
+				if (toolHandSprite != null && handImage != null && handImage.sprite != null) {
 					// This reads handImage.sprite, which is the equipped-arm sprite only when a
 					// tool is shown. Otherwise it is the bare arm.
 					handRef = new Vector2(handImage.sprite.pivot.x,handImage.sprite.pivot.y);
