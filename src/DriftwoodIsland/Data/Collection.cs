@@ -493,9 +493,14 @@ namespace DriftwoodIsland.Data
 
         public static void RemoveWant(Want want)
         {
-            // GetWantId returns 0 when the want is absent, so an unknown want removes whatever is
-            // stored under id 0.
+            // GetWantId returns 0 when the want is absent, so the stored entry is checked before
+            // anything is removed.
             int wantId = GetWantId(want);
+            Want stored = null;
+            if (false == CookBook.Wants.TryGetValue(wantId, out stored) || stored != want)
+            {
+                return;
+            }
             RemoveTriggers(wantId);
             CookBook.Wants.Remove(wantId);
         }
