@@ -494,7 +494,6 @@ namespace DriftwoodIsland.Data
                     // created.
                     Collection.CookBook.Init = dataReader.ReadOuterXml();
                 }
-                else
                 {
                     // This is a while and not an if because ReadSubtree followed by Close leaves
                     // the reader on the next sibling. Consecutive recipe elements are consumed
@@ -885,6 +884,10 @@ namespace DriftwoodIsland.Data
 			{
 				string key = keys[i];
 				Base obj = Collection.GetObject(key);
+				if(obj == null)
+				{
+					continue;
+				}
 
 				// check if the object has active stories and if its full remove the stories
 				Location loc = obj as Location;
@@ -3056,7 +3059,7 @@ namespace DriftwoodIsland.Data
 			{
 				return chance;
 			}
-			return chance;
+			return 1f;
 		}
 
 		public Amount CreateAmount (XmlReader reader)
