@@ -61,7 +61,7 @@ namespace DriftwoodIsland {
 
       // While the mini-game shows its own popup, back navigation is blocked instead of closing the
       // dialog.
-      if (game.popup.HasContent) {
+      if (game == null || game.popup.HasContent) {
         Navigation.Blocked();
         return;
       }
