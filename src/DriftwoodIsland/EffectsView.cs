@@ -54,6 +54,7 @@ namespace DriftwoodIsland
             Log.log(this, "cheese!");
             //unparent
             var parent = target.parent;
+            var siblingIndex = target.GetSiblingIndex();
             // The target is moved under the staging canvas so the snapshot camera renders it; it
             // is put back at the end.
             target.SetParent(stagingCanvas.transform);
@@ -102,6 +103,7 @@ namespace DriftwoodIsland
             RenderTexture.active = oldTexture;
 
             target.SetParent(parent);
+            target.SetSiblingIndex(siblingIndex);
             // The item is shown only after the snapshot is complete.
             item.Visibility = true;
         }
