@@ -111,10 +111,10 @@ namespace DriftwoodIsland
             this.timeStatView.FullSprite = this.amountStatView.FullSprite;
 
             icon.sprite = iconShadowNormal.sprite = iconShadowActive.sprite = Collection.GetIcon<string>(this.model.IconInfo.IconId);
-            // Icons are sized to the sprite rect's x and y values.
-            iconShadowActive.rectTransform.sizeDelta = new Vector2(iconShadowActive.sprite.rect.x, iconShadowActive.sprite.rect.y);
-            iconShadowNormal.rectTransform.sizeDelta = new Vector2(iconShadowNormal.sprite.rect.x, iconShadowNormal.sprite.rect.y);
-            icon.rectTransform.sizeDelta = new Vector2(this.icon.sprite.rect.x, this.icon.sprite.rect.y);
+            // Icons are sized to the sprite rect's width and height.
+            iconShadowActive.rectTransform.sizeDelta = new Vector2(iconShadowActive.sprite.rect.width, iconShadowActive.sprite.rect.height);
+            iconShadowNormal.rectTransform.sizeDelta = new Vector2(iconShadowNormal.sprite.rect.width, iconShadowNormal.sprite.rect.height);
+            icon.rectTransform.sizeDelta = new Vector2(this.icon.sprite.rect.width, this.icon.sprite.rect.height);
 
 
             // The title is set before base.OnModelChange runs.
