@@ -1084,7 +1084,7 @@ namespace DriftwoodIsland
 		public void SaveAsync ()
 		{
 			if (isSaving) {
-				if (lastSavedTime.Subtract (System.DateTime.UtcNow).Seconds > 2) {
+				if ((System.DateTime.UtcNow - lastSavedTime).TotalSeconds > 2) {
 					isSaving = false;
 				}
 			}
@@ -1123,8 +1123,8 @@ namespace DriftwoodIsland
 			lastSavedTime = System.DateTime.UtcNow;
 		}
 		/// <summary>
-		/// Runs off the main thread until JumpToUnity. Only the clone, serialization and encoding
-		/// happen there.
+		/// Runs off the main thread until JumpToUnity. The clone is taken on the Unity thread, and
+		/// only serialization and encoding happen off it.
 		/// </summary>
 		IEnumerator AsyncSaveTask ()
 		{
@@ -1132,6 +1132,7 @@ namespace DriftwoodIsland
 			string encoded = null;
 			GameData gd = null;
 
+			yield return Ninja.JumpToUnity;
 			lock (asyncTaskLock) {
 				try {
 					gd = Collection.SaveLoad.DeepClone (Collection.GameData);
@@ -1143,6 +1144,7 @@ namespace DriftwoodIsland
 					yield break;
 				}
 			}
+			yield return Ninja.JumpBack;
 
 			using (var stream = new System.IO.MemoryStream ()) {
 
