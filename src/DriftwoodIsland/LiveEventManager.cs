@@ -206,6 +206,10 @@ namespace DriftwoodIsland
 
                     pc.UpdateTitleData();
                 }
+                else
+                {
+                    yield return null;
+                }
             }
         }
     }
