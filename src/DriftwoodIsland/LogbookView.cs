@@ -314,7 +314,7 @@ namespace DriftwoodIsland
                 int countNewToShow = index;
                 // For example, with 28 shown, 5 new and 30 per page, the 3 oldest views are
                 // removed.
-                int countToRemove = Mathf.Max(0, items.Count + countNewToShow - elementsPerPage);
+                int countToRemove = Mathf.Min(items.Count, Mathf.Max(0, items.Count + countNewToShow - elementsPerPage));
                 for(int i = 0; i < countToRemove; i++) {
                     var remove = items.First.Value;
                     items.RemoveFirst();
@@ -323,7 +323,7 @@ namespace DriftwoodIsland
                     PoolManager.Pools["views"].Despawn(remove.transform);
                 }
 
-                if(countToRemove > 0) {
+                if(countToRemove > 0 && items.Count > 0) {
                     // Converts the scroll position to pixels and back, so removing items at the
                     // top does not make the view jump.
                     float oldNor = scrollRect.verticalNormalizedPosition * (scrollRect.content.sizeDelta.y - scrollRect.viewport.rect.height);
@@ -493,11 +493,11 @@ namespace DriftwoodIsland
                 LogbookViewItem item = items.First.Value;
                 items.RemoveFirst();
                 item.Destroy();
-                Destroy(item);
                 if(SP != null) {
                     SP.Despawn(item.transform);
                 }
                 else {
+                    Destroy(item);
                     Destroy(item.gameObject);
                 }
             }
