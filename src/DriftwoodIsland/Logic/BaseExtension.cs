@@ -80,7 +80,7 @@ namespace DriftwoodIsland.Logic {
 						// 3, delta -5 reports 3.
 						change.current = amount.Current;
 					}
-					if (!amount.Overflow && amount.RawCurrent + change.current > amount.Max) {
+					if (!amount.Overflow && amount.RawCurrent + curr > amount.Max) {
 						change.current = amount.Max - amount.Current;
 					}
 
