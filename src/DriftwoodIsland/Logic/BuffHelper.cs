@@ -803,7 +803,10 @@ namespace DriftwoodIsland.Logic
                 i++;
             }
 
-            avg /= i;
+            if (i > 0)
+            {
+                avg /= i;
+            }
             return avg;
         }
 
