@@ -104,6 +104,7 @@ namespace DriftwoodIsland.Logic
 				if(reader.NodeType == XmlNodeType.Element && reader.Name == "check")
 				{
 					//event can be triggered
+					if(reader.IsEmptyElement) continue;
 					reader.Read();		// move past the <check> tag
 					// Each ReadOuterXml consumes one whole child and moves to the next, so the
 					// loop stops on the </check> end tag. Unknown child names are consumed and
@@ -152,7 +153,7 @@ namespace DriftwoodIsland.Logic
 							info.progress = 1f;
 							break;
 						case "locationForaged":
-							info.canTrigger = info.canTrigger && Check.CheckLocationFull( element );
+							info.canTrigger = info.canTrigger && Check.CheckLocationEmpty( element );
 							info.progress = 1f;
 							break;
 						case "locationBuilt":
@@ -160,7 +161,7 @@ namespace DriftwoodIsland.Logic
 							info.progress =1f;
 							break;
 						case "locationConsumed":
-							info.canTrigger = info.canTrigger && Check.CheckLocationFull( element );
+							info.canTrigger = info.canTrigger && Check.CheckLocationEmpty( element );
 							info.progress = 1f;
 							break;
 						case "locationBusy":
