@@ -801,9 +801,9 @@ namespace DriftwoodIsland.Logic
             story.Progress = progress;
             story.Location = location;
             story.People = people;
-            // The story is attached to its location only when it was newly added; a location is
-            // needed at that point.
-            if(Collection.AddStory(story.Id, story))
+            // The story is attached to its location only when it was newly added and has a
+            // location.
+            if(Collection.AddStory(story.Id, story) && story.Location != null)
             {
                 story.Location.AddStory(story);
             }
