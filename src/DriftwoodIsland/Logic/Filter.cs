@@ -72,37 +72,26 @@ namespace DriftwoodIsland.Logic
                         break;
                     case "unknown":
                         id = reader.GetAttribute("id");
+                        // Unknown picks only locked entries of the group.
                         if (Int32.TryParse(reader.GetAttribute("num"), out num))
                         {
-                            AddAll(id, num);
+                            AddFiltered(id, num, true);
                         }
                         else
                         {
-                            AddAll(id, Int32.MaxValue);
-                        }
-                        // Unknown keeps only locked entries, but it filters the whole list,
-                        // including earlier picks.
-                        for (int i = list.Count - 1; i >= 0; --i)
-                        {
-                            if (!list[i].IsLocked())
-                                list.RemoveAt(i);
+                            AddFiltered(id, Int32.MaxValue, true);
                         }
                         break;
                     case "known":
                         id = reader.GetAttribute("id");
+                        // Known picks only unlocked entries of the group.
                         if (Int32.TryParse(reader.GetAttribute("num"), out num))
                         {
-                            AddAll(id, num);
+                            AddFiltered(id, num, false);
                         }
                         else
                         {
-                            AddAll(id, Int32.MaxValue);
-                        }
-                        // Known keeps only unlocked entries, also across the whole list.
-                        for (int i = list.Count - 1; i >= 0; --i)
-                        {
-                            if (list[i].IsLocked())
-                                list.RemoveAt(i);
+                            AddFiltered(id, Int32.MaxValue, false);
                         }
                         break;
                     case "not":
@@ -182,6 +171,18 @@ namespace DriftwoodIsland.Logic
             num = Mathf.Min(num, candidates.Count);
 
             AddRandomSelection(candidates, num);
+        }
+
+        private static void AddFiltered(string id, int num, bool locked)
+        {
+            List<Base> source = Collection.GetGroup(id);
+
+            if (source == null || source.Count == 0)
+                return;
+
+            List<Base> candidates = source.Where(b => b.IsLocked() == locked).ToList();
+
+            AddRandomSelection(candidates, Mathf.Min(num, candidates.Count));
         }
 
         public static void RemoveOne(string id)
