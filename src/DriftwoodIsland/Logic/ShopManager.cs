@@ -232,10 +232,11 @@ namespace DriftwoodIsland.Logic
 				ItemModifier modifier = pair.Value as ItemModifier;
 				if (modifier != null)
 				{
+					bool hadShortfall = !costGain.canPay;
 					costGain.canPay &= CanPay(modifier);
                     if (!costGain.canPay)
                     {
-                        costGain.canBuy = instance.CanBuy(modifier);
+                        costGain.canBuy = (!hadShortfall || costGain.canBuy) && instance.CanBuy(modifier);
                     }
 
                     costGain.canBuy &= !(modifier.Item is Key);
