@@ -42,7 +42,7 @@ namespace DriftwoodIsland.Logic
 
 		private static void TickAssignment(Assignment assignment)
 		{
-			if (assignment != null && assignment.Location != null && assignment.Location.IsLocked()) {
+			if (assignment != null && assignment.Location != null) {
 				if (assignment.Location.IsLocked() || assignment.Location.IsBlacklisted()) {
 					Cancel(assignment);
 					return;
