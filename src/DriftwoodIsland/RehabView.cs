@@ -79,6 +79,8 @@ namespace DriftwoodIsland
 			// otherwise stack click handlers.
 			watchAdButton.onClick.RemoveAllListeners();
 			watchAdButton.onClick.AddListener(OnWatchClick);
+			indicator.OnNavigateLeft.RemoveAllListeners();
+			indicator.OnNavigateRight.RemoveAllListeners();
 			indicator.OnNavigateLeft.AddListener((UnityAction)delegate
 			{
 				modelGroup.NavigateLeft();
@@ -91,12 +93,17 @@ namespace DriftwoodIsland
 			rushButton.Rush = OnRush;
 			rushButton.Calculate = OnCalculateRush;
 			timeStatView.Init();
+			modelGroup.OnSelected.RemoveListener(OnSelected);
+			modelGroup.OnChange.RemoveListener(OnModelChange);
 			modelGroup.OnSelected.AddListener(OnSelected);
 			modelGroup.OnChange.AddListener(OnModelChange);
 			modelGroup.Filter = Filter;
 			modelGroup.Reload = () => Collection.GetGroup<Rehab>("rehab");
 			// The group's own AfterUpdate is kept and called from the wrapper that replaces it.
-			defaultAfterUpdate = modelGroup.AfterUpdate;
+			if (modelGroup.AfterUpdate != (Action)AfterUpdate)
+			{
+				defaultAfterUpdate = modelGroup.AfterUpdate;
+			}
 			modelGroup.AfterUpdate = AfterUpdate;
 		}
 
