@@ -111,7 +111,7 @@ namespace DriftwoodIsland {
                 }
                 else CommitRush(true);
             }
-            else {
+            else if(itemModifier != null) {
                 MissingInfo info = MissingManager.instance.Buy(itemModifier);
                 // After the missing gems are bought, the click is retried.
                 info.callback = OnClick;
