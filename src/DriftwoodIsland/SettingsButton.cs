@@ -47,8 +47,11 @@ namespace DriftwoodIsland {
 
         public static void UpdateAchievementCounter() {
             if (instance != null) {
-                // Each call starts another endless counting loop alongside the existing one.
-                instance.StartCoroutine(instance.UpdateCounters());
+                // Each call replaces the existing counting loop.
+                if (instance._coroutine != null) {
+                    instance.StopCoroutine(instance._coroutine);
+                }
+                instance.StartCoroutine(instance._coroutine = instance.UpdateCounters());
             }
         }
 
@@ -82,9 +85,8 @@ namespace DriftwoodIsland {
                             break;
                         }
                         else {
-                            // Every later step looks at ach.displayCondition, not at
-                            // next.displayCondition.
-                            next = ach.displayCondition;
+                            // Each step moves on to next.displayCondition.
+                            next = next.displayCondition;
                         }
                     }
                     isCompleted &= !ach.IsClaimed;
