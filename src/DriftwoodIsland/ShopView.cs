@@ -119,17 +119,16 @@ namespace DriftwoodIsland
                 
                 PersonShopItemView personView = pair.Value as PersonShopItemView;
                 if (personView != null) {
-                    // Person and essence views are hidden during the tutorial, overriding the hide
-                    // list result.
+                    // Person and essence views are also hidden during the tutorial.
                     personView.gameObject.SetActive
                     (
-                        !isTutorialActive
+                        !isTutorialActive && !GlobalSettings.shopItemsHide.Contains(pair.Value.Model.Id)
                     );
                 }
 
                 EssenceShopItemView essenceView = pair.Value as EssenceShopItemView;
                 if(essenceView != null) {
-                    essenceView.gameObject.SetActive(!isTutorialActive);
+                    essenceView.gameObject.SetActive(!isTutorialActive && !GlobalSettings.shopItemsHide.Contains(pair.Value.Model.Id));
                     // The badge counter shows 1 when any essence can be bought; each essence view
                     // overwrites the previous count.
                     counterView.UpdateCount(gameObject, essenceView.CanBuy ? 1 : 0);
