@@ -66,13 +66,13 @@ namespace DriftwoodIsland
 		public void Add( Forage m )
 		{
 			list.Add(m);
-			Process();
+			Refresh();
 		}
 
 		public void Remove( Forage m )
 		{
 			list.Remove(m);
-			Process();
+			Refresh();
 		}
 
 		/// <summary>
@@ -99,6 +99,7 @@ namespace DriftwoodIsland
 
 		public override void Clear()
 		{
+			list.Clear();
 			base.Clear();
 		}
 
