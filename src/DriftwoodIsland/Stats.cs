@@ -45,6 +45,7 @@ namespace DriftwoodIsland {
         public virtual void Remove<U>(U view) where U : StatView {
 
             if (view == null) {
+                this.list.Remove(view);
                 return;
             }
 
