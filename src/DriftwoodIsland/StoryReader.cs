@@ -126,9 +126,10 @@ namespace DriftwoodIsland{
 		/// the story object still held locally.
 		/// </summary>
 		public void Interupt(){
+			Story interrupted = story;
 			Collection.RemoveStory(story.Id);
 			Close();
-			onInterupt.Invoke (story);
+			onInterupt.Invoke (interrupted);
 		}
 		
 		public void Close(){
@@ -591,15 +592,14 @@ namespace DriftwoodIsland{
 				return;
 			}
 			
-			// These paths start with // and so search the whole owning document, not only this
-			// node.
-			XmlNode iconNode = telling.SelectSingleNode("//garden/iconInfo");
+			// These paths are relative and so search only this garden node.
+			XmlNode iconNode = telling.SelectSingleNode("iconInfo");
 			IconInfo = Collection.Factory.CreateIconInfo(Collection.Factory.CreateXMLReader(Collection.Factory.CreateXmlString(iconNode)));   
 			
-			XmlNode typeNode = telling.SelectSingleNode("//garden/levels/@type");
+			XmlNode typeNode = telling.SelectSingleNode("levels/@type");
 			this.Type = (GardenType)System.Enum.Parse(typeof(GardenType), typeNode.Value, true);
 
-            XmlNode groupIdNode = telling.SelectSingleNode("//garden/levels/@id");
+            XmlNode groupIdNode = telling.SelectSingleNode("levels/@id");
             if (groupIdNode != null)
             {
                 GroupId = groupIdNode.Value;
@@ -609,11 +609,11 @@ namespace DriftwoodIsland{
                 GroupId = null;
             }
 			
-			this.win = telling.SelectSingleNode("//garden/win/story");
-			this.lose = telling.SelectSingleNode("//garden/lose/story");
+			this.win = telling.SelectSingleNode("win/story");
+			this.lose = telling.SelectSingleNode("lose/story");
 
 			//add saved data
-            XmlNode dataNode = telling.SelectSingleNode("//garden/save");
+            XmlNode dataNode = telling.SelectSingleNode("save");
             try {
                 if (dataNode != null)
                 {
@@ -636,11 +636,11 @@ namespace DriftwoodIsland{
 			
 			// Writes the progress into the script as CDATA under garden/save, creating that
 			// element on first save, then stores the whole script through the reader.
-			XmlNode dataNode = telling.SelectSingleNode("//garden/save");
+			XmlNode dataNode = telling.SelectSingleNode("save");
             if (dataNode == null)
             {
 				dataNode = telling.OwnerDocument.CreateElement("save");
-				XmlNode gardenNode = telling.SelectSingleNode("//garden");
+				XmlNode gardenNode = telling;
 				gardenNode.AppendChild(dataNode);
 			}
 			XmlCDataSection cData = telling.OwnerDocument.CreateCDataSection(data);
