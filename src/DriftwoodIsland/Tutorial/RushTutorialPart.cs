@@ -52,9 +52,9 @@ namespace DriftwoodIsland.Tutorial {
 		private void LateUpdate() {
 			if(hidden) return;
 			RushStatView view = Game.ExploreView.HandleView.rushButton;
-			// While the button is visible, the pop-in is restarted on any frame where the loop is
-			// not playing.
-			if(view.shown && !sequence.IsPlaying()) {
+			// While the button is visible, the pop-in is restarted on any frame where neither the loop
+			// nor a pop-in is running.
+			if(view.shown && !sequence.IsPlaying() && !DOTween.IsTweening(handTransform)) {
 				handTransform.gameObject.SetActive(true);
 				handTransform.localScale = Vector3.zero;
 				handTransform
