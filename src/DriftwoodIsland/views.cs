@@ -622,7 +622,9 @@ namespace DriftwoodIsland {
 			// Dead people skip the genie effect. Their card is simply despawned.
 			if (!personAnimation.view.Model.IsDead()) {
 				effect = EffectsView.GenieEffect(canvas, personAnimation.view.rectTransform);
-				effect.Visibility = false;
+				if (effect != null) {
+					effect.Visibility = false;
+				}
 				if (personAnimation.view.gameObject.activeSelf) {
 					personAnimation.view.gameObject.SetActive(false);
 				}
