@@ -39,11 +39,14 @@ public class FacebookButton : UIBehaviour
     }
 
     /// <summary>
-    /// The connection's OnUpdate listener isn't removed here, so the connection keeps a reference
-    /// to this destroyed button.
+    /// Removes the listeners this button registered, including the connection's OnUpdate listener.
     /// </summary>
     protected override void OnDestroy()
     {
+        if (connection)
+        {
+            connection.OnUpdate.RemoveListener(OnUpdate);
+        }
         connection = null;
         Localization.OnUpdate.RemoveListener(OnUpdate);
         button.onClick.RemoveAllListeners();
