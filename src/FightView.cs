@@ -118,7 +118,7 @@ public class FightView : DialogView
 			AchievementManager.TriggerEvent(EventTrigger.FIGHT_WIN, fight.enemy.person.Id, 1f);
 			var winAudioObject = AudioController.Play("fight_win");
 			// The story is read only after the win sound finishes.
-			yield return new WaitForSeconds(winAudioObject.timeUntilEnd);
+			if (winAudioObject != null) yield return new WaitForSeconds(winAudioObject.timeUntilEnd);
 			fight.storyReader.Read(fight.win);
 			fight = null;
 			OnNavigation(gameObject);
@@ -211,7 +211,7 @@ public class FightView : DialogView
 				fight.SendEvent(escape: false, win: true);
 				AchievementManager.TriggerEvent(EventTrigger.FIGHT_WIN, fight.enemy.person.Id, 1f);
 				var winAudioObject = AudioController.Play("fight_win");
-				yield return new WaitForSeconds(winAudioObject.timeUntilEnd);
+				if (winAudioObject != null) yield return new WaitForSeconds(winAudioObject.timeUntilEnd);
 				fight.storyReader.Read(fight.win);
 				fight = null;
 				OnNavigation(gameObject);
