@@ -63,6 +63,7 @@ public class FrameAnimation : MonoBehaviour {
 			if (isLoopable) {
 				currentFrameIndex = currentFrameIndex % frames.Count;
 			} else if (currentFrameIndex >= frames.Count) {
+				currentFrameIndex = frames.Count - 1;
 				// Without looping, the last frame stays shown. anim is not cleared here, so Play
 				// does nothing until Stop is called.
 				yield break;
