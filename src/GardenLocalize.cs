@@ -16,6 +16,11 @@ public class GardenLocalize : UIBehaviour {
         UpdateTexts();
     }
 
+    protected override void OnDestroy() {
+        Localization.OnUpdate.RemoveListener(UpdateTexts);
+        base.OnDestroy();
+    }
+
     void UpdateTexts() {
         // An id of 0 or below leaves the text as authored. The format string takes the translation
         // as {0}.
