@@ -40,6 +40,7 @@ public class GoogleplayConnection : BaseConnection {
 
         // Keys are the game's internal achievement ids and values are the store ids; an
         // achievement without an entry here is never pushed.
+        if (storeIds.Count > 0) return;
         storeIds.Add("achievement_toolsmith_3", "CggI7fnB1mAQAhAn");
         storeIds.Add("achievement_chiseler_1", "CggI7fnB1mAQAhAK");
         storeIds.Add("achievement_chiseler_2", "CggI7fnB1mAQAhAL");
