@@ -104,6 +104,7 @@ public class HuntManager : MonoBehaviour {
 				// new story
 				DriftwoodIsland.Data.Story st = CreateStory(_data.Level, _data.Tier, _data.Enemy.Id, story.Location, story.People);
 				DriftwoodIsland.Data.Collection.AddStory(st.Id, st);
+				Save(_data);
 				Process();
 			}
 			else
@@ -796,19 +797,26 @@ public class HuntManager : MonoBehaviour {
 
 		List<DriftwoodIsland.Data.Slot> emptyAdjacents = new List<DriftwoodIsland.Data.Slot>();
 
-		// Keeps picking random unlocked, non-generated explore locations until one has a free slot
-		// within 150 units of it.
-		while(emptyAdjacents.Count < 1)
+		// Tries random unlocked, non-generated explore locations, each once, until one has a free
+		// slot within 150 units of it.
+		while(emptyAdjacents.Count < 1 && exploreLocations.Count > 0)
 		{
 			// select a parent to get a random explore object
 			int parentIndex = UnityEngine.Random.Range(0, exploreLocations.Count);
 			DriftwoodIsland.Data.Explore parent = exploreLocations[parentIndex];
+			exploreLocations.RemoveAt(parentIndex);
 
 			// get the slot of the parent
 			DriftwoodIsland.Data.Slot parentSlot = SlotExtension.GetSlotByOwnerId(parent);
 
 			// get the free slots around the parent
 			emptyAdjacents = SlotExtension.GetFreeSlotsAroundTarget(DriftwoodIsland.Data.Collection.CookBook.Map, parentSlot, 150f);
+		}
+
+		if(emptyAdjacents.Count < 1)
+		{
+			Log.log(this, "no free slot for the hunt");
+			return;
 		}
 
 		// randomize an adjacent slot
