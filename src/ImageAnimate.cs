@@ -78,7 +78,7 @@ public class ImageAnimate : UIBehaviour {
         this.callback = callback;
         // An inactive object cannot run a coroutine, so End runs at once and the callback fires
         // immediately.
-        if (gameObject.activeSelf) {
+        if (gameObject.activeInHierarchy) {
             coroutine = StartCoroutine(Animate());
             playing = true;
         } else {
