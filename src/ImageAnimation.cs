@@ -109,7 +109,7 @@ public class ImageAnimation : UIBehaviour {
 		// Set after Stop because Stop clears the callback.
 		this.callback = callback;
 
-		if (gameObject.activeSelf) {
+		if (gameObject.activeInHierarchy) {
 			coroutine = StartCoroutine(Animate());
 			playing = true;
 		}
