@@ -40,6 +40,10 @@ public class KongregateButton : UIBehaviour
 
 	protected override void OnDestroy()
 	{
+		if (connection)
+		{
+			connection.OnUpdate.RemoveListener(OnUpdate);
+		}
 		connection = null;
 		button.onClick.RemoveAllListeners();
 		Localization.OnUpdate.RemoveListener(OnUpdate);
