@@ -47,7 +47,7 @@ public class LiveEventSetting
     {
         get
         {
-            DateTime.TryParseExact(start, timeFormat, null, DateTimeStyles.AssumeUniversal, out startDate);
+            DateTime.TryParseExact(start, timeFormat, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out startDate);
             startDate = startDate.ToUniversalTime();
             return startDate;
         }
@@ -61,7 +61,7 @@ public class LiveEventSetting
     {
         get
         {
-            DateTime.TryParseExact(end, timeFormat, null, DateTimeStyles.AssumeUniversal, out endDate);
+            DateTime.TryParseExact(end, timeFormat, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out endDate);
             endDate = endDate.ToUniversalTime();
             return endDate;
         }
