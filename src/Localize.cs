@@ -23,6 +23,11 @@ public class Localize : UIBehaviour {
 		UpdateTexts();
 	}
 
+	protected override void OnDestroy() {
+		Localization.OnUpdate.RemoveListener(UpdateTexts);
+		base.OnDestroy();
+	}
+
     void UpdateTexts() {
         // An id of 0 or less leaves the authored text. With useFormat set, format must contain
         // {0}.
