@@ -18,14 +18,15 @@ namespace OblaVan.Animation
 		}
 
 		/// <summary>
-		/// Loading continues on the coroutine started here, which is owned by this object after its
-		/// Destroy call; Destroy takes effect at frame end.
+		/// Loading continues on the coroutine started here, which is owned by the Loader so it outlives
+		/// this object's Destroy call; Destroy takes effect at frame end.
 		/// </summary>
 		public void SkipAnimation()
         {
 			animatorAnimation.Stop();
 			Destroy(gameObject);
-			StartCoroutine(FindObjectOfType<Loader>().ContinueLoading());
+			Loader loader = FindObjectOfType<Loader>();
+			loader.StartCoroutine(loader.ContinueLoading());
         }
 
 		private IEnumerator DoSkip()
