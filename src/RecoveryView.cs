@@ -34,6 +34,11 @@ public class RecoveryView : DialogView {
         UpdateTexts();
     }
 
+    protected override void OnDestroy() {
+        Localization.OnUpdate.RemoveListener(UpdateTexts);
+        base.OnDestroy();
+    }
+
     private void UpdateTexts() {
         description.text = Localization.Get(descriptionId) + " " + Localization.Get(RECOVER_TEXT) + "\n\n" + Localization.Get(WARNING_TEXT);
     }
