@@ -41,8 +41,12 @@ public class SocialManager : MonoBehaviour
     {
         if (!activeConnections.ContainsKey(friendConnection))
         {
+            activeConnections.Add(friendConnection, null);
             Coroutine handle = StartCoroutine(LoadImageCoroutine(friendConnection));
-            activeConnections.Add(friendConnection, handle);
+            if (activeConnections.ContainsKey(friendConnection))
+            {
+                activeConnections[friendConnection] = handle;
+            }
         }
     }
 
