@@ -19,8 +19,11 @@ namespace UnityEngine.UI {
 				return;
 			}
 
-			// The sprite must not be null; its vertices, uv and triangles are read directly.
+			// With no sprite the image's own quad is kept; otherwise its vertices, uv and triangles are read directly.
 			var sprite = image.overrideSprite;
+			if (sprite == null) {
+				return;
+			}
 			var rect = image.rectTransform.rect;
 			var min = rect.min;
 			var max = rect.max;
