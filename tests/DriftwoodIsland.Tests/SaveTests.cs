@@ -228,11 +228,9 @@ public class SaveTests : IDisposable
 		Assert.Contains("last_ab_update_check_", File.ReadAllText(Path.Combine(data, "playerprefs.json")));
 	}
 
-	[Fact]
-	public void AStartWithATaggedCookbookAppliesTheAddendumOfItsTag()
+	/// <summary>A copy of the resources whose data.xml has the given tag, as a build for that tag ships it.</summary>
+	string ResourcesWithTag(string tag)
 	{
-		// A build whose data.xml has the tag "a": addendum/a (version 1, revision 2) sets the rush type and makes the
-		// palms' discovery 50 (40 in data.xml). The second start takes the cached cookbook.
 		string resources = Path.Combine(data, "Resources");
 		foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources"), "*", SearchOption.AllDirectories))
 		{
@@ -241,19 +239,46 @@ public class SaveTests : IDisposable
 			File.Copy(f, copy);
 		}
 		string xml = Path.Combine(resources, "cookbook", "data.xml");
-		File.WriteAllText(xml, File.ReadAllText(xml).Replace("<content version=\"1\" revision=\"1\">", "<content version=\"1\" revision=\"1\" tag=\"a\">"));
+		File.WriteAllText(xml, File.ReadAllText(xml).Replace("<content version=\"1\" revision=\"1\">", "<content version=\"1\" revision=\"1\" tag=\"" + tag + "\">"));
+		return resources;
+	}
+
+	void StartOn(GameProcess p, string resources)
+	{
+		p.LoadFromAssemblyName(new AssemblyName("Stubs")).GetType("UnityEngine.Engine").GetProperty("ResourcesPath").SetValue(null, resources);
+		p.Get("Player", "Scenes", "Start", data);
+		for (int i = 0; i < 60 && !p.IsReady; i++)
+			p.Get("Stubs", "UnityEngine.Engine", "Run", 1f);
+	}
+
+	[Fact]
+	public void AStartWithATaggedCookbookAppliesTheAddendumOfItsTag()
+	{
+		// A build whose data.xml has the tag "a": addendum/a (version 1, revision 2) sets the rush type and makes the
+		// palms' discovery 50 (40 in data.xml). The second start takes the cached cookbook.
+		string resources = ResourcesWithTag("a");
 		for (int start = 0; start < 2; start++)
 			using (GameProcess p = new GameProcess())
 			{
-				p.LoadFromAssemblyName(new AssemblyName("Stubs")).GetType("UnityEngine.Engine").GetProperty("ResourcesPath").SetValue(null, resources);
-				p.Get("Player", "Scenes", "Start", data);
-				for (int i = 0; i < 60 && !p.IsReady; i++)
-					p.Get("Stubs", "UnityEngine.Engine", "Run", 1f);
+				StartOn(p, resources);
 				dynamic cookbook = Static(p, "DriftwoodIsland.Data.Collection", "CookBook");
 				Assert.Equal("a 1 2 Full", cookbook.Tag + " " + cookbook.Version + " " + cookbook.Revision + " " + cookbook.VersionOverride.RushType);
 				Assert.Equal(50f, (float)Obj(p, "explore_palms").Discover.Amount.Max);
 			}
 		Assert.True(File.Exists(Path.Combine(data, "cache", "ab_a.bytes")));
+	}
+
+	[Fact]
+	public void AStartWithATagThatHasNoAddendumYetLoadsTheGame()
+	{
+		// A build whose data.xml has the tag "b": no addendum/b is bundled and none was downloaded yet.
+		string resources = ResourcesWithTag("b");
+		using (GameProcess p = new GameProcess())
+		{
+			StartOn(p, resources);
+			Assert.True(p.IsReady);
+			Assert.Equal("b", ((dynamic)Static(p, "DriftwoodIsland.Data.Collection", "CookBook")).Tag);
+		}
 	}
 
 	[Fact]
