@@ -128,15 +128,15 @@ public class HuntManager : MonoBehaviour {
 		// completed hunt still reports its last tier.
 		_data.Tier++;
 
-		if(_data.Tier < 1)
+		if(_data.Tier < HuntData.MIN_TIER)
 		{
-			_data.Tier = 1;
+			_data.Tier = HuntData.MIN_TIER;
 		}
 
-		if(_data.Tier > 3)
+		if(_data.Tier > HuntData.MAX_TIER)
 		{
 			_data.IsComplete = true;
-			_data.Tier = 3;
+			_data.Tier = HuntData.MAX_TIER;
 
 			// increase the kill count of the defeated enemy
 			while(_data.KillCount.Count-1 < _settings.Enemies.Count)
@@ -154,7 +154,7 @@ public class HuntManager : MonoBehaviour {
 	{
 		_data.IsComplete = false;
 		_data.Level += amount;
-		_data.Tier = 1;
+		_data.Tier = HuntData.MIN_TIER;
 		_data.Enemy = _settings.RandomEnemy(_data.Level);
 	}
 
@@ -163,12 +163,12 @@ public class HuntManager : MonoBehaviour {
 		_data.IsComplete = false;
 		_data.Level -= amount;
 
-		if(_data.Level < 1)
+		if(_data.Level < HuntData.MIN_LEVEL)
 		{
-			_data.Level = 1;
+			_data.Level = HuntData.MIN_LEVEL;
 		}
 
-		_data.Tier = 1;
+		_data.Tier = HuntData.MIN_TIER;
 		_data.Enemy = _settings.RandomEnemy(_data.Level);
 	}
 
@@ -938,7 +938,7 @@ public class HuntManager : MonoBehaviour {
 
 			Log.log(this, "data: {0}",model.Level);
 			
-			model.Tier = 1;
+			model.Tier = HuntData.MIN_TIER;
 
 			while(model.KillCount.Count < _settings.Enemies.Count)
 			{
