@@ -970,11 +970,11 @@ public class PlayfabConnection : BaseConnection
 
                 if(_connectededWithFB)
                 {
-                    RecoveryView.instance.descriptionId = 333;
+                    RecoveryView.instance.descriptionId = RecoveryView.FOUND_FB_GAME;
                 }
                 else
                 {
-                    RecoveryView.instance.descriptionId = 334;
+                    RecoveryView.instance.descriptionId = RecoveryView.FOUND_DEVICE_GAME;
                 }
 
                 RecoveryView.instance.Show();
