@@ -263,9 +263,9 @@ namespace DriftwoodIsland {
                     if (visibiltyPassed && creationPassed) {
                         // The view gets an extra Refresh here through Add(U), so a newly listed
                         // view shows current data.
-                        Add(view as U);
+                        Add(view);
                     } else {
-                        Remove(view as U);
+                        Remove(view);
                     }
                 }
                 // Removal runs after the visibility pass, so a model that fails creation is first
