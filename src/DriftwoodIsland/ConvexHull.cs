@@ -27,7 +27,7 @@ namespace DriftwoodIsland
                 return null;
             }
             // Sorts the caller's list in place, so the caller's order changes.
-            P.Sort((Comparison<Vector3>)((a, b) =>
+            P.Sort((a, b) =>
             {
                 if (a.x == b.x)
                 {
@@ -35,7 +35,7 @@ namespace DriftwoodIsland
                 }
                 // Equal x values are sent to the y comparison, so ties never reach this line.
                 return a.x > b.x ? 1 : -1;
-            }));
+            });
 
             //  将顶点x升序排列，相同的比较y的大小
             
