@@ -342,13 +342,13 @@ namespace DriftwoodIsland.Data
             
             List<string> availableOptions = new List<string>(new string[] {"explore", "forage", "build", "consume", "person", "resource", "part", "food", "key", "tool", "hat", "buff", "want", "story", "shopItem", "labor", "mech", "override"});
 
-			XmlReader recipe_reader = (XmlReader)CreateXMLReader(addendumXml);
+			XmlReader recipe_reader = CreateXMLReader(addendumXml);
 
 			while ( recipe_reader.Read() )
             {
                 while ( recipe_reader.NodeType == XmlNodeType.Element && availableOptions.IndexOf(recipe_reader.Name) > -1)
                 {
-					XmlReader subTree = ((XmlReader)recipe_reader.ReadSubtree ());
+					XmlReader subTree = recipe_reader.ReadSubtree ();
 					Recipe recipe = CreateRecipe (subTree);
                     subTree.Close();
 
@@ -482,7 +482,7 @@ namespace DriftwoodIsland.Data
             Collection.CookBook.Tag = version.Tag;
 
             XmlReader dataReader = null;
-			dataReader = (XmlReader)CreateXMLReader (dataXml);
+			dataReader = CreateXMLReader (dataXml);
 
             List<string> availableOptions = new List<string>(new string[] {"explore", "forage", "build", "consume", "person", "resource", "part", "food", "key", "tool", "hat", "buff", "want", "story", "shopItem", "labor", "mech"});
 
@@ -500,7 +500,7 @@ namespace DriftwoodIsland.Data
                     // here without an extra Read that would skip one of them.
                     while ( dataReader.NodeType == XmlNodeType.Element && availableOptions.IndexOf(dataReader.Name) > -1)
                     {
-						XmlReader subTree = ((XmlReader)dataReader.ReadSubtree ());
+						XmlReader subTree = dataReader.ReadSubtree ();
 						Recipe recipe = CreateRecipe (subTree);
                         subTree.Close();
 
@@ -535,7 +535,7 @@ namespace DriftwoodIsland.Data
 
             if (!string.IsNullOrEmpty(campXml))
             {
-                dataReader = (XmlReader) CreateXMLReader(campXml);
+                dataReader = CreateXMLReader(campXml);
 
                 Collection.CookBook.Camp.TileWidth = 32;
                 Collection.CookBook.Camp.TileHeight = 32;
@@ -2443,7 +2443,7 @@ namespace DriftwoodIsland.Data
 							buff.Modifiers = new List<Modifier>();
 						}
 						DriftwoodIsland.Data.SkillModifier skills = 
-							(DriftwoodIsland.Data.SkillModifier) CreateSkillModifier (reader.ReadSubtree ());
+							CreateSkillModifier (reader.ReadSubtree ());
 						buff.Modifiers.Add (skills as Modifier);
 						break;
 					case "energyModifier":
@@ -2452,7 +2452,7 @@ namespace DriftwoodIsland.Data
 							buff.Modifiers = new List<Modifier>();
 						}
 						EnergyModifier energy = 
-							(DriftwoodIsland.Data.EnergyModifier) CreateEnergyModifier (reader.ReadSubtree ());
+							CreateEnergyModifier (reader.ReadSubtree ());
 						buff.Modifiers.Add (energy as Modifier);
 						break;
 					}
