@@ -85,7 +85,7 @@ namespace DriftwoodIsland
 
 				if (view == stackablePotions)
 				{
-					return (int)100;
+					return 100;
 				}
 				else
 				{
@@ -99,7 +99,7 @@ namespace DriftwoodIsland
 					if (isGenerated)
 					{
 						bool isTemporal = item.Generated == "pearl"; 
-						return isTemporal ? (int)4 : (int)5;
+						return isTemporal ? 4 : 5;
 					}
 					else // is not generated
 					{
