@@ -122,8 +122,8 @@ namespace DriftwoodIsland
       leftText.text = Mathf.RoundToInt(Mathf.Min(part.Max, part.Item.Amount.Current)).ToString();
       rightText.text = string.Format("/{0}", Mathf.RoundToInt(part.Max).ToString());
       // Approximately is used so float error at a full bar still selects the full colour.
-      leftText.color = (Color)FontManager.Data.GetShaderColor(Mathf.Approximately(bar.fillAmount, 1) ? fullColor : missingColor);
-      rightText.color = (Color)FontManager.Data.GetShaderColor(fullColor);
+      leftText.color = FontManager.Data.GetShaderColor(Mathf.Approximately(bar.fillAmount, 1) ? fullColor : missingColor);
+      rightText.color = FontManager.Data.GetShaderColor(fullColor);
 
       hasParts = true;
     }
