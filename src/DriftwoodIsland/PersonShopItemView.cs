@@ -40,7 +40,7 @@ namespace DriftwoodIsland
 		{
 			base.Init();
 			// Unity null check, so a destroyed view also counts as missing.
-			if ((Object)characterView == (Object)null)
+			if (characterView == null)
 			{
 				characterView = PoolManager.Pools["views"].Spawn("CharacterView", characterContainer.transform).GetComponent<CharacterView>();
 				characterView.transform.localScale = Vector3.one;
@@ -51,7 +51,7 @@ namespace DriftwoodIsland
 		public override void Refresh()
 		{
 			base.Refresh();
-			if ((Object)characterView == (Object)null)
+			if (characterView == null)
 			{
 				Init();
 			}
@@ -89,7 +89,7 @@ namespace DriftwoodIsland
 
 		public override void Clear()
 		{
-			if ((Object)characterView != (Object)null)
+			if (characterView != null)
 			{
 				PoolManager.Pools["views"].Despawn(characterView.transform);
 				// Re-initialised after despawn so the next item to spawn it starts from a fresh
