@@ -346,7 +346,7 @@ namespace DriftwoodIsland
 			Person person = currentModel.Assignment.People[0];
 			if (person != null && containerTransform.gameObject.activeInHierarchy)
 			{
-				if ((UnityEngine.Object)characterView == null)
+				if (characterView == null)
 				{
 					characterView = PoolManager.Pools["views"].Spawn("CharacterView", characterContainer.transform).GetComponent<CharacterView>();
 					characterView.transform.localScale = Vector2.one;
@@ -365,12 +365,12 @@ namespace DriftwoodIsland
 				personName.text = $"{str}\\n<font=\"title_10\"><size=10><color=#7C1B34FF>{str2}</color></size></font>";
 				energyView.Energy = person.Energy;
 				skillListView.Person = person;
-				if ((UnityEngine.Object)characterView != (UnityEngine.Object)null)
+				if (characterView != null)
 				{
 					characterView.Person = person;
 				}
 			}
-			else if ((UnityEngine.Object)characterView != (UnityEngine.Object)null)
+			else if (characterView != null)
 			{
 				PoolManager.Pools["views"].Despawn(characterView.transform);
 				characterView.Clear();
