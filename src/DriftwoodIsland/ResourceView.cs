@@ -84,7 +84,7 @@ namespace DriftwoodIsland
       bar.anchorMax = new Vector2(statAnimator.Progress, bar.anchorMax.y);
 
       // The text switches to the full colour once progress reaches 1.
-      statText.color = (Color)FontManager.Data.GetShaderColor(statAnimator.Progress >= 1f ? textColorFull : textColor);
+      statText.color = FontManager.Data.GetShaderColor(statAnimator.Progress >= 1f ? textColorFull : textColor);
     }
   }
 
