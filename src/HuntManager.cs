@@ -555,18 +555,18 @@ public class HuntManager : MonoBehaviour {
 				case HuntRewardType.Pearl:
 				Log.log(this, "creating pearl text");
 				t = Localization.Get(676);
-				d = $"{DriftwoodIsland.DisplayUtil.ToString((float)reward.Amount, 0f, true, false, false)}x {t}";
+				d = $"{DriftwoodIsland.DisplayUtil.ToString(reward.Amount, 0f, true, false, false)}x {t}";
 				break;
 				case HuntRewardType.Potion: 
 				Log.log(this, "creating potion text");
 				t = Localization.Get(154);
-				d = $"{DriftwoodIsland.DisplayUtil.ToString((float)reward.Amount, 0f, true, false, false)}x {t}";
+				d = $"{DriftwoodIsland.DisplayUtil.ToString(reward.Amount, 0f, true, false, false)}x {t}";
 				break;
 				case HuntRewardType.Part: 
 				Log.log(this, "creating the part text");
 				itemObject = DriftwoodIsland.Data.Collection.GetObject<DriftwoodIsland.Data.Item>(reward.Id);
                 t = Localization.Get(itemObject.DescriptionInfo.TitleId);
-				d = $"{DriftwoodIsland.DisplayUtil.ToString((float)reward.Amount, 0f, true, false, false)}x {t}";
+				d = $"{DriftwoodIsland.DisplayUtil.ToString(reward.Amount, 0f, true, false, false)}x {t}";
 				break;
 				default: 
 				Log.log(this, "creating the rest text");
@@ -574,7 +574,7 @@ public class HuntManager : MonoBehaviour {
                 t = Localization.Get(itemObject.DescriptionInfo.TitleId);
 				// Items in the default case are formatted with the last display flag set and
 				// without the "x" multiplier that pearls, potions and parts use.
-				d = $"{DriftwoodIsland.DisplayUtil.ToString((float)reward.Amount, 0f, true, false, true)} {t}";
+				d = $"{DriftwoodIsland.DisplayUtil.ToString(reward.Amount, 0f, true, false, true)} {t}";
 				break;
 			}
 
