@@ -40,7 +40,7 @@ public class ImageAnimation : UIBehaviour {
 
 		// Values outside 1..60 are clamped. 0 becomes 1, one frame per second; 120 becomes 60.
 		fps = Mathf.Clamp(value, 1, 60);
-		wait = new WaitForSeconds(1f / (float)fps);
+		wait = new WaitForSeconds(1f / fps);
 	} }
 
 	int fps = 20;
