@@ -88,7 +88,7 @@ public struct GameDataInfo
 
     public static string Serialize(GameDataInfo data)
     {
-       return data.gameData as string;
+       return data.gameData;
     }
 
     public static GameDataInfo Deserialize(string json)
