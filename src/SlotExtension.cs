@@ -35,7 +35,7 @@ public static class SlotExtension
     public static bool HasSlot(this IBindable bindable)
     {
         // locate the slot
-        Slot slot = (bindable as IBindable).GetSlotBySlotId();
+        Slot slot = bindable.GetSlotBySlotId();
 
         // IsOwner returns false when no slot is found by the stored id.
         return slot.IsOwner(bindable);
