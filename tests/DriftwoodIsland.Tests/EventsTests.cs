@@ -6,7 +6,7 @@ using System.Linq;
 using System.Reflection;
 using Xunit;
 
-// Live events, achievements, daily and ad rewards (J35-J41), from the start through the player's commands.
+// Live events, achievements, daily and ad rewards, from the start through the player's commands.
 public class EventsTests : IDisposable
 {
 	const string Game = "DriftwoodIsland";
