@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Threading;
 using Xunit;
 
-// The shop, billing and value packs (J28-J34) through the player's commands on the game that the start builds. The
+// The shop, billing and value packs through the player's commands on the game that the start builds. The
 // store stand-in declines every purchase; only StandInStore.ApprovePurchase, called here, approves one.
 public class ShopTests : IDisposable
 {
