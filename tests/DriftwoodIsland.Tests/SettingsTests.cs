@@ -5,7 +5,7 @@ using System.Text;
 using System.Threading;
 using Xunit;
 
-// Settings, language and social sign-ins (J44-J49): the settings dialog, its sign-in buttons and the language dialog
+// Settings, language and social sign-ins: the settings dialog, its sign-in buttons and the language dialog
 // that the game scene holds, driven by the player's commands.
 public class SettingsTests : IDisposable
 {
