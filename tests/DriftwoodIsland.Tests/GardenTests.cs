@@ -5,8 +5,8 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The garden mini-game (J24), the winter garden of a story (J25), card packs (J26) and survivors unlocked with
-// essence (J27), played with the player's commands on the objects that the start creates.
+// The garden mini-game, the winter garden of a story, card packs and survivors unlocked with
+// essence, played with the player's commands on the objects that the start creates.
 public class GardenTests : IDisposable
 {
 	const string Bear = "Game/shopView/personCategory/essenceContainer/essence_shop_item_bear_";
