@@ -481,8 +481,7 @@ namespace DriftwoodIsland.Data
             Collection.CookBook.Revision = version.Revision;
             Collection.CookBook.Tag = version.Tag;
 
-            XmlReader dataReader = null;
-			dataReader = CreateXMLReader (dataXml);
+            XmlReader dataReader = CreateXMLReader (dataXml);
 
             List<string> availableOptions = new List<string>(new string[] {"explore", "forage", "build", "consume", "person", "resource", "part", "food", "key", "tool", "hat", "buff", "want", "story", "shopItem", "labor", "mech"});
 
@@ -3079,8 +3078,7 @@ namespace DriftwoodIsland.Data
 		/// </summary>
 		public Item FindItem(string id)
 		{
-			Item reference = null;
-			reference = Collection.GetObject<Item>(id);
+			Item reference = Collection.GetObject<Item>(id);
 			if(reference == null)
 			{
 				Create (id, Collection.CookBook.Recipes);
