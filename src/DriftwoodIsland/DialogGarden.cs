@@ -264,8 +264,7 @@ namespace DriftwoodIsland
 
 		void OnStory(string storyId)
 		{
-			Forage f = null;
-			f = Collection.GetObject<Forage>("forage_tinker_garden");
+			Forage f = Collection.GetObject<Forage>("forage_tinker_garden");
 
 			Commands.CreateStory(storyId, f, null, 1.0f);
 		}
