@@ -247,8 +247,7 @@ namespace DriftwoodIsland {
     }
 
     void OnStory(string storyId) {
-      Forage forage = null;
-      forage = Collection.GetObject<Forage>("forage_tinker_garden");
+      Forage forage = Collection.GetObject<Forage>("forage_tinker_garden");
       Commands.CreateStory(storyId, forage, null, 1f);
     }
 
