@@ -101,14 +101,14 @@ namespace DriftwoodIsland
             dialHiddenDistance = -10f;
             durationDialShow = 0.75f;
             durationDialHide = 0.75f;
-            List<BuildCategory> list = new List<BuildCategory>
+            List<BuildCategory> buildingCategories = new List<BuildCategory>
         {
             BuildCategory.Potion,
             BuildCategory.Building,
             BuildCategory.Pearl,
             BuildCategory.Worker
         };
-            List<BuildCategory> list2 = new List<BuildCategory>
+            List<BuildCategory> itemCategories = new List<BuildCategory>
         {
             BuildCategory.Money,
             BuildCategory.Water,
@@ -117,35 +117,35 @@ namespace DriftwoodIsland
             BuildCategory.Teleport,
             BuildCategory.Rain
         };
-            List<BuildCategory> item = new List<BuildCategory>
+            List<BuildCategory> huntCategories = new List<BuildCategory>
         {
             BuildCategory.Trap,
             BuildCategory.Bait,
             BuildCategory.Collection
         };
-            order.Add(buildingsCategory, list);
-            order.Add(itemsCategory, list2);
-            order.Add(huntCategory, item);
-            foreach (KeyValuePair<BuildCategoryView, List<BuildCategory>> item2 in order)
+            order.Add(buildingsCategory, buildingCategories);
+            order.Add(itemsCategory, itemCategories);
+            order.Add(huntCategory, huntCategories);
+            foreach (KeyValuePair<BuildCategoryView, List<BuildCategory>> tab in order)
             {
-                int count = item2.Value.Count;
+                int count = tab.Value.Count;
                 for (int i = 0; i < count; i++)
                 {
-                    BuildCategory key = item2.Value[i];
+                    BuildCategory key = tab.Value[i];
                     // This also throws if the same category is listed under two tabs. Each
                     // category must belong to exactly one tab.
-                    categoryToCategoryView.Add(key, item2.Key);
+                    categoryToCategoryView.Add(key, tab.Key);
                     // Every category gets a separator except the last one in its tab. A separator
                     // is only shown between two categories, so the final category never needs one.
                     // Example: the hunt tab has three categories and so gets two separators.
                     if (i < count - 1)
                     {
-                        BuildCategory key2 = item2.Value[i];
+                        BuildCategory key2 = tab.Value[i];
                         // Separators are spawned once, as children of the tab's content, and start
                         // hidden. ProcessViews hides all of them and then re-shows only the ones
                         // needed on each pass. Because separators.Add throws on a duplicate key,
                         // each category may appear in only one tab list.
-                        RectTransform component = PoolManager.Pools["views"].Spawn("Separator", item2.Key.Content.transform).GetComponent<RectTransform>();
+                        RectTransform component = PoolManager.Pools["views"].Spawn("Separator", tab.Key.Content.transform).GetComponent<RectTransform>();
                         component.gameObject.SetActive(false);
                         separators.Add(key2, component);
                     }
@@ -320,8 +320,8 @@ namespace DriftwoodIsland
             {
                 return;
             }
-            List<Build> list = new List<Build>();
-            List<Build> list2 = new List<Build>();
+            List<Build> pearlBuilds = new List<Build>();
+            List<Build> potionBuilds = new List<Build>();
             foreach (Build model in models)
             {
                 // Every model with a Generated value other than "pearl" is counted as a potion
@@ -331,11 +331,11 @@ namespace DriftwoodIsland
                 {
                     if (model.Generated == "pearl")
                     {
-                        list.Add(model);
+                        pearlBuilds.Add(model);
                     }
                     else
                     {
-                        list2.Add(model);
+                        potionBuilds.Add(model);
                     }
                 }
             }
@@ -343,16 +343,16 @@ namespace DriftwoodIsland
             // PearlLevel goes up once for every recipe made and stops at 100. Example: with 1
             // pearl present and PearlLevel at 99, only one more is made, at level 100.
             int num = 3;
-            if (DriftwoodIsland.Data.Collection.GameData.World.UsePearls && num > list.Count)
+            if (DriftwoodIsland.Data.Collection.GameData.World.UsePearls && num > pearlBuilds.Count)
             {
-                int num2 = num - list.Count;
+                int num2 = num - pearlBuilds.Count;
                 while (num2-- > 0 && DriftwoodIsland.Data.Collection.GameData.World.PearlLevel < 100)
                 {
                     DriftwoodIsland.Data.Collection.GameData.World.PearlLevel++;
                     BuffHelper.GeneratePearlBuilding(DriftwoodIsland.Data.Collection.GameData.World.PearlLevel);
                 }
             }
-            List<BuffHelper.HealType> list3 = new List<BuffHelper.HealType>
+            List<BuffHelper.HealType> healTypes = new List<BuffHelper.HealType>
         {
             BuffHelper.HealType.Potion,
             BuffHelper.HealType.PotionThree,
@@ -360,9 +360,9 @@ namespace DriftwoodIsland
         };
             if (DriftwoodIsland.Data.Collection.GameData.World.UseHeal)
             {
-                foreach (BuffHelper.HealType type in list3)
+                foreach (BuffHelper.HealType type in healTypes)
                 {
-                    Build build = list2.Find((Build obj) => obj.Generated == type.ToString());
+                    Build build = potionBuilds.Find((Build obj) => obj.Generated == type.ToString());
                     if (build == null)
                     {
                         BuffHelper.GeneratePotionBuilding(type);
