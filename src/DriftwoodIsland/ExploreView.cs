@@ -215,7 +215,7 @@ namespace DriftwoodIsland
                 garden = null;
             }
             
-            Sprite tmp = this.image.overrideSprite;
+            Sprite overlay = this.image.overrideSprite;
 
             if (hasEnemy)
             {
@@ -259,32 +259,32 @@ namespace DriftwoodIsland
                 }
                 // The icon is chosen from scratch each time, so the sprite from the last refresh
                 // has no effect here.
-                tmp = null;
+                overlay = null;
 
                 // Later checks win: completed overrides search, which overrides discover; with
                 // none set, no override sprite is shown.
-                if (hasDiscover && tmp != this.discover)
+                if (hasDiscover && overlay != this.discover)
                 {
-                    tmp = this.discover;
+                    overlay = this.discover;
                 }
-                if (hasSearch && tmp != this.search)
+                if (hasSearch && overlay != this.search)
                 {
-                    tmp = this.search;
+                    overlay = this.search;
                 }
-                else if (!hasSearch && tmp == this.search)
+                else if (!hasSearch && overlay == this.search)
                 {
-                    tmp = null;
+                    overlay = null;
                 }
-                if (hasCompleted && tmp != this.completed)
+                if (hasCompleted && overlay != this.completed)
                 {
-                    tmp = this.completed;
+                    overlay = this.completed;
                 }
-                else if (!hasCompleted && tmp == this.completed)
+                else if (!hasCompleted && overlay == this.completed)
                 {
-                    tmp = null;
+                    overlay = null;
                 }
             }
-            this.image.overrideSprite = tmp;
+            this.image.overrideSprite = overlay;
 
             if (model.IsOccupied())
             {
