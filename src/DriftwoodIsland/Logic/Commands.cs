@@ -792,12 +792,12 @@ namespace DriftwoodIsland.Logic
         {
             Recipe recipe = null;
             Collection.CookBook.Recipes.TryGetValue(storyId, out recipe);
-            Base tmp = Collection.Factory.Create(recipe);
-            if(tmp == null)
+            Base created = Collection.Factory.Create(recipe);
+            if(created == null)
             {
                 return;
             }
-            Story story = tmp as Story;
+            Story story = created as Story;
             story.Progress = progress;
             story.Location = location;
             story.People = people;
