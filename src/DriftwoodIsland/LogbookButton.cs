@@ -41,13 +41,13 @@ namespace DriftwoodIsland {
       }
       set {
         data = value;
-        string data2 = data.text;
+        string label = data.text;
 
         // Type is a flag set, so order matters: End wins over Fight, then Escape, then an
         // unaffordable Cost.
         if ((data.type & ChoiceType.End) != ChoiceType.None) {
           buttonImage.overrideSprite = spriteClose;
-          data2 = "<i><b><sprite name=icons_exit_log></b></i><space=5>" + data2;
+          label = "<i><b><sprite name=icons_exit_log></b></i><space=5>" + label;
         } else if ((data.type & ChoiceType.Fight) != ChoiceType.None) {
           buttonImage.overrideSprite = spriteFight;
         } else if ((data.type & ChoiceType.Escape) != ChoiceType.None) {
@@ -61,11 +61,11 @@ namespace DriftwoodIsland {
         // Price tags are added for every Cost choice, affordable or not.
         if ((data.type & ChoiceType.Cost) != 0) {
           foreach (ShopManager.PriceTag tag in ShopManager.instance.GetPriceTags(data.costGain)) {
-            data2 += string.Format(" {0}", DisplayUtil.ToString(tag, true, true, false));
+            label += string.Format(" {0}", DisplayUtil.ToString(tag, true, true, false));
           }
         }
 
-        textField.text = data2;
+        textField.text = label;
         // Rebuilds now so the button fits the new text in this frame.
         LayoutRebuilder.ForceRebuildLayoutImmediate(transform as RectTransform);
       }
