@@ -360,9 +360,9 @@ namespace DriftwoodIsland
 				}
 				// Localized text is used when an id is above zero; otherwise the raw string is
 				// shown.
-				string str = (person.DescriptionInfo.TitleId > 0) ? Localization.Get(person.DescriptionInfo.TitleId) : person.DescriptionInfo.Title;
-				string str2 = (person.DescriptionInfo.DescriptionId > 0) ? Localization.Get(person.DescriptionInfo.DescriptionId) : person.DescriptionInfo.Description;
-				personName.text = $"{str}\\n<font=\"title_10\"><size=10><color=#7C1B34FF>{str2}</color></size></font>";
+				string title = (person.DescriptionInfo.TitleId > 0) ? Localization.Get(person.DescriptionInfo.TitleId) : person.DescriptionInfo.Title;
+				string description = (person.DescriptionInfo.DescriptionId > 0) ? Localization.Get(person.DescriptionInfo.DescriptionId) : person.DescriptionInfo.Description;
+				personName.text = $"{title}\\n<font=\"title_10\"><size=10><color=#7C1B34FF>{description}</color></size></font>";
 				energyView.Energy = person.Energy;
 				skillListView.Person = person;
 				if (characterView != null)
