@@ -61,12 +61,12 @@ public class KongregateButton : UIBehaviour
 	}
 
 	/// <summary>
-	/// Every update, the 25 gem reward is granted once per save, guarded by the world flag, whether
-	/// or not the player has logged in.
+	/// Once the player has logged in, the 25 gem reward is granted once per save, guarded by the
+	/// world flag.
 	/// </summary>
 	private void OnUpdate()
 	{
-		if (!Collection.GameData.World.HasKongregateReward)
+		if (connection != null && connection.IsLoggedIn && !Collection.GameData.World.HasKongregateReward)
 		{
 			Collection.GameData.World.HasKongregateReward = true;
 
@@ -87,8 +87,8 @@ public class KongregateButton : UIBehaviour
 			ToastView.AddToastMessage(string.Format(Localization.Get(212), 25), 2.5f);
 		}
 
-		// The reward badge is hidden right after the first update.
-		reward.gameObject.SetActive(false);
+		// The reward badge shows until the reward is granted.
+		reward.gameObject.SetActive(!Collection.GameData.World.HasKongregateReward);
 
 	}
 

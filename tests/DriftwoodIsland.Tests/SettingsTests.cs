@@ -224,8 +224,17 @@ public class SettingsTests : IDisposable
 	{
 		using (GameProcess p = Start(data))
 		{
+			// Not logged in (the connection disabled): no reward yet, and its badge shows.
+			p.Find("SocialManager").GetComponent(p.LoadFromAssemblyName(new AssemblyName("DriftwoodIsland")).GetType("KongregateConnection")).isEnabled = false;
+			p.Run("click SettingsButton/button", "wait 1");
+			Assert.Contains("\"50\"", p.Run("tree " + Gems));
+			Assert.True(p.Find(Settings + "/KongregateButton/reward").activeSelf);
+		}
+		using (GameProcess p = Start(data))
+		{
 			p.Run("click SettingsButton/button", "wait 1");
 			Assert.Contains("\"75\"", p.Run("tree " + Gems));
+			Assert.False(p.Find(Settings + "/KongregateButton/reward").activeSelf);
 		}
 		using (GameProcess p = Start(data))
 		{
