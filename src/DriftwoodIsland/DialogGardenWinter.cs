@@ -118,9 +118,9 @@ namespace DriftwoodIsland {
         game.OnLevelCompleted.AddListener(OnLevelCompleted);
         game.OnCharactersUnlock.AddListener(OnEssenceUnlock);
 
-        string jsonSave = storyGarden != null ? storyGarden.Start() : null;
+        // With no story garden, free play loads the progress that it saved under "winter".
+        string jsonSave = storyGarden != null ? storyGarden.Start() : Collection.LoadGardenData("winter");
 
-        // With no story garden the JSON is null.
         GardenSaveGame save = GardenSaveGame.FromJson(jsonSave);
 
         // An empty group id is normalised to null so it compares equal to a null GroupId below.
@@ -129,9 +129,8 @@ namespace DriftwoodIsland {
         }
 
         GardenSettings localSettings = GardenSettings.ParseJson(GlobalSettings.GetString("gardenWinterSettings", null));
-        // A save from a different group is dropped and the game starts fresh. This dereferences
-        // storyGarden whenever a save exists.
-        if (save != null && save.groupId != storyGarden.GroupId) {
+        // A save from a different group is dropped and the game starts fresh.
+        if (save != null && save.groupId != (storyGarden != null ? storyGarden.GroupId : null)) {
           save = null;
         }
 

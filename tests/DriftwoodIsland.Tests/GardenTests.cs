@@ -183,6 +183,19 @@ public class GardenTests : IDisposable
 		}
 	}
 
+	[Fact]
+	public void WinterGardenInFreePlayGoesOnFromItsSavedProgress()
+	{
+		using (GameProcess p = Boot())
+		{
+			p.Run("call DialogGardenWinter DialogGardenWinter.Show", "wait 2");
+			p.Run("click " + Winter(p) + "/plot0", "click " + Winter(p) + "/plot1");
+			string status = Status(p, Winter(p));
+			p.Run("click " + Winter(p) + "/close", "wait 2", "call DialogGardenWinter DialogGardenWinter.Show", "wait 2");
+			Assert.Equal(status, Status(p, Winter(p)));
+		}
+	}
+
 	/// <summary>Boots and skips a new game's tutorial, which keeps the garden, the shop and the survivors' unlocks shut.</summary>
 	GameProcess Boot()
 	{
