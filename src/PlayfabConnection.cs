@@ -749,6 +749,10 @@ public class PlayfabConnection : BaseConnection
 
         _isBusy = true;
 
+        // The record as it was, put back when this save is not written, so the slot index and the
+        // used count move on only with a written slot.
+        GameStateInfo previousInfo = currentInfo;
+
         // Save slots rotate through saveGame0..saveGame4; with current at 4 the next save goes to
         // (4 + 1) % 5 = 0, overwriting the oldest slot.
         currentInfo.current = (currentInfo.current + 1) % MAX_NUM_OF_SAVE_GAMES;
@@ -783,6 +787,7 @@ public class PlayfabConnection : BaseConnection
         if(saveGameData.gameData.Length > 99900)
         {
 			Debug.LogWarningFormat("Over the limit. Will not save : {0}", saveGameData.gameData.Length);
+            currentInfo = previousInfo;
             _isBusy = false;
             return;
         }
@@ -796,6 +801,7 @@ public class PlayfabConnection : BaseConnection
         if(string.IsNullOrEmpty(updateData) || string.IsNullOrEmpty(updateInfo) || string.IsNullOrEmpty(saveKeyName) || string.IsNullOrEmpty(infoKey))
         {
             Debug.LogWarningFormat("Something went wrong with preparing data to be sent!");
+            currentInfo = previousInfo;
             _isBusy = false;
             return;
         }
@@ -818,14 +824,16 @@ public class PlayfabConnection : BaseConnection
                 onSave.Invoke(saveGameData);
             }, error =>
             {
-                // On failure only the busy flag is cleared; CanSave is unchanged, so a later call
-                // may retry.
+                // On failure the record is put back and the busy flag is cleared; CanSave is
+                // unchanged, so a later call may retry.
+                currentInfo = previousInfo;
                 _isBusy = false;
             });
         }
         catch (Exception ex)
         {
             Fabric.Crashlytics.Crashlytics.RecordCustomException("PlayfabConnectionException.SaveGame", ex.Message, ex.StackTrace);
+            currentInfo = previousInfo;
             _isBusy = false;
         }
     }
@@ -863,10 +871,12 @@ public class PlayfabConnection : BaseConnection
 
         PlayFabClientAPI.GetUserData(request, result =>
         {
+            // The load is over even when the slot holds no record.
+            _isBusy = false;
             foreach (KeyValuePair<string, UserDataRecord> record in result.Data)
             {
                 // Only the record for the current slot is used, so an empty or missing slot loads
-                // nothing and the busy flag stays set.
+                // nothing.
                 if (record.Key == CurrentSaveKey())
                 {
                     GameDataInfo gameDataInfo = GameDataInfo.Deserialize(record.Value.Value);

@@ -139,6 +139,24 @@ public class SaveTests : IDisposable
 	}
 
 	[Fact]
+	public void CloudSaveOverTheSizeLimitIsSkippedAndTheNextSaveTakesItsSlot()
+	{
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			SaveAsync(p);
+			string noise = string.Concat(Enumerable.Range(0, 10000).Select(i => Guid.NewGuid().ToString("N")));
+			p.Get("DriftwoodIsland", "DriftwoodIsland.Data.Collection", "SaveGardenData", "big", noise);
+			p.Run("wait 1800");
+			SaveAsync(p);
+			Assert.Equal(new[] { "info", "saveGame1" }, UserData().Keys.OrderBy(k => k));
+			p.Get("DriftwoodIsland", "DriftwoodIsland.Data.Collection", "SaveGardenData", "big", "small");
+			SaveAsync(p);
+			Assert.Contains("\"current\":\"2\",\"used\":\"2\"", UserData()["info"]);
+			Assert.True(UserData().ContainsKey("saveGame2"));
+		}
+	}
+
+	[Fact]
 	public void CloudSlotsWrapAtFiveAndDropOldSlotsAndTheRecoverRecord()
 	{
 		WriteUserData(new Dictionary<string, string>
@@ -179,6 +197,19 @@ public class SaveTests : IDisposable
 			Assert.False(IsNewGame(p));
 			Assert.Equal(0, Component(p, "Game/peopleView", "DriftwoodIsland", "DriftwoodIsland.PeopleView").Total);
 			Assert.False(p.Find("RecoveryView").activeSelf);
+			Assert.True(UserData().ContainsKey("saveGame2"));
+		}
+	}
+
+	[Fact]
+	public void RecoverFromAnEmptySlotLoadsNothingAndCloudSavesGoOn()
+	{
+		WriteUserData(new Dictionary<string, string> { { "info", "{\"current\":\"1\",\"used\":\"1\",\"force\":\"False\",\"increment\":\"0\"}" } });
+		using (GameProcess p = GameProcess.Boot(data))
+		{
+			p.Run("wait 1", "click RecoveryView/recoverButton", "wait 2");
+			Assert.True(IsNewGame(p));
+			SaveAsync(p);
 			Assert.True(UserData().ContainsKey("saveGame2"));
 		}
 	}
